@@ -1,0 +1,39 @@
+/// <summary>
+/// Hex display mode: the integer output is shown as its low six hex digits.
+/// </summary>
+public class DigitalDisplayHexOM : OperatingMode {
+
+    private DigitalDisplay _display;
+    private IntOutput      _value = new IntOutput("$C_DigitalDisplay_OM_Default_Value");
+
+    #region Messages
+
+    protected override void Awake() {
+        base.Awake();
+        _display = GetComponent<DigitalDisplay>();
+        CreateGroupIO("Default", anchor, _value);
+    }
+
+    protected override void OnEnable() {
+        base.OnEnable();
+        OnIONamesChanged();
+        // The label and format are set on every enable, so switching modes relabels and reformats
+        // the shared display.
+        _display.SetFormatDataType(DigitalDisplay.FormatDataType.Hexadecimal);
+    }
+
+    private void Update() {
+        if (mediator.Current != Contexts.Run)
+            return;
+
+        _display.IntInputValue = _value.Value;
+    }
+
+    protected override void OnIONamesChanged() {
+        base.OnIONamesChanged();
+        _display.LabelText = _value.Name;
+    }
+
+    #endregion
+
+}

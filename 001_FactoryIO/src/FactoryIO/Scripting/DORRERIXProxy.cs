@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+
+namespace FactoryIO.Scripting
+{
+	public class DORRERIXProxy : GenericDriverProxy
+	{
+		internal DORRERIXProxy(DORRERIXDriver driver) : base(driver)
+		{
+		}
+	}
+}

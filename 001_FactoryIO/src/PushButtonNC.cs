@@ -1,0 +1,24 @@
+/// <summary>
+/// Normally closed variant: operating modes invert its pressed state.
+/// </summary>
+public class PushButtonNC : PushButton {
+
+    protected override NumberSequence InstanceNumbers => s_instanceNumbers;
+
+    #region Messages
+
+    protected override void Awake() {
+        base.Awake();
+        // Set after base.Awake so the base setup cannot overwrite it.
+        IsNormallyClosed = true;
+    }
+
+    #endregion
+
+    #region Private Data
+
+    private static readonly NumberSequence s_instanceNumbers = new NumberSequence();
+
+    #endregion
+
+}

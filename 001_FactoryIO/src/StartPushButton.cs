@@ -1,0 +1,14 @@
+/// <summary>
+/// Start button with its own instance numbering, behaving as normally open.
+/// </summary>
+public class StartPushButton : PushButton {
+
+    protected override NumberSequence InstanceNumbers => s_instanceNumbers;
+
+    #region Private Data
+
+    private static readonly NumberSequence s_instanceNumbers = new NumberSequence();
+
+    #endregion
+
+}
