@@ -205,6 +205,40 @@ namespace Dorrerix.PLCSIMPlusConnector
         [DllImport("kernel32.dll")]
         public static extern int GetLastError();
 
+        /// <summary>
+        /// Windows SYSTEM_INFO, filled by GetSystemInfo.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct SystemInfo
+        {
+            public ushort processorArchitecture;
+            public ushort reserved;
+            public uint pageSize;
+            public IntPtr minimumApplicationAddress;
+            public IntPtr maximumApplicationAddress;
+            public IntPtr activeProcessorMask;
+            public uint numberOfProcessors;
+            public uint processorType;
+            public uint allocationGranularity;
+            public ushort processorLevel;
+            public ushort processorRevision;
+        }
+
+        /// <summary>
+        /// Windows MEMORY_BASIC_INFORMATION in its 28-byte form, filled by VirtualQueryEx.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct MEMORY_BASIC_INFORMATION
+        {
+            public int BaseAddress;
+            public int AllocationBase;
+            public int AllocationProtect;
+            public int RegionSize;
+            public int State;
+            public int Protect;
+            public int lType;
+        }
+
         [DllImport("kernel32.dll")]
         private static extern void GetSystemInfo(out SystemInfo lpSystemInfo);
 

@@ -1,0 +1,292 @@
+// Stand-in for the game engine's player loop. Not an engine class: the start and the tests call it to run
+// frames, in the engine's order: Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, OnGUI, end of
+// frame, then the objects destroyed during the frame. A SynchronizationContext installed on the thread that runs
+// the frames is pumped each frame, so BackgroundWorker progress reaches the main thread as in the engine.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+
+namespace UnityEngine
+{
+    public static class EngineLoop
+    {
+        static readonly List<GameObject> _gameObjects = new List<GameObject>();
+        static readonly List<Behaviour> _behaviours = new List<Behaviour>();
+        static readonly List<(Object target, float due)> _pendingDestroy = new List<(Object, float)>();
+        static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly FrameSynchronizationContext _context = new FrameSynchronizationContext();
+
+        /// <summary>The default frame length, in seconds, for a Frame() call without one.</summary>
+        public const float DefaultDeltaTime = 1f / 60f;
+
+        /// <summary>Raised once a frame after LateUpdate, where the engine would draw the IMGUI; the start uses it.</summary>
+        public static event Action GuiPass;
+
+        internal static void Register(GameObject go)
+        {
+            InstallContext();
+            _gameObjects.Add(go);
+        }
+        internal static void Unregister(GameObject go) => _gameObjects.Remove(go);
+        internal static IEnumerable<GameObject> AllGameObjects() => _gameObjects.Where(go => go).ToList();
+
+        /// <summary>Makes the calling thread the engine's main thread: its posts are run by Frame().</summary>
+        public static void InstallContext()
+        {
+            if (SynchronizationContext.Current != _context) SynchronizationContext.SetSynchronizationContext(_context);
+        }
+
+        internal static MethodInfo FindMethod(Type type, string name)
+        {
+            lock (_methods)
+            {
+                if (_methods.TryGetValue((type, name), out MethodInfo m)) return m;
+                for (Type t = type; t != null && m == null; t = t.BaseType)
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethodDefinition)
+                        .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+                _methods[(type, name)] = m;
+                return m;
+            }
+        }
+
+        internal static bool CallMessage(Behaviour b, string message, object arg = null)
+        {
+            MethodInfo m = FindMethod(b.GetType(), message);
+            if (m == null) return false;
+            try
+            {
+                object result = m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg });
+                if (result is System.Collections.IEnumerator routine && b is MonoBehaviour mb && mb.gameObject.activeInHierarchy)
+                    mb.StartCoroutine(routine);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+            return true;
+        }
+
+        internal static void ComponentAdded(Component c)
+        {
+            if (c is Behaviour b)
+            {
+                _behaviours.Add(b);
+                if (b.gameObject.activeInHierarchy) Activate(b);
+            }
+        }
+
+        static void Activate(Behaviour b)
+        {
+            if (!b.Awoken)
+            {
+                b.Awoken = true;
+                CallMessage(b, "Awake");
+                if (b._destroyed || !b.gameObject.activeInHierarchy) return;
+            }
+            if (b.enabled && !b.Enabled)
+            {
+                b.Enabled = true;
+                CallMessage(b, "OnEnable");
+            }
+        }
+
+        static void Deactivate(Behaviour b, bool stopCoroutines)
+        {
+            if (b.Enabled)
+            {
+                b.Enabled = false;
+                CallMessage(b, "OnDisable");
+            }
+            if (stopCoroutines && b is MonoBehaviour mb) mb.StopAllCoroutines();
+        }
+
+        internal static void EnabledChanged(Behaviour b)
+        {
+            if (!b.gameObject.activeInHierarchy) return;
+            if (b.enabled) Activate(b);
+            else Deactivate(b, false);
+        }
+
+        internal static void ApplyActivation(List<GameObject> tree, List<bool> before)
+        {
+            for (int i = 0; i < tree.Count; i++)
+            {
+                GameObject go = tree[i];
+                bool now = go.activeInHierarchy;
+                if (now == before[i]) continue;
+                foreach (Behaviour b in go.ComponentList.OfType<Behaviour>().ToList())
+                {
+                    if (b._destroyed) continue;
+                    if (now) Activate(b);
+                    else Deactivate(b, true);
+                }
+            }
+        }
+
+        internal static void DestroyComponent(Component c)
+        {
+            if (c._destroyed) return;
+            if (c is Behaviour b)
+            {
+                if (b.gameObject.activeInHierarchy) Deactivate(b, true);
+                if (b.Awoken) CallMessage(b, "OnDestroy");
+                _behaviours.Remove(b);
+            }
+            c.gameObject?.RemoveComponent(c);
+            c._destroyed = true;
+        }
+
+        internal static void ScheduleDestroy(Object obj, float delay) => _pendingDestroy.Add((obj, Time.time + delay));
+
+        static bool Runs(Behaviour b) => !b._destroyed && b.Enabled && b.enabled && b.gameObject.activeInHierarchy;
+
+        static void CallAll(string message)
+        {
+            foreach (Behaviour b in _behaviours.ToList())
+                if (Runs(b)) CallMessage(b, message);
+        }
+
+        static void RunStarts()
+        {
+            foreach (Behaviour b in _behaviours.ToList())
+            {
+                if (b.Started || !Runs(b)) continue;
+                b.Started = true;
+                CallMessage(b, "Start");
+            }
+        }
+
+        static void RunCoroutines(Coroutine.Phase phase)
+        {
+            foreach (MonoBehaviour mb in _behaviours.OfType<MonoBehaviour>().ToList())
+            {
+                if (mb._destroyed || !mb.gameObject.activeInHierarchy) continue;
+                foreach (Coroutine co in mb.Coroutines.ToList())
+                    if (co.Waits(phase)) co.Step();
+            }
+        }
+
+        static void RunInvokes()
+        {
+            foreach (MonoBehaviour mb in _behaviours.OfType<MonoBehaviour>().ToList())
+            {
+                if (mb._destroyed || !mb.gameObject.activeInHierarchy) continue;
+                foreach (InvokeEntry entry in mb.Invokes.ToList())
+                {
+                    if (entry.Due > Time.time || !mb.Invokes.Contains(entry)) continue;
+                    if (entry.Repeat > 0f) entry.Due += entry.Repeat;
+                    else mb.Invokes.Remove(entry);
+                    CallMessage(mb, entry.MethodName);
+                }
+            }
+        }
+
+        static bool _inFrame, _shutdownPending;
+
+        internal static void Shutdown()
+        {
+            _shutdownPending = true;
+            if (!_inFrame) DoShutdown();
+        }
+
+        static void DoShutdown()
+        {
+            _shutdownPending = false;
+            Broadcast("OnApplicationQuit");
+            foreach (GameObject go in _gameObjects.ToList())
+                if (go && go.transform.parent == null) go.DestroyNow();
+        }
+
+        /// <summary>Runs one frame of deltaTime seconds of unscaled time.</summary>
+        public static void Frame(float deltaTime = DefaultDeltaTime)
+        {
+            if (Application.HasQuit && !_shutdownPending) return;
+            _inFrame = true;
+            try { RunFrame(deltaTime); }
+            finally { _inFrame = false; }
+            if (_shutdownPending) DoShutdown();
+        }
+
+        static void RunFrame(float deltaTime)
+        {
+            InstallContext();
+            _context.Pump();
+            Time.BeginFrame(deltaTime);
+            RunStarts();
+            while (Time.fixedTime + Time.fixedDeltaTime <= Time.time && Time.timeScale > 0f)
+            {
+                Time.BeginFixedStep();
+                CallAll("FixedUpdate");
+                Time.EndFixedStep();
+                RunCoroutines(Coroutine.Phase.Fixed);
+            }
+            RunStarts();
+            CallAll("Update");
+            RunCoroutines(Coroutine.Phase.Frame);
+            RunInvokes();
+            CallAll("LateUpdate");
+            GuiPass?.Invoke();
+            RunCoroutines(Coroutine.Phase.EndOfFrame);
+            foreach (var entry in _pendingDestroy.Where(p => p.due <= Time.time).ToList())
+            {
+                _pendingDestroy.Remove(entry);
+                if (entry.target) entry.target.DestroyNow();
+            }
+        }
+
+        /// <summary>Runs frames until the predicate holds or maxFrames have run; answers whether it held.</summary>
+        public static bool RunUntil(Func<bool> done, int maxFrames = 600, float deltaTime = DefaultDeltaTime)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (done()) return true;
+                Frame(deltaTime);
+            }
+            return done();
+        }
+
+        /// <summary>Calls a message (OnApplicationQuit, OnApplicationFocus...) on every running behaviour.</summary>
+        public static void Broadcast(string message)
+        {
+            foreach (Behaviour b in _behaviours.ToList())
+                if (!b._destroyed && b.gameObject.activeInHierarchy) CallMessage(b, message);
+        }
+
+        /// <summary>Destroys every object at once and resets the clock: a fresh engine for the next test.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject go in _gameObjects.ToList())
+                if (go && go.transform.parent == null) go.DestroyNow();
+            _gameObjects.Clear();
+            _behaviours.Clear();
+            _pendingDestroy.Clear();
+            _shutdownPending = false;
+            _context.Pump();
+            Time.Reset();
+            Application.ResetState();
+        }
+
+        sealed class FrameSynchronizationContext : SynchronizationContext
+        {
+            readonly ConcurrentQueue<(SendOrPostCallback, object)> _queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state));
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+
+            public void Pump()
+            {
+                int count = _queue.Count;
+                for (int i = 0; i < count && _queue.TryDequeue(out var item); i++)
+                {
+                    try { item.Item1(item.Item2); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+    }
+}
