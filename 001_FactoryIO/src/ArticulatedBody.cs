@@ -1,4 +1,3 @@
-using RenviDex;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using BulletSharp;
-using MMI;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using FactoryIO.Scripting;
-using FactoryIO.Scripting.Trigger;
 using UnityEngine;
 /// <summary>
 /// Base for camera behaviours. Needs a "Scripting" object holding CameraManager, Scene and Input,

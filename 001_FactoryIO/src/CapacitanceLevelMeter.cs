@@ -1,4 +1,3 @@
-using BottleneckDataModel;
 using BulletSharp;
 using UnityEngine;
 

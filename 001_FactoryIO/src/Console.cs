@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using Input = UnityEngine.Input;
 using FactoryIO.Scripting;
 
 [ExecuteInEditMode]

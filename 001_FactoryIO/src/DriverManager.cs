@@ -643,12 +643,12 @@ public class DriverManager : MonoBehaviour
     /// The message is also logged right away, so it is recorded even if the UI event is replaced
     /// before the next Update.
     /// </summary>
-    public void FireMessageSent(string title, string message, bool popup = true)
+    public void FireMessageSent(string title, string message, bool isAnErrorMessage = true)
     {
         _toFireMessageSent = true;
         _messageToSentTitle = title;
         _messageToSentMessage = message;
-        _toShowMessagePopup = popup;
+        _toShowMessagePopup = isAnErrorMessage;
 
         UnityEngine.Debug.Log($"({_messageToSentTitle}) {_messageToSentMessage}");
     }

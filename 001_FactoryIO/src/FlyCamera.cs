@@ -1,6 +1,5 @@
 using UnityEngine;
 using FactoryIO.Scripting;
-using FactoryIO.Scripting.Trigger;
 using BulletSharp.Math;
 using Vector3 = UnityEngine.Vector3;
 using Quaternion = UnityEngine.Quaternion;

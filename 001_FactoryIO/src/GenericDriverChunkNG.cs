@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PointIO;
+using LazyActions;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using BulletLite;
 using FactoryIO.Scripting;
 using UnityEngine;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// Moves the selection voxel by voxel, horizontally on the picked voxel's level, or vertically

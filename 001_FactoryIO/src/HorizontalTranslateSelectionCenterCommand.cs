@@ -1,12 +1,6 @@
 using UnityEngine;
-using FactoryIO.UI.Menus;
 using FactoryIO.Scripting;
-using FactoryIO.Voxels;
 using Microsoft.Scripting.Utils;
-using MouseButtons = FactoryIO.Scripting.MouseManager.MouseButtons;
-using FactoryIO.Utility;
-using FactoryIO.Composition;
-using FactoryIO.Movement;
 
 
 /// <summary>

@@ -94,7 +94,7 @@ public class MMFileTabNG : MMTabNG
 
         // A silent overwrite happens only for a local scene that sits in the user's own scenes;
         // anything else goes through Save As.
-        if (_sceneProxy.is_scene_in_myscenes(current.Value) && (current.Value.Type == FactoryIO.Scripting.SavedScene.InfoType.Local))
+        if (_sceneProxy.is_scene_in_myscenes(current.Value) && (current.Value.Type == FactoryIO.Scripting.SavedScene.Type.MySavedScene))
             _sceneProxy.execute_save(current.Value.Name, current.Value.Description);
         else
             SaveAsClicked();

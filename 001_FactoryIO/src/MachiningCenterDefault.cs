@@ -1,5 +1,4 @@
 using FactoryIO;
-using FactoryIO.Components.Abstracts;
 using UnityEngine;
 using System.Xml;
 using System.Collections;

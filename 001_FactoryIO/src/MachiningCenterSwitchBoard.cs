@@ -1,11 +1,9 @@
 using UnityEngine;
 using FactoryIO;
-using FactoryIO.Components;
 using FactoryIO.Scripting;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Assertions;
-using Runtime.Views;
 
 /// <summary>
 /// Drives the panel each frame while the context is Run: reads clicks on the start, reset, stop and

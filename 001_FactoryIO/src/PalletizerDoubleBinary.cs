@@ -1,10 +1,7 @@
 using BulletSharp;
 using System;
 using UnityEngine;
-using CLIC.IPC;
-using static DataLayer;
 
-using Range = CLIC.Tags.Range;
 /// <summary>
 /// Maps binary controller outputs and inputs onto the Palletizer. Outputs are the controller's
 /// commands, and inputs report limits and sensor states.

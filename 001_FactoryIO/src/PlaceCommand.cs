@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Input = UnityEngine.Input;
 using FactoryIO.Scripting;
 
 /// <summary>

@@ -491,7 +491,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
         byte[] buffer;
         int bufferSize;
         int dataSize = UseWords ? 2 : 4;
-        ConnectorResult result = ConnectorResult.Success;
+        ConnectorResult result = ConnectorResult.Ok;
 
         // READ BIT
         bufferSize = BitOutputCount / 8;
@@ -499,7 +499,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
             bufferSize++;
         result = _psDorrerix.ReadOutputBytes(BitOutputOffset, bufferSize, out buffer);
         CheckReadWriteResultDorrerix(result);
-        if (result == ConnectorResult.Success)
+        if (result == ConnectorResult.Ok)
         {
             try
             {
@@ -537,7 +537,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
         bufferSize = NumericOutputCount * dataSize;
         result = _psDorrerix.ReadOutputBytes(NumericOutputOffset, bufferSize, out buffer);
         CheckReadWriteResultDorrerix(result);
-        if (result == ConnectorResult.Success)
+        if (result == ConnectorResult.Ok)
         {
             try
             {
@@ -569,14 +569,14 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
         try
         {
             IsConnecting = true;
-            ConnectorResult result = ConnectorResult.Success;
+            ConnectorResult result = ConnectorResult.Ok;
             var dorrerixType = _type switch
             {
-                PLCType.S71200_V_14_19 => PlcSimType.S71200_V_14_19,
-                PLCType.S71200 => PlcSimType.S71200_V_14_19,
-                PLCType.S71200_G2 => PlcSimType.S71200_G2,
-                PLCType.S71500_V_14_19 => PlcSimType.S71500_V_14_19,
-                PLCType.S71500 => PlcSimType.S71500_V_14_19,
+                PLCType.S71200_V_14_19 => PlcSimType.S71200,
+                PLCType.S71200 => PlcSimType.S71200,
+                PLCType.S71200_G2 => PlcSimType.S71200G2,
+                PLCType.S71500_V_14_19 => PlcSimType.S71500,
+                PLCType.S71500 => PlcSimType.S71500,
                 _ => throw new Exception("unknown plc type")
             };
             // These types use the second-generation virtual PLC. They are passed to the connector
@@ -587,7 +587,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
             // result is an error code and Connect is not called.
             if (vplcPids.Length == 0)
             {
-                result = ConnectorResult.NotStarted;
+                result = ConnectorResult.PlcSimNotStarted;
             }
             else if (vplcPids.Length > 1)
             {
@@ -599,7 +599,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
                 // example, 45 becomes 45000.
                 result = _psDorrerix.Connect(vplcPids[0], dorrerixType, isVplc2, 1000u * ConnectionTimeout);
             }
-            if (result != ConnectorResult.Success)
+            if (result != ConnectorResult.Ok)
             {
                 if (cannotConnectMessageSent == false)
                 {
@@ -660,7 +660,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
             size++;
         byte[] buffer = new byte[size];
         ConnectorResult result = _psDorrerix.WriteInputBytes(cachedOffset, size, buffer);
-        if (result == ConnectorResult.Success)
+        if (result == ConnectorResult.Ok)
             return;
 
         ShowMessage(Localization.Format("$DW_DRIVER_Message_FailedToReadWrite", GetErrorMessageDorrerix(result)));
@@ -688,7 +688,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
         }
 
         ConnectorResult result = _psDorrerix.WriteInputBytes(cachedOffset, size, buffer);
-        if (result == ConnectorResult.Success)
+        if (result == ConnectorResult.Ok)
             return;
 
         ShowMessage(Localization.Format("$DW_DRIVER_Message_FailedToReadWrite", GetErrorMessageDorrerix(result)));
@@ -700,23 +700,23 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
     {
         switch (result)
         {
-            case ConnectorResult.Success: return string.Empty;
-            case ConnectorResult.NotStarted: return Localization.Get("$DW_DRIVER_Message_FailedToConnect_S7PLCSIM_DORRERIX_NotStarted");
+            case ConnectorResult.Ok: return string.Empty;
+            case ConnectorResult.PlcSimNotStarted: return Localization.Get("$DW_DRIVER_Message_FailedToConnect_S7PLCSIM_DORRERIX_NotStarted");
             case ConnectorResult.MoreThanOneInstanceRunning: return Localization.Get("$DW_DRIVER_Message_FailedToConnect_S7PLCSIM_DORRERIX_TooMany");
-            case ConnectorResult.IONotFoundInWrapperTable:
-            case ConnectorResult.IONotFoundInConfiguration:
-            case ConnectorResult.OffsetBiggerThanCount: return Localization.Get("$DW_DRIVER_Message_FailedToConnect_S7PLCSIM_DORRERIX_CantFindIO");
+            case ConnectorResult.DontFindInput:
+            case ConnectorResult.DontFindOutput:
+            case ConnectorResult.DontFindInputAndOutput: return Localization.Get("$DW_DRIVER_Message_FailedToConnect_S7PLCSIM_DORRERIX_CantFindIO");
             case ConnectorResult.NotConnected: return "Not Connected.";
-            case ConnectorResult.MemoryProblem: return "Memory problem.";
-            case ConnectorResult.InvalidAddress: return "Invalid address.";
-            case ConnectorResult.FileNotFoundWhenReadingIOconfiguration: return "File dorrerix.systemio.info not found.";
+            case ConnectorResult.AllocBufferError: return "Memory problem.";
+            case ConnectorResult.MaxEaAddressError: return "Invalid address.";
+            case ConnectorResult.PlcSimAccessError: return "File dorrerix.systemio.info not found.";
             default: return string.Empty;
         }
     }
 
     void CheckReadWriteResultDorrerix(ConnectorResult result)
     {
-        if (result == ConnectorResult.Success)
+        if (result == ConnectorResult.Ok)
             return;
 
         ShowMessage(Localization.Format("$DW_DRIVER_Message_FailedToReadWrite", GetErrorMessageDorrerix(result)));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Input = UnityEngine.Input;
 using FactoryIO.Scripting;
 
 public class SelectionAction : MonoBehaviour

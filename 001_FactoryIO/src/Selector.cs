@@ -1,6 +1,7 @@
 using BulletSharp;
 using FactoryIO.Scripting;
 using UnityEngine;
+using Input = UnityEngine.Input;
 using UnityEngine.UI;
 
 /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using System.Xml;
 using UnityEngine;
-using RenviDex;
-using RenviDex.DigitalTwinStudio.Core;
 
 /// <summary>
 /// Siemens LOGO driver.
@@ -243,7 +241,7 @@ public class SiemensLOGODriver : SiemensDriver
 			ioSettings.AIStartAddress = cachedOffset;
 
 			// Clear the inputs at the cached offset.
-			comDrvS7.WriteAnalogInputs(ioSettings, (ushort)AIArea, new short[NumericInputCount]);
+			comDrvS7.WriteAnalogInputs(ioSettings, AIArea, new short[NumericInputCount]);
 
 			ioSettings.AIStartAddress = previousOffset;
 		}
@@ -1168,9 +1166,9 @@ public abstract class SiemensS7Driver : SiemensDriver
 
 			// Clear the inputs at the cached offset.
 			if (UseWords)
-				comDrvS7.WriteAnalogInputs(ioSettings, (ushort)AIArea, new short[NumericInputCount]);
+				comDrvS7.WriteAnalogInputs(ioSettings, AIArea, new short[NumericInputCount]);
 			else
-				comDrvS7.WriteAnalogInputs(ioSettings, (ushort)AIArea, new int[NumericInputCount]);
+				comDrvS7.WriteAnalogInputs(ioSettings, AIArea, new int[NumericInputCount]);
 
 			ioSettings.AIStartAddress = previousOffset;
 		}
@@ -1181,12 +1179,12 @@ public abstract class SiemensS7Driver : SiemensDriver
 		{
 			// An empty buffer skips the write; a failed write throws with the helper's error text
 			// so the caller sees it.
-			if (toWriteShortData.Length != 0 && !comDrvS7.WriteAnalogInputs(ioSettings, (ushort)AIArea, toWriteShortData))
+			if (toWriteShortData.Length != 0 && !comDrvS7.WriteAnalogInputs(ioSettings, AIArea, toWriteShortData))
 				throw new Exception(comDrvS7.GetComDrvS7ErrorString());
 		}
 		else
 		{
-			if (toWriteDwordData.Length != 0 && !comDrvS7.WriteAnalogInputs(ioSettings, (ushort)AIArea, toWriteDwordData))
+			if (toWriteDwordData.Length != 0 && !comDrvS7.WriteAnalogInputs(ioSettings, AIArea, toWriteDwordData))
 				throw new Exception(comDrvS7.GetComDrvS7ErrorString());
 		}
 	}
@@ -1199,8 +1197,8 @@ public abstract class SiemensS7Driver : SiemensDriver
 		{
 			// Read analog outputs.
 			if (UseWords ? 
-				!comDrvS7.ReadAnalogOutputs(ioSettings, (ushort)AOArea, toReadShortData)
-				: !comDrvS7.ReadAnalogOutputs(ioSettings, (ushort)AOArea, toReadDwordData))
+				!comDrvS7.ReadAnalogOutputs(ioSettings, AOArea, toReadShortData)
+				: !comDrvS7.ReadAnalogOutputs(ioSettings, AOArea, toReadDwordData))
 			{
 				throw new Exception(comDrvS7.GetComDrvS7ErrorString());
 			}

@@ -1,5 +1,3 @@
-using BottleneckDataModel;
-using FactoryIO.Scripting.Utility;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using FactoryIO.Scripting.Utility;
 using System;
 using UnityEngine;
 

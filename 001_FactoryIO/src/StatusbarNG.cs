@@ -1,5 +1,4 @@
 using System;
-using DevLib;
 using FactoryIO.Scripting;
 using UnityEngine;
 

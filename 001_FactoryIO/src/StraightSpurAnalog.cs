@@ -1,4 +1,3 @@
-using FactoryIO.FX;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using FactoryIO.FX;
 using System;
 using System.Xml;
 using UnityEngine;

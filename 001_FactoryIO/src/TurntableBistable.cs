@@ -1,4 +1,3 @@
-using MMI;
 using System;
 using System.Xml;
 using UnityEngine;

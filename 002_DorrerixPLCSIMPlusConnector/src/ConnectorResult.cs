@@ -14,6 +14,7 @@ namespace Dorrerix.PLCSIMPlusConnector
         DontFindOutput,
         DontFindInputAndOutput,
         WriteProcessMemoryError,
-        MaxEaAddressError
+        MaxEaAddressError,
+        MoreThanOneInstanceRunning
     }
 }

@@ -117,7 +117,7 @@ namespace FactoryIO.Scripting
 				// The double-click window is scaled by timeScale because Time.time advances with
 				// it; the position check compares squared pixel distance against 50, about 7
 				// pixels.
-				if (Time.time - _doubleClickTime < doubleClickTimer * Time.timeScale && Vector3.SqrMagnitude(Input.mousePosition - _doubleClickPosition) < _doubleClickPositionThreshold)
+				if (Time.time - _doubleClickTime < doubleClickTimer * Time.timeScale && Vector3.SqrMagnitude(UnityEngine.Input.mousePosition - _doubleClickPosition) < _doubleClickPositionThreshold)
 				{
 					CurrentCameraModel.CancelFollow();
 					CurrentCameraModel.Focus();
@@ -126,7 +126,7 @@ namespace FactoryIO.Scripting
 				else
 				{
 					_doubleClickTime = Time.time;
-					_doubleClickPosition = Input.mousePosition;
+					_doubleClickPosition = UnityEngine.Input.mousePosition;
 				}
 			}
 
@@ -144,7 +144,7 @@ namespace FactoryIO.Scripting
 				CurrentCameraModel.Reset(false);
 			}
 
-			if (Input.GetKeyDown(KeyCode.Escape))
+			if (UnityEngine.Input.GetKeyDown(KeyCode.Escape))
 			{
 				if (WaitingToFollow)
 				{

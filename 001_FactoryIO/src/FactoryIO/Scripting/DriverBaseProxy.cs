@@ -1,9 +1,6 @@
-using FactoryIO.Utils;
-using Dynex;
 using UnityEngine;
 
 
-using static Dynex.InterProcessCommunicator;
 using static DriverManager;
 
 

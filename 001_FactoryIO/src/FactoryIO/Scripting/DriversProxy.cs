@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using FactoryIO.Utils;
-using Dynex;
 using System;
 using UnityEngine;
-using IPC = Dynex.InterProcessCommunicator;
 
-using static Dynex.InterProcessCommunicator;
 using static DriverManager;
 
 

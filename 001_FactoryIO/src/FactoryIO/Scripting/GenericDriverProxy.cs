@@ -1,11 +1,6 @@
-using FactoryIO.Utils;
-using Dynex;
 using UnityEngine;
-using FactoryIO.IntegratedDrivers;
-using IPC = Dynex.InterProcessCommunicator;
 
 
-using static Dynex.InterProcessCommunicator;
 using static DriverManager;
 
 

@@ -1,4 +1,3 @@
-using FactoryIO.IPC;
 using FastRPC;
 using System;
 using System.Collections;

@@ -631,7 +631,7 @@ namespace FactoryIO.Scripting
         /// </summary>
         internal void undo()
         {
-            if (_contextMediator.Current == Contexts.EditContext)
+            if (_contextMediator.Current == Contexts.Edit)
             {
                 _editContext.CommandHolder.Undo();
             }
@@ -639,7 +639,7 @@ namespace FactoryIO.Scripting
 
         internal void redo()
         {
-            if (_contextMediator.Current == Contexts.EditContext)
+            if (_contextMediator.Current == Contexts.Edit)
             {
                 _editContext.CommandHolder.Redo();
             }
@@ -1011,7 +1011,7 @@ namespace FactoryIO.Scripting
         /// </summary>
         private readonly ActionReverter<(Vector2Int, bool)> _resChanger;
 
-        internal VideoProxy(Video video, FactoryIO.Console console)
+        internal VideoProxy(Video video, global::Console console)
         {
             _video = video;
             _console = console;

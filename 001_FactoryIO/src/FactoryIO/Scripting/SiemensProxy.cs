@@ -1,11 +1,9 @@
 using System.Net;
 using System.Net.NetworkInformation;
-using FactoryIO.IntegratedDrivers;
 using System.Net.Sockets;
 using System.Collections.Generic;
 
 using static DriverManager;
-using static Dynex.InterProcessCommunicator;
 
 
 namespace FactoryIO.Scripting

@@ -163,7 +163,7 @@ public partial class UI : MonoBehaviour {
             }
         }
         if (inputUIIsNotFocused && _editContext.ModifierDown()) {
-            bool shiftDown = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+            bool shiftDown = UnityEngine.Input.GetKey(KeyCode.LeftShift) || UnityEngine.Input.GetKey(KeyCode.RightShift);
 
             if (cInput.GetKeyDown("new")) {
                 _fileTab.NewClicked();

@@ -6,7 +6,6 @@ using System.Text;
 using FidelityFX;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
-using ComDrv;
 using Resources = UnityEngine.Resources;
 
 

@@ -1,10 +1,8 @@
 using System;
-using ComDrv;
 using Cysharp.Threading.Tasks;
 using EmbedIO;
 using EmbedIO.Actions;
 using EmbedIO.WebApi;
-using RSG;
 using Swan.Logging;
 using UnityEngine;
 using Logger = Swan.Logging.Logger;

@@ -1,0 +1,12 @@
+namespace FactoryIO.Scripting
+{
+    /// <summary>
+    /// The camera models; a saved camera position names its model.
+    /// </summary>
+    public enum CameraType
+    {
+        OrbitCamera,
+        FlyCamera,
+        FPSCamera
+    }
+}
