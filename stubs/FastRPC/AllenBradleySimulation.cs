@@ -1,0 +1,219 @@
+// Stand-in only (no such types in the RPC library): what the Allen-Bradley helper program would reach, kept
+// in-process. Simulated PLCs by IP address, each a table of tags (bool, float or int). None by default; a test adds
+// one and plays the PLC: it reads the tags the driver wrote and sets the tags the driver reads. Tags are named as
+// the driver's panels show them: prefix + (offset + i); bits of the "mlc", "mlc1100" and "slc505" links are
+// prefix + (offset + i / 16) + "/" + (i % 16). A write creates its tag; reading a tag that does not exist fails for
+// that tag only (result false).
+using System;
+using System.Collections.Generic;
+
+namespace FastRPC
+{
+    public static class AllenBradleySimulation
+    {
+        static readonly Dictionary<string, SimulatedTagPlc> _plcs = new Dictionary<string, SimulatedTagPlc>();
+
+        /// <summary>Adds (or replaces) the simulated PLC at that address.</summary>
+        public static SimulatedTagPlc AddPlc(string ipAddress)
+        {
+            lock (_plcs)
+            {
+                var plc = new SimulatedTagPlc(ipAddress);
+                _plcs[ipAddress.Trim()] = plc;
+                return plc;
+            }
+        }
+
+        /// <summary>Removes the PLC; links to it then answer "Driver is disconnected".</summary>
+        public static void RemovePlc(string ipAddress)
+        {
+            lock (_plcs)
+                _plcs.Remove(ipAddress.Trim());
+        }
+
+        public static void Clear()
+        {
+            lock (_plcs)
+                _plcs.Clear();
+        }
+
+        static SimulatedTagPlc Find(string ipAddress)
+        {
+            if (string.IsNullOrWhiteSpace(ipAddress))
+                return null;
+            lock (_plcs)
+                return _plcs.TryGetValue(ipAddress.Trim(), out SimulatedTagPlc plc) ? plc : null;
+        }
+
+        static bool IsRunning(SimulatedTagPlc plc)
+        {
+            lock (_plcs)
+                return _plcs.TryGetValue(plc.IpAddress, out SimulatedTagPlc current) && current == plc;
+        }
+
+        /// <summary>One helper program's side of the link: answers each request message with a reply message.</summary>
+        internal class Session
+        {
+            SimulatedTagPlc _plc;
+            string _driver;
+
+            internal Message Answer(Message request)
+            {
+                var reply = new Message(request.Name);
+                switch (request.Name)
+                {
+                    case "Connect":
+                        Connect(request, reply);
+                        break;
+                    case "Disconnect":
+                        _plc = null;
+                        reply.SetBool("ok", true);
+                        break;
+                    case "ReadWrite":
+                        ReadWrite(request, reply);
+                        break;
+                    case "Shutdown":
+                        _plc = null;
+                        reply.SetBool("ok", true);
+                        break;
+                    default:
+                        Refuse(reply, "Unknown request " + request.Name);
+                        break;
+                }
+                return reply;
+            }
+
+            void Connect(Message request, Message reply)
+            {
+                if (_plc != null && IsRunning(_plc))
+                {
+                    Refuse(reply, "Already connected");
+                    return;
+                }
+
+                string ip = request.Contains("ip") ? request.GetString("ip") : null;
+                SimulatedTagPlc plc = Find(ip);
+                if (plc == null)
+                {
+                    _plc = null;
+                    Refuse(reply, $"No PLC answers at '{ip}'");
+                    return;
+                }
+
+                _plc = plc;
+                _driver = request.Contains("driver") ? request.GetString("driver") : string.Empty;
+                reply.SetBool("ok", true);
+            }
+
+            void ReadWrite(Message request, Message reply)
+            {
+                if (_plc == null || !IsRunning(_plc))
+                {
+                    _plc = null;
+                    Refuse(reply, "Driver is disconnected");
+                    return;
+                }
+
+                Write(request, reply, "b", (m, k) => m.GetBoolArray(k));
+                Write(request, reply, "r", (m, k) => m.GetFloatArray(k));
+                Write(request, reply, "i", (m, k) => m.GetIntArray(k));
+                Read<bool>(request, reply, "b", (m, k, v) => m.SetBoolArray(k, v));
+                Read<float>(request, reply, "r", (m, k, v) => m.SetFloatArray(k, v));
+                Read<int>(request, reply, "i", (m, k, v) => m.SetIntArray(k, v));
+                reply.SetBool("ok", true);
+            }
+
+            void Write<T>(Message request, Message reply, string type, Func<Message, string, T[]> getValues)
+            {
+                string key = "w/" + type + "/";
+                if (!request.Contains(key + "values"))
+                    return;
+
+                T[] values = getValues(request, key + "values");
+                string prefix = request.GetString(key + "prefix");
+                int offset = request.GetInt(key + "offset");
+                var results = new bool[values.Length];
+                var infos = new string[values.Length];
+                for (int i = 0; i < values.Length; i++)
+                {
+                    _plc.Set(TagName(prefix, offset, i, type == "b"), values[i]);
+                    results[i] = true;
+                    infos[i] = string.Empty;
+                }
+                reply.SetBoolArray(key + "results", results);
+                reply.SetStringArray(key + "infos", infos);
+            }
+
+            void Read<T>(Message request, Message reply, string type, Action<Message, string, T[]> setValues)
+            {
+                string key = "r/" + type + "/";
+                if (!request.Contains(key + "count"))
+                    return;
+
+                int count = request.GetInt(key + "count");
+                string prefix = request.GetString(key + "prefix");
+                int offset = request.GetInt(key + "offset");
+                var values = new T[count];
+                var results = new bool[count];
+                var infos = new string[count];
+                for (int i = 0; i < count; i++)
+                {
+                    string tag = TagName(prefix, offset, i, type == "b");
+                    results[i] = _plc.TryGet(tag, out values[i]);
+                    infos[i] = results[i] ? string.Empty : "Unknown tag " + tag;
+                }
+                setValues(reply, key + "values", values);
+                reply.SetBoolArray(key + "results", results);
+                reply.SetStringArray(key + "infos", infos);
+            }
+
+            string TagName(string prefix, int offset, int index, bool bit)
+            {
+                bool wordBits = bit && (_driver == "mlc" || _driver == "mlc1100" || _driver == "slc505");
+                return wordBits
+                    ? $"{prefix}{offset + index / 16}/{index % 16}"
+                    : $"{prefix}{offset + index}";
+            }
+
+            static void Refuse(Message reply, string error)
+            {
+                reply.SetBool("ok", false);
+                reply.SetString("error", error);
+            }
+        }
+    }
+
+    /// <summary>A simulated PLC's tag table.</summary>
+    public class SimulatedTagPlc
+    {
+        readonly Dictionary<string, object> _tags = new Dictionary<string, object>();
+
+        internal SimulatedTagPlc(string ipAddress)
+        {
+            IpAddress = ipAddress.Trim();
+        }
+
+        public string IpAddress { get; }
+
+        public void Set<T>(string tag, T value)
+        {
+            lock (_tags)
+                _tags[tag] = value;
+        }
+
+        /// <summary>The tag's value converted to T; false when the tag does not exist.</summary>
+        public bool TryGet<T>(string tag, out T value)
+        {
+            lock (_tags)
+            {
+                if (_tags.TryGetValue(tag, out object stored))
+                {
+                    value = (T)Convert.ChangeType(stored, typeof(T));
+                    return true;
+                }
+            }
+            value = default;
+            return false;
+        }
+    }
+}
