@@ -1,5 +1,5 @@
-// Stand-in for the game engine's Debug: messages go to stdout and to Application.logMessageReceived; the
-// debug lines are not drawn.
+// Stand-in for the game engine's Debug: messages go to the process's standard output (not Console.Out, which
+// the project redirects to its in-game console) and to Application.logMessageReceived; debug lines are not drawn.
 using System;
 
 namespace UnityEngine
@@ -8,6 +8,9 @@ namespace UnityEngine
 
     public static class Debug
     {
+        static readonly System.IO.TextWriter _stdout = System.IO.TextWriter.Synchronized(
+            new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+
         public static void Log(object message) => Write(message, LogType.Log);
         public static void Log(object message, Object context) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
@@ -23,7 +26,7 @@ namespace UnityEngine
         static void Write(object message, LogType type, string stackTrace = "")
         {
             string text = message?.ToString() ?? "Null";
-            System.Console.Out.WriteLine(text);
+            _stdout.WriteLine(text);
             Application.RaiseLog(text, stackTrace ?? "", type);
         }
     }

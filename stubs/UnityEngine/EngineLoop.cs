@@ -1,7 +1,8 @@
 // Stand-in for the game engine's player loop. Not an engine class: the start and the tests call it to run
-// frames, in the engine's order: Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, OnGUI, end of
-// frame, then the objects destroyed during the frame. A SynchronizationContext installed on the thread that runs
-// the frames is pumped each frame, so BackgroundWorker progress reaches the main thread as in the engine.
+// frames, in the engine's order: input, scene loads, Start, FixedUpdate, Update, coroutines, animations, Invoke,
+// LateUpdate, OnGUI, end of frame, then the objects destroyed during the frame. A SynchronizationContext installed
+// on the thread that runs the frames is pumped each frame, so BackgroundWorker progress reaches the main thread as
+// in the engine.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -216,6 +217,8 @@ namespace UnityEngine
             InstallContext();
             _context.Pump();
             Time.BeginFrame(deltaTime);
+            EngineInput.BeginFrame();
+            EngineScenes.RunPending();
             RunStarts();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time && Time.timeScale > 0f)
             {
@@ -227,14 +230,51 @@ namespace UnityEngine
             RunStarts();
             CallAll("Update");
             RunCoroutines(Coroutine.Phase.Frame);
+            Animation.AdvanceAll(Time.deltaTime);
             RunInvokes();
             CallAll("LateUpdate");
+            RunGui();
             GuiPass?.Invoke();
             RunCoroutines(Coroutine.Phase.EndOfFrame);
             foreach (var entry in _pendingDestroy.Where(p => p.due <= Time.time).ToList())
             {
                 _pendingDestroy.Remove(entry);
                 if (entry.target) entry.target.DestroyNow();
+            }
+        }
+
+        /// <summary>
+        /// Calls OnGUI on every running behaviour that has one: for each input event of the frame a Layout pass and
+        /// then the event, and last a Layout and a Repaint pass, with Event.current set, as the engine does.
+        /// </summary>
+        static void RunGui()
+        {
+            List<Event> events = EngineInput.PendingEvents.ToList();
+            EngineInput.PendingEvents.Clear();
+            List<MonoBehaviour> guis = _behaviours.OfType<MonoBehaviour>().Where(b => Runs(b) && FindMethod(b.GetType(), "OnGUI") != null).ToList();
+            if (guis.Count == 0) return;
+            Vector2 mouse = EngineInput.GuiMousePosition;
+            events.Add(new Event { type = EventType.Repaint });
+            try
+            {
+                foreach (Event e in events)
+                {
+                    e.mousePosition = mouse;
+                    OnGuiPass(guis, e.CopyAs(EventType.Layout), true);
+                    OnGuiPass(guis, e, false);
+                }
+            }
+            finally { Event.current = null; }
+        }
+
+        static void OnGuiPass(List<MonoBehaviour> guis, Event e, bool layout)
+        {
+            foreach (MonoBehaviour b in guis)
+            {
+                if (!Runs(b) || (layout && !b.useGUILayout)) continue;
+                Event.current = e;
+                GUI.BeginCall(b);
+                CallMessage(b, "OnGUI");
             }
         }
 
@@ -268,6 +308,11 @@ namespace UnityEngine
             _context.Pump();
             Time.Reset();
             Application.ResetState();
+            EngineInput.Reset();
+            GUI.Reset();
+            Screen.Reset();
+            Animation.ResetAll();
+            EngineScenes.Reset();
         }
 
         sealed class FrameSynchronizationContext : SynchronizationContext

@@ -68,7 +68,15 @@ namespace UnityEngine
 
         internal Component AddComponentUninitialized(Type componentType)
         {
-            if (componentType == typeof(Transform)) return transform;
+            if (componentType == typeof(Transform) || (componentType == typeof(RectTransform) && transform is RectTransform)) return transform;
+            if (componentType == typeof(RectTransform))
+            {
+                var rect = new RectTransform();
+                rect.Attach(this);
+                transform.MoveTo(rect);
+                ComponentList[0] = rect;
+                return rect;
+            }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.Attach(this);
             ComponentList.Add(c);
@@ -160,8 +168,11 @@ namespace UnityEngine
             var before = new List<bool> { activeInHierarchy };
             _activeSelf = false;
             EngineLoop.ApplyActivation(tree, before);
-            foreach (Component c in ComponentList.ToList()) EngineLoop.DestroyComponent(c);
-            transform.DetachFromParent();
+            Transform t = transform;
+            foreach (Component c in ComponentList.ToList())
+                if (c != t) EngineLoop.DestroyComponent(c);
+            t.DetachFromParent();
+            EngineLoop.DestroyComponent(t);
             base.DestroyNow();
             EngineLoop.Unregister(this);
         }

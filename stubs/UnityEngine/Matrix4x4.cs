@@ -73,6 +73,26 @@ namespace UnityEngine
         public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
         public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
 
+        /// <summary>A perspective projection (clip space z from -1 at the near plane to 1 at the far plane).</summary>
+        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+        {
+            float f = 1f / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f);
+            return new Matrix4x4
+            {
+                m00 = f / aspect, m11 = f,
+                m22 = -(zFar + zNear) / (zFar - zNear), m23 = -2f * zFar * zNear / (zFar - zNear),
+                m32 = -1f
+            };
+        }
+
+        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar) => new Matrix4x4
+        {
+            m00 = 2f / (right - left), m03 = -(right + left) / (right - left),
+            m11 = 2f / (top - bottom), m13 = -(top + bottom) / (top - bottom),
+            m22 = -2f / (zFar - zNear), m23 = -(zFar + zNear) / (zFar - zNear),
+            m33 = 1f
+        };
+
         public Matrix4x4 inverse
         {
             get

@@ -49,9 +49,17 @@ namespace UnityEngine
         {
             if (IsAlive(obj)) obj.DestroyNow();
         }
-        public static void DontDestroyOnLoad(Object target) { }
+        /// <summary>Keeps the target's root object when a scene is loaded in Single mode.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go) EngineScenes.Kept.Add(go.transform.root.gameObject);
+        }
 
         internal virtual void DestroyNow() { _destroyed = true; }
+
+        /// <summary>Lets a cloned engine asset copy the state its fields share with the original.</summary>
+        internal virtual void AfterClone() { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -81,6 +89,7 @@ namespace UnityEngine
         {
             var copy = (Object)Activator.CreateInstance(source.GetType(), true);
             GameObjectCloner.CopyFields(source, copy, map);
+            copy.AfterClone();
             return copy;
         }
 
@@ -111,7 +120,11 @@ namespace UnityEngine
             var pairs = new List<(Component from, Component to)>();
             GameObject clone = CloneTree(source, map, pairs);
             clone.name = source.name + "(Clone)";
-            foreach (var (from, to) in pairs) CopyFields(from, to, map);
+            foreach (var (from, to) in pairs)
+            {
+                CopyFields(from, to, map);
+                to.AfterClone();
+            }
             Transform t = clone.transform;
             if (position.HasValue)
             {
@@ -140,6 +153,11 @@ namespace UnityEngine
             go.tag = source.tag;
             go.layer = source.layer;
             go.hideFlags = source.hideFlags;
+            if (source.transform is RectTransform)
+            {
+                go.AddComponentUninitialized(typeof(RectTransform));
+                pairs.Add((source.transform, go.transform));
+            }
             map[source.transform] = go.transform;
             go.transform.localPosition = source.transform.localPosition;
             go.transform.localRotation = source.transform.localRotation;
@@ -172,7 +190,7 @@ namespace UnityEngine
         {
             for (Type t = from.GetType(); t != null && t != typeof(object); t = t.BaseType)
             {
-                if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) break;
+                if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform)) break;
                 bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

@@ -94,6 +94,21 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0f ? a : a / b;
 
+        /// <summary>Hands the pose and the place in the hierarchy over to the transform that replaces this one.</summary>
+        internal void MoveTo(Transform other)
+        {
+            other._localPosition = _localPosition;
+            other._localRotation = _localRotation;
+            other._localScale = _localScale;
+            other._parent = _parent;
+            if (_parent != null) _parent.Children[_parent.Children.IndexOf(this)] = other;
+            other.Children.AddRange(Children);
+            foreach (Transform child in Children) child._parent = other;
+            Children.Clear();
+            _parent = null;
+            _destroyed = true;
+        }
+
         internal void DetachFromParent()
         {
             _parent?.Children.Remove(this);
@@ -175,5 +190,15 @@ namespace UnityEngine
             Vector3 dir = worldPosition - position;
             if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
         }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>A transform with a rectangle, which replaces the plain transform of the object it is added to.</summary>
+    public sealed class RectTransform : Transform
+    {
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
     }
 }
