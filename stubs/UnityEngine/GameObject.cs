@@ -62,6 +62,7 @@ namespace UnityEngine
                 foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             Component c = AddComponentUninitialized(componentType);
+            GameObjectCloner.FillSerializedDefaults(c, 0);
             EngineLoop.ComponentAdded(c);
             return c;
         }
