@@ -104,8 +104,8 @@ public class GroupIO
         Load(node, "BinaryOutput", BinaryOutputs);
         Load(node, "AnalogueInput", AnalogueInputs);
         Load(node, "AnalogueOutput", AnalogueOutputs);
-        Load(node, "IntegerInput", IntegerInputs);
-        Load(node, "IntegerOutput", IntegerOutputs);
+        Load(node, "IntInput", IntegerInputs);
+        Load(node, "IntOutput", IntegerOutputs);
         UpdateIOPermissions();
     }
 

@@ -15,5 +15,5 @@ public class IntInput : IntIO
 
     public override MemoryType MemoryType => MemoryType.Input;
 
-    protected override string SerializationID => "IntegerInput";
+    protected override string SerializationID => "IntInput";
 }

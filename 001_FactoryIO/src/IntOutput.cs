@@ -15,5 +15,5 @@ public class IntOutput : IntIO
 
     public override MemoryType MemoryType => MemoryType.Output;
 
-    protected override string SerializationID => "IntegerOutput";
+    protected override string SerializationID => "IntOutput";
 }

@@ -61,6 +61,8 @@ namespace UnityEngine
                 EngineLoop.EnabledChanged(this);
             }
         }
+        internal void SetEnabledQuietly(bool value) => _enabled = value;
+
         public bool isActiveAndEnabled => _enabled && Enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 

@@ -124,7 +124,9 @@ namespace UnityEngine
             {
                 CopyFields(from, to, map);
                 to.AfterClone();
+                if (from is Behaviour behaviour) ((Behaviour)to).SetEnabledQuietly(behaviour.enabled);
             }
+            foreach (var (_, to) in pairs) EngineLoop.ComponentAdded(to);
             Transform t = clone.transform;
             if (position.HasValue)
             {
@@ -142,7 +144,7 @@ namespace UnityEngine
                 }
                 else t.SetParent(parent, false);
             }
-            clone.SetActive(source.activeSelf, true);
+            clone.SetActive(source.activeSelf);
             return clone;
         }
 
