@@ -19,8 +19,8 @@ public class ChainTransfer : ComponentIO
 
     public Transform platform;
     public BtRigidBody platformRB;
-    Vector3 _platformZero;
-    Quaternion _platformIdleRot;
+    UnityEngine.Vector3 _platformZero;
+    UnityEngine.Quaternion _platformIdleRot;
 
     public BtLinearConveyorBelt chain;
     public BtRigidBody rollsRB;

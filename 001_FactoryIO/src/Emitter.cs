@@ -115,7 +115,7 @@ public class Emitter : ComponentIO
     void Update()
     {
         Common.SetEmissiveColor(emissiveRenderer,0, Emit ? onColor : offColor);
-        var showEdges = mediator.Current == ContextMediator.ContextNames.Edit || scene.DebugEmitterRemover;
+        var showEdges = mediator.Current == Contexts.Edit || scene.DebugEmitterRemover;
 
         if (edgesGo.activeSelf != showEdges)
             edgesGo.SetActive(showEdges);
@@ -123,7 +123,7 @@ public class Emitter : ComponentIO
         if (arrowGo.activeSelf != showEdges)
             arrowGo.SetActive(showEdges);
 
-        if (mediator.Current == ContextMediator.ContextNames.Edit) return;        
+        if (mediator.Current == Contexts.Edit) return;        
         
         // While paused or while the emit area is occupied, the timer is pushed forward, so no item
         // is spawned on top of another and no wait is used up.

@@ -37,7 +37,7 @@ public class EmitterController : OperatingMode
         // while running.
         _emitter.Emit = _emit.Value;
 
-        if (mediator.Current == ContextMediator.ContextNames.Edit) return;
+        if (mediator.Current == Contexts.Edit) return;
 
         if (pre_PartCode != _partToEmit.Value)
         {

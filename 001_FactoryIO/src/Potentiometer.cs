@@ -81,7 +81,7 @@ public class Potentiometer : ComponentIO {
         if (mediator.Current == Contexts.Edit || scene.Paused)
             return;
 
-        var mouseRay = _raycastCamera.ScreenPointToRay(Input.mousePosition);
+        var mouseRay = _raycastCamera.ScreenPointToRay(UnityEngine.Input.mousePosition);
 
         // A drag starts only on a left click that hits the knob's rigid body within 10 m. It
         // records the pointer angle and the knob angle at that moment.

@@ -131,7 +131,7 @@ public class Tag3D : MonoBehaviour {
     if (_pointerInside) {
       // Holding the right or middle button, or pointing at UI or a selectable, keeps the default
       // scale and releases the cursor.
-      if (!HitTest() && !Input.GetMouseButton(1) && !Input.GetMouseButton(2)) {
+      if (!HitTest() && !UnityEngine.Input.GetMouseButton(1) && !UnityEngine.Input.GetMouseButton(2)) {
         _targetScale = _defaultScale * hoverScale;
         _cursorManager.SetCursor(CursorManager.Cursors.HoverInteractable, true);
       } else {
@@ -141,7 +141,7 @@ public class Tag3D : MonoBehaviour {
     } else {
       // Every label runs this. A left click outside tags and UI clears all highlights and
       // quick-tag selections.
-      if (Input.GetMouseButtonDown(0) && !CursorManager.IsHoveringUI && !CursorManager.IsHoveringTags) {
+      if (UnityEngine.Input.GetMouseButtonDown(0) && !CursorManager.IsHoveringUI && !CursorManager.IsHoveringTags) {
         Highlight = false;
         _quickTagsTable.DeselectAll();
       }
