@@ -1,5 +1,6 @@
 using FactoryIO.Scripting;
 using UnityEngine;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// Owns the context menu and its sub-views; EditContext and UI come from the object tagged

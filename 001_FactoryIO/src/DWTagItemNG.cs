@@ -2,6 +2,7 @@ using System;
 using EngineIO;
 using FactoryIO.Scripting;
 using UnityEngine;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// A draggable tag slot in the driver window, showing one PointIO with a type icon, a name label

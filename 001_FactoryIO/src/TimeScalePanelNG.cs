@@ -1,6 +1,7 @@
 using System;
 using FactoryIO.Scripting;
 using UnityEngine;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// Pop-up panel for choosing a time scale from a fixed list of steps, driven through a slider whose
