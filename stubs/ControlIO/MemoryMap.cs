@@ -1,8 +1,8 @@
 // Stand-in for the maker's ControlIO.Engine shared-memory library: the memory map shared with the soft-PLC program.
 // Two areas (Coil, Register) of BitCount bits, FloatCount floats and IntCount ints, kept in a memory-mapped file that
 // every process and every MemoryMap opened on the same file share (the same store as EngineIO's map, another file).
-// Values and names go straight to the file; Update reports, through the events, what someone else changed since the
-// last Update (names not while NamesWriteOnly).
+// Each map works on its own copy: Update publishes what this map changed and takes in, and reports through the
+// events, what others published since the last Update (names not while NamesWriteOnly).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,12 +98,12 @@ namespace ControlIO.Engine
         }
 
         /// <summary>
-        /// Looks at the shared file and raises the events for the values (and, unless NamesWriteOnly, the names) that
-        /// another map changed since the last Update; this map's own writes are not reported.
+        /// Publishes this map's changes to the shared file, takes in the values (and, unless NamesWriteOnly, the names)
+        /// that another map published since the last Update and raises the events for those.
         /// </summary>
         public void Update()
         {
-            List<SlotChange> changes = File.Poll(!NamesWriteOnly);
+            List<SlotChange> changes = File.Sync(!NamesWriteOnly);
             if (changes.Count == 0) return;
 
             for (int area = 0; area < AreaCount; area++)

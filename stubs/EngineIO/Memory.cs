@@ -1,5 +1,5 @@
 // Stand-in for the maker's EngineIO shared-memory library: one memory (an address in one area of the map). Value and
-// Name are read and written straight in the shared file, so every map opened on it sees them at once.
+// Name are read and written in the map's own copy; MemoryMap.Update shares them with the other maps.
 namespace EngineIO
 {
     public abstract class Memory

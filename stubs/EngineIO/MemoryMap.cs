@@ -1,7 +1,8 @@
 // Stand-in for the maker's EngineIO shared-memory library: the memory map through which other programs read and write
 // the simulator's points. Three areas (Input, Output, Memory) of BitCount bits, FloatCount floats and IntCount ints,
-// kept in a memory-mapped file that every process and every MemoryMap opened on the same file share. Values and names
-// go straight to the file; Update reports, through the events, what someone else changed since the last Update.
+// kept in a memory-mapped file that every process and every MemoryMap opened on the same file share. Each map works on
+// its own copy: Update publishes what this map changed and takes in, and reports through the events, what others
+// published since the last Update.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,12 +96,12 @@ namespace EngineIO
         }
 
         /// <summary>
-        /// Looks at the shared file and raises the events for the names and values that another map changed since the
-        /// last Update; this map's own writes are not reported.
+        /// Publishes this map's changes to the shared file, takes in the names and values that another map published
+        /// since the last Update and raises the events for those; this map's own writes are not reported.
         /// </summary>
         public void Update()
         {
-            List<SlotChange> changes = File.Poll(true);
+            List<SlotChange> changes = File.Sync(true);
             if (changes.Count == 0) return;
 
             for (int area = 0; area < AreaCount; area++)

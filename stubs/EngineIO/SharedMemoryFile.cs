@@ -1,9 +1,9 @@
 // Stand-in for the maker's shared-memory libraries (EngineIO, ControlIO.Engine): the store both of them keep their
 // memories in. A memory-mapped file (under /dev/shm when it exists, else the temp folder) that every process and every
 // map opened on the same path shares: per data type (bit, float, int) and per area (input, output...) one value slot
-// and one name slot an address. Values and names are read and written straight in the file; Poll reports the slots
-// that someone else changed since this map's last look. The first opener of a file that nobody holds open clears it,
-// as a named shared memory starts empty.
+// and one name slot an address. Each map reads and writes its own copy; Sync (MemoryMap.Update) publishes what this map
+// changed and takes in what others published, slot by slot, and reports the latter. The first opener of a file that
+// nobody holds open clears it, as a named shared memory starts empty.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,7 +47,8 @@ namespace EngineIO
         readonly MemoryMappedFile _file;
         readonly MemoryMappedViewAccessor _view;
         readonly byte* _base;
-        readonly byte[] _snapshot;                      // data as this map last saw or wrote it
+        readonly byte[] _local;                         // this map's own copy of the data
+        readonly byte[] _snapshot;                      // data as it was at this map's last sync
         bool _disposed;
 
         internal SharedMemoryFile(string path, int areaCount, int bitCount, int floatCount, int intCount)
@@ -102,6 +103,7 @@ namespace EngineIO
                 throw new InvalidDataException("The shared memory file '" + path + "' has another layout.");
             }
 
+            _local = Data.ToArray();
             _snapshot = Data.ToArray();
         }
 
@@ -157,7 +159,7 @@ namespace EngineIO
             lock (_lock)
             {
                 if (_disposed) return false;
-                return _base[ValueOffset(MemoryKind.Bit, area, address)] != 0;
+                return Local(ValueOffset(MemoryKind.Bit, area, address), 1)[0] != 0;
             }
         }
 
@@ -166,7 +168,7 @@ namespace EngineIO
             lock (_lock)
             {
                 if (_disposed) return 0f;
-                return *(float*)(_base + ValueOffset(MemoryKind.Float, area, address));
+                return BitConverter.ToSingle(Local(ValueOffset(MemoryKind.Float, area, address), 4));
             }
         }
 
@@ -175,7 +177,7 @@ namespace EngineIO
             lock (_lock)
             {
                 if (_disposed) return 0;
-                return *(int*)(_base + ValueOffset(MemoryKind.Int, area, address));
+                return BitConverter.ToInt32(Local(ValueOffset(MemoryKind.Int, area, address), 4));
             }
         }
 
@@ -200,9 +202,9 @@ namespace EngineIO
             lock (_lock)
             {
                 if (_disposed) return string.Empty;
-                byte* slot = _base + NameOffset(kind, area, address);
-                int length = Math.Min((int)*(ushort*)slot, NameLength);
-                return length == 0 ? string.Empty : new string((char*)(slot + 2), 0, length);
+                Span<byte> slot = Local(NameOffset(kind, area, address), NameSlotSize);
+                int length = Math.Min((int)BitConverter.ToUInt16(slot), NameLength);
+                return length == 0 ? string.Empty : new string(System.Runtime.InteropServices.MemoryMarshal.Cast<byte, char>(slot.Slice(2, length * 2)));
             }
         }
 
@@ -220,64 +222,66 @@ namespace EngineIO
             Write(NameOffset(kind, area, address), new ReadOnlySpan<byte>(slot, NameSlotSize));
         }
 
-        /// <summary>Writes to the file and to the snapshot, so this map does not report its own writes.</summary>
+        Span<byte> Local(long offset, int length) => new Span<byte>(_local, (int)(offset - HeaderSize), length);
+
+        /// <summary>Writes to this map's own copy; Sync publishes it.</summary>
         void Write(long offset, ReadOnlySpan<byte> bytes)
         {
             lock (_lock)
             {
                 if (_disposed) return;
-                bytes.CopyTo(new Span<byte>(_base + offset, bytes.Length));
-                bytes.CopyTo(new Span<byte>(_snapshot, (int)(offset - HeaderSize), bytes.Length));
+                bytes.CopyTo(Local(offset, bytes.Length));
             }
         }
 
         /// <summary>
-        /// The slots whose value or name someone else changed since the last call (names only when asked), and takes
-        /// the file's present content as the new snapshot.
+        /// Publishes the slots this map changed since the last sync and takes in the slots someone else published
+        /// (names only when asked; a slot changed on both sides keeps this map's value), then returns the latter.
         /// </summary>
-        internal List<SlotChange> Poll(bool names)
+        internal List<SlotChange> Sync(bool names)
         {
             var changes = new List<SlotChange>();
             lock (_lock)
             {
                 if (_disposed) return changes;
 
-                Span<byte> data = Data;
-                if (data.SequenceEqual(_snapshot)) return changes;
-
                 for (int kind = 0; kind < 3; kind++)
                 {
-                    int valueSize = ValueSizes[kind];
                     for (int area = 0; area < _areaCount; area++)
                     {
-                        int values = (int)(_valueOffsets[kind, area] - HeaderSize);
-                        int count = _counts[kind];
-                        if (!data.Slice(values, count * valueSize).SequenceEqual(new ReadOnlySpan<byte>(_snapshot, values, count * valueSize)))
-                        {
-                            for (int address = 0; address < count; address++)
-                            {
-                                int at = values + address * valueSize;
-                                if (!data.Slice(at, valueSize).SequenceEqual(new ReadOnlySpan<byte>(_snapshot, at, valueSize)))
-                                    changes.Add(new SlotChange { Kind = (MemoryKind)kind, Area = area, Address = address, Name = false });
-                            }
-                        }
-
-                        int nameStart = (int)(_nameOffsets[kind, area] - HeaderSize);
-                        if (names && !data.Slice(nameStart, count * NameSlotSize).SequenceEqual(new ReadOnlySpan<byte>(_snapshot, nameStart, count * NameSlotSize)))
-                        {
-                            for (int address = 0; address < count; address++)
-                            {
-                                int at = nameStart + address * NameSlotSize;
-                                if (!data.Slice(at, NameSlotSize).SequenceEqual(new ReadOnlySpan<byte>(_snapshot, at, NameSlotSize)))
-                                    changes.Add(new SlotChange { Kind = (MemoryKind)kind, Area = area, Address = address, Name = true });
-                            }
-                        }
+                        SyncRegion((int)(_valueOffsets[kind, area] - HeaderSize), ValueSizes[kind], (MemoryKind)kind, area, false, true, changes);
+                        SyncRegion((int)(_nameOffsets[kind, area] - HeaderSize), NameSlotSize, (MemoryKind)kind, area, true, names, changes);
                     }
                 }
-
-                data.CopyTo(_snapshot);
             }
             return changes;
+        }
+
+        void SyncRegion(int start, int slotSize, MemoryKind kind, int area, bool name, bool takeIn, List<SlotChange> changes)
+        {
+            int length = _counts[(int)kind] * slotSize;
+            Span<byte> file = Data.Slice(start, length);
+            Span<byte> local = new Span<byte>(_local, start, length);
+            Span<byte> snapshot = new Span<byte>(_snapshot, start, length);
+            if (file.SequenceEqual(snapshot) && local.SequenceEqual(snapshot)) return;
+
+            for (int address = 0; address < _counts[(int)kind]; address++)
+            {
+                Span<byte> f = file.Slice(address * slotSize, slotSize);
+                Span<byte> l = local.Slice(address * slotSize, slotSize);
+                Span<byte> s = snapshot.Slice(address * slotSize, slotSize);
+                if (!l.SequenceEqual(s))
+                {
+                    l.CopyTo(f);
+                    l.CopyTo(s);
+                }
+                else if (takeIn && !f.SequenceEqual(s))
+                {
+                    f.CopyTo(l);
+                    f.CopyTo(s);
+                    changes.Add(new SlotChange { Kind = kind, Area = area, Address = address, Name = name });
+                }
+            }
         }
 
         /// <summary>The folder a named map file goes to: /dev/shm where it exists, else the temp folder.</summary>
