@@ -299,7 +299,7 @@ public class DWTagItemNG : MonoBehaviour
     private void OnDragStart()
     {
         // Only a left-button drag makes a clone; other buttons leave the source untouched.
-        if (!Input.GetMouseButton(0))
+        if (!UnityEngine.Input.GetMouseButton(0))
             return;
         var item = GetComponent<UIDragDropItem>();
         if (item != null && item.ClonedGO != null)
