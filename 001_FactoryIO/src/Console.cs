@@ -116,7 +116,7 @@ public class Console : MonoBehaviour
             {
                 _prevMousePosition = e.mousePosition;
                 _resizing = true;
-                _cursorManager.SetCursor(CursorManager.Cursors.Drag);
+                _cursorManager.SetCursor(CursorManager.Cursors.Drag, true);
             }
         }
         else
@@ -328,7 +328,7 @@ public class Console : MonoBehaviour
         if (_onCaption && e.button == 0 && e.type == EventType.MouseDown)
         {
             _dragging = true;
-            _cursorManager.SetCursor(CursorManager.Cursors.Drag);
+            _cursorManager.SetCursor(CursorManager.Cursors.Drag, true);
         }
 
         if (e.button == 0 && e.type == EventType.MouseUp && _dragging)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using LazyActions;
 using UnityEngine;
+using DataType = PointIO.DataType;
 
 /// <summary>
 /// Panel that lays out input slots down the left edge and output slots down the right, sizes its

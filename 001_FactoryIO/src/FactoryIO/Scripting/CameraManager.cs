@@ -302,6 +302,29 @@ namespace FactoryIO.Scripting
 			CameraPositionChanged?.Invoke(this);
 		}
 
+		/// <summary>
+		/// A PNG of the main camera's view, thumbnail sized (as scene files keep it) or screenshot sized.
+		/// </summary>
+		public byte[] TakeScreenshot(bool thumbnail)
+		{
+			int width = thumbnail ? ThumbnailWidth : ScreenshotWidth;
+			int height = thumbnail ? ThumbnailHeight : ScreenshotHeight;
+			RenderTexture renderTexture = RenderTexture.GetTemporary(width, height, 24, RenderTextureFormat.Default);
+			RenderTexture previousActive = RenderTexture.active;
+			MainCamera.targetTexture = renderTexture;
+			MainCamera.Render();
+			RenderTexture.active = renderTexture;
+			Texture2D texture = new Texture2D(width, height, TextureFormat.RGB24, false);
+			texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+			texture.Apply();
+			MainCamera.targetTexture = null;
+			RenderTexture.active = previousActive;
+			RenderTexture.ReleaseTemporary(renderTexture);
+			byte[] png = texture.EncodeToPNG();
+			Destroy(texture);
+			return png;
+		}
+
 		public void ZoomIn()
 		{
 			// Zooming narrows the view to a quarter of the field of view, e.g. 50 to 12.5 degrees.

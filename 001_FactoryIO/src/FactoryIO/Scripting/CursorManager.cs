@@ -139,7 +139,7 @@ namespace FactoryIO.Scripting
 				SetCursor(Cursors.Default, false);
 				return;
 			}
-			else if (_contextMediator.Current == Context.Edit && IsHoveringSelectable)
+			else if (_contextMediator.Current == Contexts.Edit && IsHoveringSelectable)
 			{
 				var vo = closestSelectable.BtRigidBody.ParentVoxelObject;
 				if (vo != null && vo.IsLocked)

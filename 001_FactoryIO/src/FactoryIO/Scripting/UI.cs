@@ -469,6 +469,35 @@ public partial class UI : MonoBehaviour {
         WindowListChanged();
     }
 
+    /// <summary>
+    /// While any window is open the camera panels and the 3D tags are hidden; closing the last one shows again what was
+    /// shown before (the values ToCommandLines keeps meanwhile).
+    /// </summary>
+    void WindowListChanged() {
+        if (WindowOpened == _cachedWindowOpened) {
+            return;
+        }
+        _cachedWindowOpened = WindowOpened;
+        if (WindowOpened) {
+            _cachedCameraNavPanelVisible = CameraNavigationVisible;
+            _cachedCameraPositionListVisible = CameraPositionListVisible;
+            _cachedSensorTagsVisible = SensorTagsVisible;
+            _cachedActuatorTagsVisible = ActuatorTagsVisible;
+        }
+        CameraNavigationVisible = !WindowOpened && _cachedCameraNavPanelVisible;
+        CameraPositionListVisible = !WindowOpened && _cachedCameraPositionListVisible;
+        SensorTagsVisible = !WindowOpened && _cachedSensorTagsVisible;
+        ActuatorTagsVisible = !WindowOpened && _cachedActuatorTagsVisible;
+    }
+
+    /// <summary>
+    /// The driver window's visualize mode shows the scene's 3D tags as they were before the window opened.
+    /// </summary>
+    public void DriversWindowVisualizeChanged() {
+        SensorTagsVisible = _driverWindow.VisualizeSceneValue && _cachedSensorTagsVisible;
+        ActuatorTagsVisible = _driverWindow.VisualizeSceneValue && _cachedActuatorTagsVisible;
+    }
+
     public void ShowEditContextGrid(float targetHeight) {
         _editContext.GridTool.SetHeight(targetHeight);
         _editContext.GridTool.Show();
