@@ -1,12 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// A slider that can also show values on both sides of an origin: with bothWays set, the middle of its range is the
-/// origin and the foreground fills from there to the value, to the left for values below it.
+/// A slider that can go both ways from a centre origin: with bothWays its value runs from -1 to 1 and the foreground
+/// fills from the middle towards it; without, it is the plain 0..1 slider.
 /// </summary>
 public class UISliderBothWaysNG : UISlider
 {
     public bool bothWays;
+
+    public new float value
+    {
+        get { return bothWays ? base.value * 2f - 1f : base.value; }
+        set { base.value = bothWays ? (value + 1f) * 0.5f : value; }
+    }
 
     public override void ForceUpdate()
     {
@@ -17,6 +23,8 @@ public class UISliderBothWaysNG : UISlider
         }
 
         if (foregroundWidget is UISprite sprite)
-            sprite.drawRegion = new Vector4(Mathf.Min(0.5f, value), 0f, Mathf.Max(0.5f, value), 1f);
+        {
+            sprite.drawRegion = new Vector4(Mathf.Min(0.5f, base.value), 0f, Mathf.Max(0.5f, base.value), 1f);
+        }
     }
 }
