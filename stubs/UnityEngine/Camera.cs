@@ -8,6 +8,12 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
+        /// <summary>Where Render draws; null for the screen.</summary>
+        public RenderTexture targetTexture { get; set; }
+
+        /// <summary>Draws nothing: the target keeps what it holds.</summary>
+        public void Render() { }
+
         Matrix4x4? _projection;
         float? _aspect;
         float _fieldOfView = 60f, _near = 0.3f, _far = 1000f, _orthographicSize = 5f;

@@ -131,6 +131,17 @@ namespace UnityEngine
         /// <summary>Nothing is uploaded to a graphics device here.</summary>
         public void Apply() { }
 
+        /// <summary>Copies from the active render target, which nothing draws into here: the region reads black.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int px = destX + x, py = destY + y;
+                    if (px >= 0 && px < _width && py >= 0 && py < _height) _pixels[py * _width + px] = Color.black;
+                }
+        }
+
         internal void Resize(int width, int height, TextureFormat textureFormat)
         {
             _width = width;
