@@ -1,7 +1,7 @@
 using UnityEngine;
 using BulletSharp.Math;
 using BulletSharp;
-using BulletLite;
+using static BulletLite;
 using Vector3 = UnityEngine.Vector3;
 using Quaternion = UnityEngine.Quaternion;
 
@@ -292,7 +292,7 @@ public class FPSCamera : CameraModel
 		// Grounded only when the downward ray from the center of mass hits within raycastSize and
 		// the vertical speed is under 1, so a body rising or falling fast counts as airborne even
 		// if something lies just below it.
-		isGrounded = BulletLite.BulletLite.RayCast (ray, out groundHit, raycastSize) && Mathf.Abs (btRigidBody.RigidBody.LinearVelocity.Y) < 1f;
+		isGrounded = BulletLite.RayCast (ray, out groundHit, raycastSize) && Mathf.Abs (btRigidBody.RigidBody.LinearVelocity.Y) < 1f;
     }
 	
 	public override void Reset (bool instantaneous)

@@ -1,4 +1,3 @@
-using BulletLite;
 using FactoryIO.Scripting;
 using UnityEngine;
 using Input = UnityEngine.Input;
@@ -39,7 +38,7 @@ public class HorizontalAndVerticalTranslateCommand : TranslateCommand
         _backwardPlane = new Plane(Vector3.forward, Voxel.GetVoxelCenter(new Vector3Int(0, 0, 0)));
         var ray = _raycastCamera.ScreenPointToRay(Input.mousePosition);
 
-        if (BulletLite.BulletLite.RayCastLazy(ray, out var hitClosest, 100, BtCollisionFilterMasks.Selectable, BtCollisionFilterGroups.RayCast))
+        if (BulletLite.RayCastLazy(ray, out var hitClosest, 100, BtCollisionFilterMasks.Selectable, BtCollisionFilterGroups.RayCast))
         {
             _pickedVoxel = Voxel.GetVoxelFromPosition(hitClosest.hitPoint);
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BulletLite;
 using UnityEngine;
 
 /// <summary>
@@ -28,7 +27,7 @@ public class MultiSelectCommand : Command
     {
         // Cast distance is 100; clicking empty space or a locked object cancels the command
         // without an undo entry.
-        if (!BulletLite.BulletLite.RayCastLazy(_raycastCamera.ScreenPointToRay(Input.mousePosition), out var hitClosest, 100, BtCollisionFilterMasks.Selectable, BtCollisionFilterGroups.RayCast))
+        if (!BulletLite.RayCastLazy(_raycastCamera.ScreenPointToRay(Input.mousePosition), out var hitClosest, 100, BtCollisionFilterMasks.Selectable, BtCollisionFilterGroups.RayCast))
         {
             ToCancel = true;
             return;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using BulletUnity;
 
 /// <summary>
 /// Voxel objects are controlled objects. They consist voxels that are place on the voxel grid.

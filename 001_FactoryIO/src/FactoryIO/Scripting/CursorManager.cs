@@ -1,4 +1,4 @@
-using BulletLite;
+using static BulletLite;
 using UnityEngine;
 
 namespace FactoryIO.Scripting

@@ -4,7 +4,7 @@ using BulletSharp.Math;
 using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
 
-public class Bullet
+public class BulletLite
 {
     /// <summary>
     /// Copies one ray hit into Unity types so the native callback can be freed right after.
@@ -57,6 +57,44 @@ public class Bullet
         // The result is copied before Delete frees the native callback; reading rayResult after
         // that line is not allowed.
         btRayResult = new BtClosestRayCallback(rayResult);
+        rayResult.Delete();
+        return hasHit;
+    }
+
+    public static bool RayCast(Ray ray, float distance = 100f,
+        BtCollisionFilterMasks filterMask = BtCollisionFilterMasks.AllFilter, BtCollisionFilterGroups filterGroup = BtCollisionFilterGroups.RayCast)
+    {
+        return RayCastLazy(ray, out _, distance, filterMask, filterGroup);
+    }
+
+    /// <summary>
+    /// A hit that keeps only its point and the object hit; the body is looked up when asked for.
+    /// </summary>
+    public struct BtClosestRayCallbackLazy
+    {
+        public Vector3        hitPoint;
+        private CollisionObject _collisionObject;
+
+        public BtRigidBody BtRigidBody => _collisionObject?.UserObject as BtRigidBody;
+
+        public BtClosestRayCallbackLazy(ClosestRayResultCallback rayCallback)
+        {
+            hitPoint = rayCallback.HitPointWorld.ToUnityVector3();
+            _collisionObject = rayCallback.HasHit ? rayCallback.CollisionObject : null;
+        }
+    }
+
+    public static bool RayCastLazy(Ray ray, out BtClosestRayCallbackLazy btRayResult, float distance = 100f,
+        BtCollisionFilterMasks filterMask = BtCollisionFilterMasks.AllFilter, BtCollisionFilterGroups filterGroup = BtCollisionFilterGroups.RayCast)
+    {
+        BulletSharp.Math.Vector3 from  = ray.origin.ToBulletVector3();
+        BulletSharp.Math.Vector3 to    = ray.GetPoint(distance).ToBulletVector3();
+        var     rayResult = new ClosestRayResultCallback(ref from, ref to);
+        rayResult.CollisionFilterMask  = (short)filterMask;
+        rayResult.CollisionFilterGroup = (short)filterGroup;
+        BtDiscreteDynamicsWorld.Instance.World.RayTestRef(ref from, ref to, ref rayResult);
+        bool hasHit = rayResult.HasHit;
+        btRayResult = new BtClosestRayCallbackLazy(rayResult);
         rayResult.Delete();
         return hasHit;
     }

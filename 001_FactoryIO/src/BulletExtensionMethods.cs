@@ -1,12 +1,13 @@
-// Stand-in for the BulletUnity wrapper's conversions between the engine's types and BulletSharp's. Vectors
-// and quaternions are copied component by component (both use the same rotation formulas); a BulletSharp
-// Matrix is the transpose of the engine's Matrix4x4 (rows 1-3 are the rotated X, Y, Z axes, row 4 the
-// position). Poses made from a Transform carry no scale: shapes take their own size.
 using UnityEngine;
 using BtMatrix = BulletSharp.Math.Matrix;
 using BtQuaternion = BulletSharp.Math.Quaternion;
 using BtVector3 = BulletSharp.Math.Vector3;
 
+/// <summary>
+/// Conversions between the engine's types and Bullet's. Vectors and quaternions are copied component by component;
+/// a Bullet matrix is the transpose of the engine's (rows 1-3 are the turned X, Y, Z axes, row 4 the position).
+/// Poses made from a Transform carry no scale: the shapes take their own size.
+/// </summary>
 public static class BulletExtensionMethods
 {
     public static UnityEngine.Vector3 ToUnityVector3(this BtVector3 v) => new UnityEngine.Vector3(v.X, v.Y, v.Z);
@@ -29,11 +30,15 @@ public static class BulletExtensionMethods
         return r;
     }
 
-    // The transform's world position and rotation.
+    /// <summary>
+    /// The transform's world position and rotation.
+    /// </summary>
     public static BtMatrix ToBulletMatrixNoScale(this Transform transform) => Pose(transform.position, transform.rotation);
 
-    // The transform's pose relative to another's, measured in world units (so the other's scale does not
-    // shrink or stretch the offset) and without scale.
+    /// <summary>
+    /// The transform's pose relative to another's, measured in world units (so the other's scale does not shrink or
+    /// stretch the offset) and without scale.
+    /// </summary>
     public static BtMatrix ToBulletLocalMatrixLossyScaled(this Transform transform, Transform relativeTo)
     {
         UnityEngine.Quaternion inverse = UnityEngine.Quaternion.Inverse(relativeTo.rotation);
@@ -45,14 +50,5 @@ public static class BulletExtensionMethods
         BtMatrix m = BtMatrix.RotationQuaternion(rotation.normalized.ToBulletQuaternion());
         m.Origin = position.ToBulletVector3();
         return m;
-    }
-}
-
-namespace BulletUnity
-{
-    // The project's files still import this namespace of the wrapper, whose other types the project's own
-    // Bt* classes replace.
-    internal static class WrapperNamespace
-    {
     }
 }
