@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The moving surface of a belt: while enabled, before each step it gives its kinematic body a velocity of speed (m/s)
-/// along the object's forward axis, so whatever lies on the body is carried along. A body that is not moved by the
-/// physics is left standing when the belt is disabled or the body is no longer kinematic.
+/// along the object's forward axis, without turning, so whatever lies on the body is carried along. A body that is
+/// not moved by the physics is left standing when the belt is disabled or the body is no longer kinematic.
 /// </summary>
 public class BtLinearConveyorBelt : MonoBehaviour
 {
@@ -39,6 +39,7 @@ public class BtLinearConveyorBelt : MonoBehaviour
         if (_rigidBody.IsKinematic)
         {
             _rigidBody.RigidBody.LinearVelocity = (transform.forward * speed).ToBulletVector3();
+            _rigidBody.RigidBody.AngularVelocity = BulletSharp.Math.Vector3.Zero;
         }
         else
         {
@@ -51,6 +52,7 @@ public class BtLinearConveyorBelt : MonoBehaviour
         if (_rigidBody != null && _rigidBody.RigidBody != null && _rigidBody.RigidBody.IsStaticOrKinematicObject)
         {
             _rigidBody.RigidBody.LinearVelocity = BulletSharp.Math.Vector3.Zero;
+            _rigidBody.RigidBody.AngularVelocity = BulletSharp.Math.Vector3.Zero;
         }
     }
 }
