@@ -128,15 +128,21 @@ namespace UnityEngine
         public Vector2 center => new Vector2(_x + _width / 2f, _y + _height / 2f);
         public Vector2 min => new Vector2(xMin, yMin);
         public Vector2 max => new Vector2(xMax, yMax);
-        public float xMin { get => Math.Min(_x, _x + _width); set { float old = xMax; _x = value; _width = old - _x; } }
-        public float yMin { get => Math.Min(_y, _y + _height); set { float old = yMax; _y = value; _height = old - _y; } }
-        public float xMax { get => Math.Max(_x, _x + _width); set => _width = value - _x; }
-        public float yMax { get => Math.Max(_y, _y + _height); set => _height = value - _y; }
+        public float xMin { get => _x; set { float old = xMax; _x = value; _width = old - _x; } }
+        public float yMin { get => _y; set { float old = yMax; _y = value; _height = old - _y; } }
+        public float xMax { get => _x + _width; set => _width = value - _x; }
+        public float yMax { get => _y + _height; set => _height = value - _y; }
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         public bool Contains(Vector3 point) => Contains((Vector2)point);
+        /// <summary>With allowInverse, a rect of negative width or height holds the points it spans.</summary>
+        public bool Contains(Vector3 point, bool allowInverse)
+        {
+            if (!allowInverse) return Contains(point);
+            return point.x >= Math.Min(xMin, xMax) && point.x < Math.Max(xMin, xMax) && point.y >= Math.Min(yMin, yMax) && point.y < Math.Max(yMin, yMax);
+        }
         public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect a, Rect b) => a._x == b._x && a._y == b._y && a._width == b._width && a._height == b._height;
