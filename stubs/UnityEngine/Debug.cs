@@ -26,7 +26,7 @@ namespace UnityEngine
         static void Write(object message, LogType type, string stackTrace = "")
         {
             string text = message?.ToString() ?? "Null";
-            _stdout.WriteLine(text);
+            _stdout.WriteLine(type == LogType.Exception && !string.IsNullOrEmpty(stackTrace) ? text + Environment.NewLine + stackTrace : text);
             Application.RaiseLog(text, stackTrace ?? "", type);
         }
     }

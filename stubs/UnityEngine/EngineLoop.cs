@@ -80,8 +80,28 @@ namespace UnityEngine
             }
         }
 
+        static List<Behaviour> _loading;
+
+        /// <summary>
+        /// Runs a scene builder as the engine loads a scene: the objects it makes are all in place, active, before any
+        /// of their scripts wakes; then each script gets Awake and OnEnable, in the order the builder added them.
+        /// </summary>
+        internal static void LoadScene(Action build)
+        {
+            var loading = _loading = new List<Behaviour>();
+            try { build(); }
+            finally { _loading = null; }
+            foreach (Behaviour b in loading)
+                if (!b._destroyed && b.gameObject.activeInHierarchy) Activate(b);
+        }
+
         static void Activate(Behaviour b)
         {
+            if (_loading != null)
+            {
+                if (!_loading.Contains(b)) _loading.Add(b);
+                return;
+            }
             if (!b.Awoken)
             {
                 b.Awoken = true;

@@ -246,8 +246,10 @@ namespace UnityEngine
         internal static string DoTextField(string text, bool multiline)
         {
             text ??= "";
+            string name = _nextControlName;
             int id = NextControl(out bool focused);
             Event e = Event.current;
+            if (e != null && e.type == EventType.Repaint) EngineScreen.Show(name, text);
             if (!focused) return text;
             var editor = (TextEditor)GUIUtility.GetStateObject(typeof(TextEditor), id);
             if (editor.text != text)
@@ -304,5 +306,19 @@ namespace UnityEngine
         public static void EndScrollView() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Not an engine class: what the screen would show. Each repaint raises TextShown for every text field and text
+    /// area drawn, with its control name; the start prints the console's output from it.
+    /// </summary>
+    public static class EngineScreen
+    {
+        public static event System.Action<string, string> TextShown;
+
+        internal static void Show(string controlName, string text) => TextShown?.Invoke(controlName, text);
     }
 }

@@ -60,7 +60,7 @@ namespace UnityEngine
                         if (go) go.DestroyNow();
                 }
                 SceneManager.Active = new Scene(load.name);
-                _builders[load.name]();
+                EngineLoop.LoadScene(_builders[load.name]);
                 load.operation.Complete();
             }
         }

@@ -74,6 +74,11 @@ namespace UnityEngine
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == _parent) return;
+            if (parent != null && parent.IsChildOf(this))
+            {
+                Debug.LogError("Cannot make '" + name + "' a child of its own child '" + parent.name + "'.");
+                return;
+            }
             Vector3 pos = position;
             Quaternion rot = rotation;
             Vector3 scale = lossyScale;

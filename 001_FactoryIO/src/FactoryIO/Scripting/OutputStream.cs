@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 
@@ -10,6 +11,17 @@ namespace FactoryIO.Scripting
     public class OutputStream : TextWriter
     {
         private readonly StringBuilder _text = new StringBuilder();
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
+
+        public OutputStream()
+        {
+            Bytes = new ByteSink(this);
+        }
+
+        /// <summary>
+        /// The same buffer as a byte stream (UTF-8), for writers that write bytes, such as the scripting engine's print.
+        /// </summary>
+        public Stream Bytes { get; }
 
         public override Encoding Encoding => Encoding.UTF8;
 
@@ -34,6 +46,16 @@ namespace FactoryIO.Scripting
                 _text.Append(value);
         }
 
+        private void WriteBytes(byte[] buffer, int offset, int count)
+        {
+            char[] chars = new char[_decoder.GetCharCount(buffer, offset, count)];
+            lock (_text)
+            {
+                _decoder.GetChars(buffer, offset, count, chars, 0);
+                _text.Append(chars);
+            }
+        }
+
         /// <summary>
         /// Returns everything written so far and empties the buffer.
         /// </summary>
@@ -45,6 +67,27 @@ namespace FactoryIO.Scripting
                 _text.Clear();
                 return text;
             }
+        }
+
+        private sealed class ByteSink : Stream
+        {
+            private readonly OutputStream _owner;
+
+            public ByteSink(OutputStream owner)
+            {
+                _owner = owner;
+            }
+
+            public override bool CanRead => false;
+            public override bool CanSeek => false;
+            public override bool CanWrite => true;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override void Flush() { }
+            public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+            public override void Write(byte[] buffer, int offset, int count) => _owner.WriteBytes(buffer, offset, count);
         }
     }
 }

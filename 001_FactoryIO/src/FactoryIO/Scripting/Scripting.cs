@@ -37,6 +37,7 @@ namespace FactoryIO.Scripting
             // Console output from .NET and the Python runtime is buffered here and copied into the
             // in-game console from Update.
             System.Console.SetOut(_outputStream);
+            _engine.Runtime.IO.SetOutput(_outputStream.Bytes, _outputStream);
 
             _console.Write("Welcome to the console. Type print_help() to print a list of available commands.");
             
