@@ -9,11 +9,13 @@ using UnityEngine.SceneManagement;
 /// The start: the host's part. It hands the engine stand-in the main scene as the code that builds it, begins as the
 /// program did with the splash object (LoadFactory, which handles `close:` and loads "SandBox"), opens the console,
 /// types each stdin line into it followed by Return, prints the console's text as the screen shows it, and runs the
-/// frame loop until the program quits; the end of stdin asks it to quit.
+/// frame loop until the program quits; the end of stdin asks it to quit, a second after the last line.
 /// </summary>
 public static class Program
 {
     const float FrameSeconds = 1f / 60f;
+    // Frames run after the last line before the end of stdin quits, so that its output reaches the console.
+    const int SettleFrames = 60;
 
     public static int Main(string[] args)
     {
@@ -38,6 +40,7 @@ public static class Program
         splash.SetActive(true);
 
         Console console = null;
+        int framesSinceLine = 0;
         var clock = Stopwatch.StartNew();
         while (!Application.HasQuit)
         {
@@ -54,8 +57,9 @@ public static class Program
             {
                 EngineInput.TypeText(line);
                 EngineInput.TapKey(KeyCode.Return);
+                framesSinceLine = 0;
             }
-            else if (lines.IsCompleted)
+            else if (lines.IsCompleted && ++framesSinceLine > SettleFrames)
             {
                 Application.Quit();
             }

@@ -1,4 +1,8 @@
 using System;
+using System.Reflection;
+using UnityEngine.Audio;
+using FidelityFX;
+using UnityEngine.Rendering.PostProcessing;
 using FactoryIO.Scripting;
 using FactoryIO.Scripting.Web;
 using UnityEngine;
@@ -34,56 +38,95 @@ public static class SandBox
     /// </summary>
     public static void Build()
     {
-        new GameObject("Physics").AddComponent<BtDiscreteDynamicsWorld>();
+        Add<BtDiscreteDynamicsWorld>(new GameObject("Physics"));
 
         GameObject scripting = new GameObject("Scripting") { tag = "Scripting" };
-        scripting.AddComponent<App>().appInfo = AppInfo;
-        scripting.AddComponent<Console>().resizeHandler = new Texture2D(16, 16);
-        scripting.AddComponent<License>();
-        scripting.AddComponent<LocalizationManager>();
-        scripting.AddComponent<Scene>();
-        scripting.AddComponent<Instructor>();
-        scripting.AddComponent<Input>();
-        scripting.AddComponent<CursorManager>();
+        Add<App>(scripting).appInfo = AppInfo;
+        Add<Console>(scripting).resizeHandler = new Texture2D(16, 16);
+        Add<License>(scripting);
+        Add<LocalizationManager>(scripting);
+        Add<Scene>(scripting);
+        Add<Instructor>(scripting);
+        Add<Input>(scripting);
+        Add<CursorManager>(scripting);
 
         BuildDrivers();
 
         GameObject camera = new GameObject("Camera");
         GameObject main = Child(camera, "Main Camera");
         main.tag = "MainCamera";
-        main.AddComponent<Camera>();
-        CameraManager cameraManager = scripting.AddComponent<CameraManager>();
+        Add<Camera>(main);
+        Add<PostProcessLayer>(main);
+        Add<SelectionOutlinesDrawer>(main);
+        Add<Fsr2ImageEffect>(main);
+        Add<Fsr2ImageEffectHelper>(main);
+        Add<Light>(new GameObject("Light"));
+        CameraManager cameraManager = Add<CameraManager>(scripting);
         cameraManager.cameraTransform = camera.transform;
         GameObject orbit = new GameObject("OrbitCamera");
-        Child(orbit, "Orbit").AddComponent<MeshRenderer>();
-        cameraManager.orbitCamera = orbit.AddComponent<OrbitCamera>();
-        cameraManager.flyCamera = CameraBody("FlyCamera").AddComponent<FlyCamera>();
-        cameraManager.fpsCamera = CameraBody("FPSCamera").AddComponent<FPSCamera>();
+        Add<MeshRenderer>(Child(orbit, "Orbit"));
+        cameraManager.orbitCamera = Add<OrbitCamera>(orbit);
+        cameraManager.flyCamera = Add<FlyCamera>(CameraBody("FlyCamera"));
+        cameraManager.fpsCamera = Add<FPSCamera>(CameraBody("FPSCamera"));
         cameraManager.orbitTarget = new GameObject("OrbitTarget");
-        cameraManager.orbitTarget.AddComponent<OrbitTarget>();
+        Add<OrbitTarget>(cameraManager.orbitTarget);
 
-        scripting.AddComponent<ContextMediator>();
-        scripting.AddComponent<EditContext>();
-        scripting.AddComponent<RunContext>();
-        scripting.AddComponent<Video>();
-        scripting.AddComponent<Audio>();
-        scripting.AddComponent<Stats>();
-        scripting.AddComponent<FeedReader>();
-        scripting.AddComponent<Updater>();
-        scripting.AddComponent<NotificationManager>();
-        scripting.AddComponent<FioWebServer>();
+        Add<ContextMediator>(scripting);
+        Add<EditContext>(scripting);
+        Add<RunContext>(scripting);
+        PostProcessProfile profile = ScriptableObject.CreateInstance<PostProcessProfile>();
+        profile.AddSettings<Bloom>();
+        profile.AddSettings<ColorGrading>();
+        profile.AddSettings<Blur>();
+        profile.AddSettings<MotionBlur>();
+        profile.AddSettings<Grain>();
+        profile.AddSettings<AmbientOcclusion>();
+        GameObject volume = new GameObject("PostProcessVolume");
+        Add<PostProcessVolume>(volume).profile = profile;
+        Add<Video>(scripting).postProcessVolume = volume.GetComponent<PostProcessVolume>();
+        Add<Audio>(scripting);
+        Add<Stats>(scripting);
+        Add<FeedReader>(scripting);
+        Add<Updater>(scripting);
+        Add<NotificationManager>(scripting);
+        Add<FioWebServer>(scripting);
 
         BuildUI();
-        scripting.AddComponent<UI>();
-        scripting.AddComponent<Scripting>();
-        scripting.AddComponent<Config>();
-        scripting.AddComponent<CreateFirstScene>();
+        Add<UI>(scripting);
+        Add<Scripting>(scripting);
+        Add<Config>(scripting);
+        Add<CreateFirstScene>(scripting);
 
-        new GameObject("VoxelWorld").AddComponent<VoxelWorld>();
+        Add<VoxelWorld>(new GameObject("VoxelWorld"));
         GameObject environment = new GameObject("Environment") { tag = "Environment" };
-        environment.AddComponent<EnvironmentObject>();
-        environment.AddComponent<EnvironmentSectionHider>();
+        Add<EnvironmentObject>(environment);
+        Add<EnvironmentSectionHider>(environment);
         BuildTools();
+    }
+
+    /// <summary>
+    /// Adds a component with the scene's values that the code reads and no art is for: each art field that the scene
+    /// set (texture, material, curve, style, mixer) gets a blank placeholder.
+    /// </summary>
+    static T Add<T>(GameObject go) where T : Component
+    {
+        T component = go.AddComponent<T>();
+        foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (field.GetValue(component) != null)
+                continue;
+            if (field.FieldType == typeof(Texture2D) || field.FieldType == typeof(Texture))
+                field.SetValue(component, new Texture2D(1, 1));
+            else if (field.FieldType == typeof(Material))
+                field.SetValue(component, new Material(Shader.Find("Standard")));
+            else if (field.FieldType == typeof(AnimationCurve))
+                field.SetValue(component, new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            else if (field.FieldType == typeof(GUIStyle))
+                field.SetValue(component, new GUIStyle());
+            else if (field.FieldType == typeof(AudioMixerGroup))
+                field.SetValue(component, new AudioMixerGroup { audioMixer = new AudioMixer() });
+        }
+        return component;
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -96,45 +139,47 @@ public static class SandBox
     static GameObject CameraBody(string name)
     {
         var go = new GameObject(name);
-        go.AddComponent<BtSphereShape>();
-        go.AddComponent<BtRigidBody>();
+        Add<BtSphereShape>(go);
+        Add<BtRigidBody>(go);
         return go;
     }
 
     static void BuildTools()
     {
         GameObject tools = new GameObject("Tools");
-        Child(tools, "TransformTool").AddComponent<TransformToolSync>();
-        Child(tools, "SelectionTool").AddComponent<SelectionAction>();
-        Child(tools, "FineRotationTool").AddComponent<FineRotationTool>();
-        Child(tools, "FinePositionTool").AddComponent<FinePositionTool>();
-        Child(tools, "SensorRangeTool").AddComponent<SensorRangeTool>();
-        Child(tools, "GridTool").AddComponent<GridTool>();
+        Add<TransformToolSync>(Child(tools, "TransformTool"));
+        Add<SelectionAction>(Child(tools, "SelectionTool"));
+        Add<FineRotationTool>(Child(tools, "FineRotationTool"));
+        Add<FinePositionTool>(Child(tools, "FinePositionTool"));
+        Add<SensorRangeTool>(Child(tools, "SensorRangeTool"));
+        GridTool grid = Add<GridTool>(Child(tools, "GridTool"));
+        grid.rendererS = Add<MeshRenderer>(Child(grid.gameObject, "Small"));
+        grid.rendererL = Add<MeshRenderer>(Child(grid.gameObject, "Large"));
     }
 
     static void BuildDrivers()
     {
         GameObject drivers = new GameObject("Drivers");
-        drivers.AddComponent<DriverManager>();
+        Add<DriverManager>(drivers);
         // The scene holds the drivers disabled; DriverManager enables the current one.
-        drivers.AddComponent<OpenDriver>().enabled = false;
-        drivers.AddComponent<ControlIO2Driver>().enabled = false;
-        drivers.AddComponent<Advantech4750Driver>().enabled = false;
-        drivers.AddComponent<Advantech4704Driver>().enabled = false;
-        drivers.AddComponent<AllenBradleyLogix5000Driver>().enabled = false;
-        drivers.AddComponent<AllenBradleyMicro800Driver>().enabled = false;
-        drivers.AddComponent<AllenBradleyMicroLogixDriver>().enabled = false;
-        drivers.AddComponent<AllenBradleySLC5Driver>().enabled = false;
-        drivers.AddComponent<AutomgenDriver>().enabled = false;
-        drivers.AddComponent<ControlIODriver>().enabled = false;
-        drivers.AddComponent<DORRERIXDriver>().enabled = false;
-        drivers.AddComponent<ModbusTCPClientDriver>().enabled = false;
-        drivers.AddComponent<ModbusTCPServerDriver>().enabled = false;
-        drivers.AddComponent<OPCClientDriver>().enabled = false;
-        drivers.AddComponent<SiemensLOGODriver>().enabled = false;
-        drivers.AddComponent<SiemensS7300S7400Driver>().enabled = false;
-        drivers.AddComponent<SiemensS71200S71500Driver>().enabled = false;
-        drivers.AddComponent<S7PLCSIMDriver>().enabled = false;
+        Add<OpenDriver>(drivers).enabled = false;
+        Add<ControlIO2Driver>(drivers).enabled = false;
+        Add<Advantech4750Driver>(drivers).enabled = false;
+        Add<Advantech4704Driver>(drivers).enabled = false;
+        Add<AllenBradleyLogix5000Driver>(drivers).enabled = false;
+        Add<AllenBradleyMicro800Driver>(drivers).enabled = false;
+        Add<AllenBradleyMicroLogixDriver>(drivers).enabled = false;
+        Add<AllenBradleySLC5Driver>(drivers).enabled = false;
+        Add<AutomgenDriver>(drivers).enabled = false;
+        Add<ControlIODriver>(drivers).enabled = false;
+        Add<DORRERIXDriver>(drivers).enabled = false;
+        Add<ModbusTCPClientDriver>(drivers).enabled = false;
+        Add<ModbusTCPServerDriver>(drivers).enabled = false;
+        Add<OPCClientDriver>(drivers).enabled = false;
+        Add<SiemensLOGODriver>(drivers).enabled = false;
+        Add<SiemensS7300S7400Driver>(drivers).enabled = false;
+        Add<SiemensS71200S71500Driver>(drivers).enabled = false;
+        Add<S7PLCSIMDriver>(drivers).enabled = false;
     }
 
     static void BuildUI()
