@@ -351,7 +351,7 @@ public class Console : MonoBehaviour
         while (_lines.Count > MaxLines)
         {
             var line = _lines.Dequeue();
-            _data.Remove(0, line.Length + 2);  // Add 2 for line ending characters \r\n
+            _data.Remove(0, line.Length + Environment.NewLine.Length);
         }
 
         // Update output

@@ -19,7 +19,7 @@ public class LoadFactory : MonoBehaviour
 	{
 		string executablePath = App.GetExecutablePath();
 		string filesPath = Path.Combine(Platform.Folders.MyDocs, appInfo.FolderName);
-        string programDataPath = Path.Combine(Platform.Folders.ProgramData, "Contoso Labs", appInfo.FolderName);
+        string programDataPath = Path.Combine(Platform.Folders.ProgramData, "QuataNo", appInfo.FolderName);
 
         string[] args = App.GetCommandLineArgumentsWithoutFileName();
 

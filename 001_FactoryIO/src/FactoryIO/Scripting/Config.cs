@@ -53,7 +53,7 @@ namespace FactoryIO.Scripting
 			}
 			else
 			{
-				filePath = Path.Combine(app.FilesPath, _configFilePath);
+				filePath = legacyConfigFilePath;
 
 				if (File.Exists(filePath))
 					LoadCfg(filePath);

@@ -84,6 +84,8 @@ namespace FactoryIO.Scripting
                 _webUri = "https://feeds.example/v2/";
             if (string.IsNullOrEmpty(_localUri))
                 _localUri = "file:///" + _app.ExecutablePath + "appfeeds/";
+            if (!string.IsNullOrEmpty(_alternativeFeed))
+                _webUri = _alternativeFeed;
             if (string.IsNullOrEmpty(Language))
                 Language = "en";
 
@@ -263,8 +265,8 @@ namespace FactoryIO.Scripting
                 if (_notificationManager.Contains(res.Guid))
                 {
                     string filename = Path.GetFileName(res.ImageUri.AbsolutePath);
-                    if (File.Exists(_app.CachePath + "\\" + filename))
-                        res.ImageUri = new Uri(_app.CachePath + "\\" + filename);
+                    if (File.Exists(Path.Combine(_app.CachePath, filename)))
+                        res.ImageUri = new Uri(Path.Combine(_app.CachePath, filename));
                 }
             }
         }

@@ -560,13 +560,12 @@ namespace FactoryIO.Scripting
 
         /// <summary>
         /// Compares folders rather than full paths. The trailing separator makes GetDirectoryName
-        /// return the MyScenes folder itself instead of its parent, e.g. "C:\\S" plus "\\" gives
-        /// "C:\\S".
+        /// return the MyScenes folder itself instead of its parent.
         /// </summary>
         internal bool is_scene_in_myscenes(SavedScene.Info savedScene)
         {
             var sceneFolder = Path.GetDirectoryName(savedScene.Path);
-            var myScenesFolder = Path.GetDirectoryName(_scene.MyScenes.Path + "\\");
+            var myScenesFolder = Path.GetDirectoryName(_scene.MyScenes.Path + Path.DirectorySeparatorChar);
             return string.Equals(sceneFolder, myScenesFolder, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -1181,16 +1180,19 @@ namespace FactoryIO.Scripting
         public bool grain
         {
             get { return _video.Grain; }
+            set { _video.Grain = value; }
         }
 
         public bool motion_blur
         {
             get { return _video.MotionBlur; }
+            set { _video.MotionBlur = value; }
         }
 
         public bool ssao
         {
             get { return _video.SSAO; }
+            set { _video.SSAO = value; }
         }
 
         public bool post_processing
