@@ -1,6 +1,7 @@
 // Stand-in for Cysharp's UniTask: UniTask, UniTask<T> and UniTaskVoid as a thin layer over Task, with the
 // async method builders that let `async UniTask`, `async UniTask<T>` and `async UniTaskVoid` methods run.
-// An await goes on in the synchronization context it started in (the engine loop's on the main thread).
+// An await goes on in the synchronization context it started in (the engine loop's on the main thread);
+// SwitchToMainThread moves an await from another thread onto the engine's main thread.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -31,6 +32,27 @@ namespace Cysharp.Threading.Tasks
 
         // Lets the task run on without being awaited; a failure is logged.
         public void Forget() => UniTaskLog.LogFailure(Task);
+
+        // Goes on on the engine's main thread: at once when already on it, else when the next frame begins.
+        public static SwitchToMainThreadAwaitable SwitchToMainThread() => default;
+    }
+
+    public readonly struct SwitchToMainThreadAwaitable
+    {
+        public Awaiter GetAwaiter() => default;
+
+        public readonly struct Awaiter : ICriticalNotifyCompletion
+        {
+            public bool IsCompleted => SynchronizationContext.Current == EngineLoop.MainThreadContext;
+
+            public void GetResult()
+            {
+            }
+
+            public void OnCompleted(Action continuation) => EngineLoop.MainThreadContext.Post(_ => continuation(), null);
+
+            public void UnsafeOnCompleted(Action continuation) => OnCompleted(continuation);
+        }
     }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]

@@ -34,6 +34,9 @@ namespace UnityEngine
         internal static void Unregister(GameObject go) => _gameObjects.Remove(go);
         internal static IEnumerable<GameObject> AllGameObjects() => _gameObjects.Where(go => go).ToList();
 
+        /// <summary>The main thread's context: what is posted to it runs at the start of the next frame.</summary>
+        internal static SynchronizationContext MainThreadContext => _context;
+
         /// <summary>Makes the calling thread the engine's main thread: its posts are run by Frame().</summary>
         public static void InstallContext()
         {

@@ -122,6 +122,8 @@ namespace FactoryIO.Scripting.Web
                 m =>
                 {
                     m.WithController(() => new TagApiController(drivers));
+                    m.WithController(() => new SceneApiController(scene));
+                    m.WithController(() => new PartApiController(editContext));
                 }
             ).WithModule(new ActionModule(
                 "/",

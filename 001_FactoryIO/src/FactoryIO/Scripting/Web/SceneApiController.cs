@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
 using EmbedIO.Routing;
 using EmbedIO.WebApi;
 using UnityEngine;
@@ -24,14 +25,16 @@ namespace FactoryIO.Scripting.Web
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/run")]
-        public void SetRun()
+        public async Task SetRun()
         {
+            await UniTask.SwitchToMainThread();
             _scene.switch_run();
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/edit")]
-        public void SetEdit()
+        public async Task SetEdit()
         {
+            await UniTask.SwitchToMainThread();
             try
             {
                 _scene.switch_edit();
@@ -43,9 +46,10 @@ namespace FactoryIO.Scripting.Web
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/reset")]
-        public async void Reset()
+        public async Task Reset()
         {
-            await Task.Run(() => _scene.reset());
+            await UniTask.SwitchToMainThread();
+            _scene.reset();
         }
 
         [Route(EmbedIO.HttpVerbs.Get, "/paused")]
@@ -55,9 +59,10 @@ namespace FactoryIO.Scripting.Web
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/pause")]
-        public async void TogglePause()
+        public async Task TogglePause()
         {
-            await Task.Run(() => _scene.pause = !_scene.pause);
+            await UniTask.SwitchToMainThread();
+            _scene.pause = !_scene.pause;
         }
 
         [Route(EmbedIO.HttpVerbs.Get, "/timescale")]
@@ -67,15 +72,17 @@ namespace FactoryIO.Scripting.Web
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/timescale/{value}")]
-        public async void SetTimescale(float value)
+        public async Task SetTimescale(float value)
         {
-            await Task.Run(() => _scene.time_scale = value);
+            await UniTask.SwitchToMainThread();
+            _scene.time_scale = value;
         }
 
         [Route(EmbedIO.HttpVerbs.Put, "/applytimescale")]
-        public async void ToggleApplyTimescale()
+        public async Task ToggleApplyTimescale()
         {
-            await Task.Run(() => _scene.apply_time_scale = !_scene.apply_time_scale);
+            await UniTask.SwitchToMainThread();
+            _scene.apply_time_scale = !_scene.apply_time_scale;
         }
     }
 }

@@ -1,5 +1,6 @@
-using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
 using EmbedIO;
 using EmbedIO.Routing;
 using EmbedIO.WebApi;
@@ -10,7 +11,7 @@ namespace FactoryIO.Scripting.Web
     /// <summary>
     /// The web API's tags: GET /tags lists the driver manager's points, optionally only those whose name matches a
     /// wildcard ('*' and '?', case ignored) and those of one memory type (input or output), each with its name,
-    /// address, data type, memory type and current value.
+    /// address, data type, memory type and current value. The points are read on the main thread.
     /// </summary>
     internal class TagApiController : WebApiController
     {
@@ -22,11 +23,10 @@ namespace FactoryIO.Scripting.Web
         }
 
         [Route(HttpVerbs.Get, "/tags")]
-        public object GetTags([QueryField] string name, [QueryField] MemoryType? memoryType)
+        public async Task<object> GetTags([QueryField] string name, [QueryField] MemoryType? memoryType)
         {
-            IEnumerable<PointIO> points = _drivers.GetBitIO().Cast<PointIO>().Concat(_drivers.GetFloatIO()).Concat(_drivers.GetIntIO());
-
-            return points
+            await UniTask.SwitchToMainThread();
+            return _drivers.GetAllPoints()
                 .Where(p => memoryType == null || p.MemoryType == memoryType)
                 .Where(p => name == null || (p.Name != null && p.Name.EqualsWildcard(name, true)))
                 .Select(p => new
