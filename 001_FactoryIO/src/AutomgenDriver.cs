@@ -239,7 +239,7 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 	
 	/// <summary>
 	/// Runs on the Unity thread between worker passes. It packs the inputs into the outgoing
-	/// buffers, unpacks the last frame into the outputs, then starts the next worker pass.
+	/// buffers and unpacks the last frame into the outputs.
 	/// </summary>
 	protected override void BgWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
 	{
@@ -331,8 +331,6 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 				}
 			}
 		}
-
-		bgWorker.RunWorkerAsync();
 	}
 
 	/// <summary>

@@ -56,6 +56,7 @@ public abstract class BgWorkerServerClientDriver : GenericDriver
 		LocalIP = "127.0.0.1";
 
         try {
+            DNS = System.Net.Dns.GetHostName();
             LocalIP = "127.0.0.1";
         } catch {}
 
@@ -189,8 +190,6 @@ public abstract class BgWorkerServerClientDriver : GenericDriver
 
 				bgDoWorkLastCycleDuration += timeToWait;
 			}
-
-			Thread.Sleep(bgWorkerDoWorkRate);
 		}
 	}
 

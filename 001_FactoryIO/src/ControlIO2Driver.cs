@@ -111,6 +111,14 @@ public class ControlIO2Driver : DriverBase
 			return;
 		}
 
+		Exchange();
+	}
+
+	/// <summary>
+	/// Syncs every mirrored point with its memory, then shares the map with the other programs.
+	/// </summary>
+	private void Exchange ()
+	{
 		foreach (Mirror mirror in mirrors.Values)
 		{
 			mirror.Update();
