@@ -13,7 +13,6 @@ using EngineIO;
 using FactoryIO.Scripting;
 using Modbus;
 using UnityEngine;
-using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using Xunit;
 
 /// <summary>
@@ -258,9 +257,8 @@ public class DriversModbusAutomgenSdkTests
         driver.ResetProperties();
         driver.ToWriteCoils = false;
 
-        TestScene.Get<FactoryIO.Scripting.Scripting>().ExecuteStatement($"scene.load_from_path(r'{path}')");
+        TestScene.Type($"scene.load_from_path(r'{path}')");
 
-        Assert.True(EngineLoop.RunUntil(() => driver.BitInputArray[3] != null, 10));
         Assert.Same(run, driver.BitInputArray[3]);
         Assert.Same(reset, driver.BitOutputArray[0]);
         Assert.Equal(40, driver.BitOutputOffset);
@@ -273,16 +271,9 @@ public class DriversModbusAutomgenSdkTests
     public void DriverSettingsTypedInTheConsoleAreWrittenToTheConfigOnExitAndReplayedOnTheNextStart()
     {
         TestScene.Load();
-        var scripting = TestScene.Get<FactoryIO.Scripting.Scripting>();
-        scripting.ExecuteStatement("drivers.modbustcp_server.port = 1502");
-        scripting.ExecuteStatement("drivers.modbustcp_client.slave_id = 7");
-        scripting.ExecuteStatement("drivers.automgen.auto_connect = False");
+        TestScene.Type("drivers.modbustcp_server.port = 1502", "drivers.modbustcp_client.slave_id = 7", "drivers.automgen.auto_connect = False");
 
-        EngineLoop.Reset();                                     // the program ends
-        EngineScenes.Register("SandBox", SandBox.Build);        // and starts again in the same home
-        SceneManager.LoadScene("SandBox");
-        EngineLoop.Frame();
-        EngineLoop.Frame();
+        TestScene.Load(TestScene.Home);                         // the program ends and starts again
 
         Assert.Equal(1502, DriverManager.Instance.ModbusTCPServerDriver.Port);
         Assert.Equal(7, DriverManager.Instance.ModbusTCPClientDriver.SlaveID);
