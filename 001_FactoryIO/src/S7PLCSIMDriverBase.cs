@@ -225,19 +225,18 @@ public abstract class S7PLCSIMDriverBase : BgWorkerServerClientDriver
         System.Xml.XmlNode properties = node.SelectSingleNode("Properties");
         if (properties != null)
         {
-            // This legacy shift runs before base.DoDeserialization. If the base also sets the
-            // offsets, its values replace these.
-            if(version < new Version(1, 3, 0))
-            {
-                NumericInputOffset = int.Parse(properties.Attributes["NumericInputOffset"].Value) + LegacyDwordOffset;
-                NumericOutputOffset = int.Parse(properties.Attributes["NumericOutputOffset"].Value) + LegacyDwordOffset;
-            }
             // bool.Parse throws when UseWords is missing, but InstanceName is optional and falls
             // back to "factoryio".
             UseWords = bool.Parse(properties.Attributes["UseWords"].Value);
             InstanceName = properties.Attributes["InstanceName"]?.Value ?? "factoryio";
         }
         base.DoDeserialization(node, version);
+        // The legacy shift runs after the base, which reads the same offsets from Properties.
+        if (properties != null && version < new Version(1, 3, 0))
+        {
+            NumericInputOffset = int.Parse(properties.Attributes["NumericInputOffset"].Value) + LegacyDwordOffset;
+            NumericOutputOffset = int.Parse(properties.Attributes["NumericOutputOffset"].Value) + LegacyDwordOffset;
+        }
     }
 
     protected override void CheckForResizes()

@@ -396,9 +396,8 @@ public class SiemensLOGODriver : SiemensDriver
 
 	public override int ClampNumericInputCount(int value)
 	{
-		// Bounded by the VM size less the bytes before the offset; offset 400 gives 850 - 800 =
-		// 50.
-		int maxCountInput = Mathf.Max(minNumericInputCount, Mathf.Min(maxNumericInputCount, VariableMemoryParameterSize - (NumericInputOffset * 2)));
+		// Two VM bytes a value after the offset; offset 800 leaves room for 25.
+		int maxCountInput = Mathf.Max(minNumericInputCount, Mathf.Min(maxNumericInputCount, (VariableMemoryParameterSize - NumericInputOffset) / 2));
 
 		return Mathf.Clamp(value, minNumericInputCount, maxCountInput);
 	}
@@ -409,7 +408,7 @@ public class SiemensLOGODriver : SiemensDriver
 
 		// LOGO0BA7 does not write numerics to VM.
 		if (WriteNumericToVariableMemory)
-			maxCountOutput = Mathf.Max(minNumericOutputCount, Mathf.Min(maxNumericOutputCount, VariableMemoryParameterSize - (NumericInputOffset * 2)));
+			maxCountOutput = Mathf.Max(minNumericOutputCount, Mathf.Min(maxNumericOutputCount, (VariableMemoryParameterSize - NumericOutputOffset) / 2));
 		else
 			maxCountOutput = Type == PLCType.LOGO_0BA7 ? 2 : 16;
 

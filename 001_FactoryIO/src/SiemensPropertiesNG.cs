@@ -46,6 +46,8 @@ public abstract class SiemensPropertiesNG : GenericDriverPropertiesNG
         base.Apply();
 
         siemensProxy.ip_address = _hostnameInput.value;
-        siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
+        // With no active adapter nothing is selected and the saved adapter is kept.
+        if (_networkAdapterDD.SelectedIndex >= 0)
+            siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
     }
 }

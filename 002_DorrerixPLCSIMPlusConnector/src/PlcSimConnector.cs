@@ -1106,6 +1106,10 @@ namespace Dorrerix.PLCSIMPlusConnector
                 this.Log("Already connected");
                 return ConnectorResult.Ok;
             }
+            // The searches take a candidate only while its address is 0, so a failed attempt's
+            // addresses are dropped first.
+            InputsStartAddr = 0;
+            OutputsStartAddr = 0;
             // Type and generation are stored before the checks below, even when Connect then
             // fails.
             _isTiaVersion20OrHigher = isTiaVersion20OrHigher;
