@@ -43,10 +43,7 @@ public class RFIDReader : ComponentIO, ISensorWithRange
   }
 
   public Color onColor = Color.green;
-  /// <summary>
-  /// These components exceed 1, so the colour is over-bright rather than a normal orange.
-  /// </summary>
-  public Color okColor = new Color(255, 100, 0);
+  public Color okColor = new Color(1f, 100f / 255f, 0f);
   public Color errorColor = Color.red;
   public Color offColor = Color.gray;
   List<BtRigidBody> _tagsInRange = new List<BtRigidBody>();

@@ -125,10 +125,10 @@ public abstract class Sensor : ComponentIO, ISensorWithRange
   protected float CalculateAnalogSignal(float distance)
   {
     // Scales so that Range maps to 10. With Range 0.6 and min 0.06, sensitivity is about 18.5, and
-    // 0.3 gives about 5.6. Range equal to minRangeValue divides by zero.
+    // 0.3 gives about 4.4. Range equal to minRangeValue divides by zero.
     _sensitivity = 10 / (Range - minRangeValue);
     // Distances at or below the minimum read 0, the same as no reading.
-    return distance > minRangeValue ? _sensitivity * distance : 0f;
+    return distance > minRangeValue ? _sensitivity * (distance - minRangeValue) : 0f;
   }
 
   protected virtual bool DetectObject(out float distance)

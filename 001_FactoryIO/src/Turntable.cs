@@ -100,10 +100,9 @@ public class Turntable : ComponentIO
         _rotorRB = rotor.GetComponent<BtRigidBody>();
         _rollsRenderer = rotor.GetComponent<Renderer>();
         _minRotorRotation = rotor.transform.localRotation.eulerAngles.y;
-        // The 90 end lies 90 degrees below the start angle, so a start of 0 gives -90.
-        // eulerAngles.y is always reported in [0, 360), so the equality check against this value
-        // depends on the start angle.
-        _maxRotorRotation = _minRotorRotation - 90f;
+        // The 90 end lies 90 degrees below the start angle, in [0, 360) as eulerAngles.y reports
+        // it, so a start of 0 gives 270.
+        _maxRotorRotation = Mathf.Repeat(_minRotorRotation - 90f, 360f);
 
         // Sensors and motion are stepped with Bullet's internal tick, not with Unity frames, so
         // they follow the physics timestep.
