@@ -21,7 +21,6 @@ public static class TestScene
         Directory.CreateDirectory(Home);
         Environment.SetEnvironmentVariable("HOME", Home);
         EngineIO.MemoryMap.InstancePath = Path.Combine(Home, "EngineIO.MemoryMap");
-        ControlIO.Engine.MemoryMap.InstancePath = Path.Combine(Home, "ControlIO.Engine.MemoryMap");
         prepareHome?.Invoke(Home);
         EngineScenes.Register("SandBox", SandBox.Build);
         SceneManager.LoadScene("SandBox");
