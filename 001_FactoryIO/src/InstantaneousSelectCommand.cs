@@ -8,6 +8,10 @@ public class InstantaneousSelectCommand : SingleSelectCommand
     {
         base.Execute();
     }
+
+    public override void Execute()
+    {
+    }
     
     public override string ToString()
     {

@@ -19,6 +19,7 @@ public class ResetFinePositionCommand : Command
             _initialDisplacements[i] = _receiver.SelectionList[i].FinePosition;
             _receiver.SelectionList[i].FinePosition = 0.0f;
         }
+        IsDone = true;
     }
 
     public override void Undo()
