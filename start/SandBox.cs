@@ -64,7 +64,10 @@ public static class SandBox
         CameraManager cameraManager = Add<CameraManager>(scripting);
         cameraManager.cameraTransform = camera.transform;
         GameObject orbit = new GameObject("OrbitCamera");
-        Add<MeshRenderer>(Child(orbit, "Orbit"));
+        GameObject orbitPoint = Child(orbit, "Orbit");
+        // The view looks back at the pivot from the orbit point; the main camera takes this pose.
+        orbitPoint.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+        Add<MeshRenderer>(orbitPoint);
         cameraManager.orbitCamera = Add<OrbitCamera>(orbit);
         cameraManager.flyCamera = Add<FlyCamera>(CameraBody("FlyCamera"));
         cameraManager.fpsCamera = Add<FPSCamera>(CameraBody("FPSCamera"));
