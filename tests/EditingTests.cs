@@ -49,7 +49,6 @@ public class EditingTests
     public EditingTests()
     {
         TestScene.Load();
-        // The orbit camera's "Orbit" child faces back to the pivot, as in the scene the camera rig came from.
         EngineLoop.RunUntil(() => false, 200);
         _edit = TestScene.Get<EditContext>();
         // The UI's windows are not in the scene yet: its handlers, which close its menus on undo and redo, are taken off.
