@@ -222,7 +222,7 @@ public class Advantech4704Board : AdvantechBoard
                         }
                     }
                 }
-                device.Close();
+                device?.Close();
                 device = null;
             }
         }

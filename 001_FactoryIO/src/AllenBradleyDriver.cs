@@ -171,7 +171,7 @@ public abstract class AllenBradleyDriver : GenericDriver
 
     protected override void OnDisable()
     {
-        client.Shutdown();
+        client?.Shutdown();
         CancelInvoke("PeriodicServerProcessCheck");
 
         _shutdownTimestamp = Time.time;
@@ -268,7 +268,7 @@ public abstract class AllenBradleyDriver : GenericDriver
             client.OnConnect         -= OnConnect;
             client.OnDisconnect      -= OnDisconnect;
             client.OnReadWrite       -= OnReadWrite;
-            client.OnServerUnavailable -= OnServerUnavailable;
+            client.OnShutdown        -= OnShutdown;
         }
     }
 

@@ -226,6 +226,7 @@ public class OPCClientDriver : DriverBase
             writer.WriteAttributeString("OutputPointIOKey", OutputPointIO[i] != null ? OutputPointIO[i].Key.ToString() : Guid.Empty.ToString());
             writer.WriteAttributeString("ItemName", Items[i].ID);
             writer.WriteAttributeString("ItemDisplayName", Items[i].DisplayName);
+            writer.WriteAttributeString("ItemDataType", Items[i].DataType.ToString());
 
             writer.WriteEndElement();
         }

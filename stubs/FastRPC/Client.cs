@@ -1,52 +1,81 @@
-// Stand-in for the RPC library's client of the helper program (the Allen-Bradley link). No helper program is
-// reached: the requests are answered in-process by AllenBradleySimulation (the tag tables of simulated PLCs). As
-// with a real link, the replies are handed to OnMessageReceived from Update, on the caller's thread.
+// Stand-in for the RPC library's client of a helper program (the Allen-Bradley link): it reaches the helper program
+// started with the same instance id through the link of Wire.cs, one request and its reply at a time, on a worker
+// thread. As with the real link, the replies are handed to OnMessageReceived from Update, on the caller's thread; a
+// null message tells that the helper program did not answer (not there, or gone).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace FastRPC
 {
     public class Client : IDisposable
     {
+        /// <summary>How long a request waits for the helper program to open its end of the link.</summary>
+        const int ConnectTimeout = 10000;
+
+        readonly NamedPipeClientStream _pipe;
+        readonly object _link = new object();
         readonly Queue<Message> _replies = new Queue<Message>();
-        readonly AllenBradleySimulation.Session _session = new AllenBradleySimulation.Session();
-        bool _running = true;
+        int _pending;
+        volatile bool _running = true;
 
         public Client(Guid iid)
         {
-            Iid = iid;
+            _pipe = new NamedPipeClientStream(".", Wire.PipeName(iid), PipeDirection.InOut);
         }
-
-        public Guid Iid { get; }
 
         public event Action<Message> OnMessageReceived;
 
-        /// <summary>False once the server was shut down or the client disposed.</summary>
+        /// <summary>False once the helper program has shut down or stopped answering, or the client was disposed.</summary>
         public bool IsServerRunning => _running;
 
-        /// <summary>A request is in flight; requests are answered at once here, so never between calls.</summary>
-        public bool IsBusy { get; private set; }
+        /// <summary>A request has not had its reply yet.</summary>
+        public bool IsBusy => Volatile.Read(ref _pending) > 0;
 
-        /// <summary>Cancelling completes at once here.</summary>
+        /// <summary>Cancelling drops the replies at once, so it is never under way.</summary>
         public bool Cancelling => false;
 
+        /// <summary>Sends the request as it is now; its reply comes through Update.</summary>
         public void Send(Message request)
         {
-            if (!_running)
+            byte[] frame = request.ToBytes();
+            Interlocked.Increment(ref _pending);
+            Task.Run(() =>
             {
+                Message reply = Exchange(frame);
                 lock (_replies)
-                    _replies.Enqueue(null);
-                return;
-            }
-
-            IsBusy = true;
-            Message reply = _session.Answer(request.Snapshot());
-            lock (_replies)
-                _replies.Enqueue(reply);
-            IsBusy = false;
+                    _replies.Enqueue(reply);
+                Interlocked.Decrement(ref _pending);
+            });
         }
 
-        /// <summary>Hands the replies received so far to OnMessageReceived (null = the server did not answer).</summary>
+        Message Exchange(byte[] frame)
+        {
+            lock (_link)
+            {
+                if (!_running)
+                    return null;
+                try
+                {
+                    if (!_pipe.IsConnected)
+                        _pipe.Connect(ConnectTimeout);
+                    Wire.WriteFrame(_pipe, frame);
+                    byte[] reply = Wire.ReadFrame(_pipe);
+                    if (reply != null)
+                        return Message.FromBytes(reply);
+                }
+                catch (Exception e) when (e is IOException || e is TimeoutException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                }
+                _running = false;
+                return null;
+            }
+        }
+
+        /// <summary>Hands the replies received so far to OnMessageReceived.</summary>
         public void Update()
         {
             while (true)
@@ -58,7 +87,7 @@ namespace FastRPC
                         return;
                     reply = _replies.Dequeue();
                 }
-                // The helper program ends once its shutdown answer has been handed over.
+                // The helper program ends once it has answered a shutdown.
                 if (reply != null && reply.Name == "Shutdown")
                     _running = false;
                 OnMessageReceived?.Invoke(reply);
@@ -75,8 +104,8 @@ namespace FastRPC
         public void Dispose()
         {
             _running = false;
-            lock (_replies)
-                _replies.Clear();
+            _pipe.Dispose();
+            Cancel();
         }
     }
 }
