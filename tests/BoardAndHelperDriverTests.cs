@@ -38,7 +38,7 @@ public class BoardAndHelperDriverTests
         driver.ChangeBitInput(1, sensor);
         driver.ChangeBitOutput(2, lamp);
         AdvantechBoard board = driver.BoardsList[0];
-        TestScene.Get<Scripting>().ExecuteStatement("drivers.advantech_4750.auto_connect = True");
+        TestScene.Type("drivers.advantech_4750.auto_connect = True");
 
         // The board's worker steps, once the licence check has passed: scan, open the chosen device, write and read.
         Call(board, "UpdateCurrentDevicesList");
