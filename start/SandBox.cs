@@ -13,7 +13,7 @@ using Input = FactoryIO.Scripting.Input;
 /// looks up, bare, with only the components and the named children that its Awake and Start calls find. No art, no
 /// layout, no prefabs.
 /// </summary>
-public static class SandBox
+public static partial class SandBox
 {
     /// <summary>The program's identity, shared by the splash and the App component.</summary>
     public static readonly AppInfo AppInfo = CreateAppInfo();
@@ -184,8 +184,6 @@ public static class SandBox
 
     static void BuildUI()
     {
-        GameObject root = new GameObject("UI Root (2D)");
-        GameObject offset = Child(root, "OffsetGO");
-        offset.tag = "UiBase";
+        BuildWindows();
     }
 }

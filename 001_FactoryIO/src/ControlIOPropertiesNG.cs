@@ -3,4 +3,9 @@
 /// </summary>
 public sealed class ControlIOPropertiesNG : GenericDriverPropertiesNG
 {
+    protected override void Awake()
+    {
+        genericDriverProxy = new FactoryIO.Scripting.ControlIOProxy(DriverManager.Instance.ControlIODriver);
+        base.Awake();
+    }
 }

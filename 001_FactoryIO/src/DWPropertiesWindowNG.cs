@@ -41,7 +41,7 @@ public sealed class DWPropertiesWindowNG : WindowSidebarContentNG
                       .GetComponent<AllenBradleySLC5PropertiesNG>(),
             background.Find("AutomgenProperties")
                       .GetComponent<AutomgenPropertiesNG>(),
-            background.Find("AutomgenProperties")
+            background.Find("ControlIOProperties")
                       .GetComponent<ControlIOPropertiesNG>(),
             background.Find("DORRERIXProperties").GetComponent<DORRERIXPropertiesNG>(),
             background.Find("ModbusTCPClientProperties")

@@ -135,7 +135,7 @@ public class OWVideoTabNG : ContentWindowNG
 
     protected override void OnDisable()
     {
-        base.OnDestroy();
+        base.OnDisable();
 
         if(_video != null)
         {

@@ -67,7 +67,7 @@ public abstract class QuickTagNG : MonoBehaviour
 
     public PointIO PointIO { get; protected set; }
 
-    public InstructorProxy InstructorProxy { get; set; }
+    public InstructorProxy InstructorProxy { get => instructorProxy; set => instructorProxy = value; }
 
     protected virtual void Update()
     {

@@ -102,7 +102,7 @@ public abstract class ScenesTabNG : ContentWindowNG
         UIPanel component = this.scrollView.GetComponent<UIPanel>();
         // Fixed pixel width taken by sidebar and panel anchors; subtracted from Screen.width to
         // get the space left for cards.
-        this._contentsWidthDifference = context.Sidebar.GetComponent<UIRect>().rightAnchor.absolute + (component.leftAnchor.absolute + this._scenesContainer.leftAnchor.absolute) - (component.rightAnchor.absolute + component.rightAnchor.absolute);
+        this._contentsWidthDifference = context.Sidebar.GetComponent<UIRect>().rightAnchor.absolute + (component.leftAnchor.absolute + this._scenesContainer.leftAnchor.absolute) - (component.rightAnchor.absolute + this._scenesContainer.rightAnchor.absolute);
     }
 
     private void UpdateScenesItemsGrid()

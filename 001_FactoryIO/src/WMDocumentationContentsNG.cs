@@ -114,7 +114,7 @@ public class WMDocumentationContentsNG : ContentWindowNG
         int topTutorialContainerMin = 20;
         int spaceBetweenContainers = 10;
         int nTutorialLines = Mathf.Max(1, _tutorialGrid.maxPerLine);
-        float tutorialHeight = (preTutorialContainerHeight + _tutorialGrid.maxPerLine - 1) / nTutorialLines * _tutorialGrid.cellHeight;
+        float tutorialHeight = preTutorialContainerHeight + (_tutorialItems.Count + _tutorialGrid.maxPerLine - 1) / nTutorialLines * _tutorialGrid.cellHeight;
         _bottomWidget.topAnchor.absolute = - (int)(topTutorialContainerMin + spaceBetweenContainers + tutorialHeight);
         _bottomWidget.bottomAnchor.absolute = _bottomWidget.topAnchor.absolute - spaceBetweenContainers;
         _bottomWidget.UpdateAnchors();
