@@ -49,6 +49,8 @@ public class EditingTests
     public EditingTests()
     {
         TestScene.Load();
+        // The welcome window, shown on the first frame, holds the camera and the edit keys until it closes.
+        TestScene.Get<FactoryIO.Scripting.UI>().CloseAllWindows();
         EngineLoop.RunUntil(() => false, 200);
         _edit = TestScene.Get<EditContext>();
         // The UI's windows are not in the scene yet: its handlers, which close its menus on undo and redo, are taken off.
@@ -330,7 +332,15 @@ public class EditingTests
         Assert.Equal(3, _edit.VoxelObjects.Count);
         Assert.Equal(new[] { a, b, c }, _edit.SelectionList);
 
-        // Alt and a click duplicate the selection, dropped where the button is let go.
+        // A click held on the floor ends the selection tool's last click (the paste's one-frame tap above
+        // left it pending); then Alt and a click duplicate the selection, dropped where the button is let go.
+        MouseAt(Center(274, 110));
+        EngineInput.PressMouseButton(0);
+        EngineLoop.Frame();
+        EngineLoop.Frame();
+        EngineInput.ReleaseMouseButton(0);
+        EngineLoop.Frame();
+        Settle();
         Select(c);
         MouseAt(Center(274, 130));
         EngineInput.PressKey(KeyCode.LeftAlt);
