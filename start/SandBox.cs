@@ -95,7 +95,7 @@ public static partial class SandBox
         Add<FioWebServer>(scripting);
 
         BuildUI();
-        Add<UI>(scripting);
+        Add<UI>(scripting).groupIOsHolderNG = GameObject.FindWithTag("UiBase").transform.Find("QuickTagsTable/Container/GridPanel/Grid").gameObject;
         Add<Scripting>(scripting);
         Add<Config>(scripting);
         Add<CreateFirstScene>(scripting);

@@ -83,7 +83,7 @@ namespace FactoryIO.Scripting
             if (string.IsNullOrEmpty(_webUri))
                 _webUri = "https://feeds.example/v2/";
             if (string.IsNullOrEmpty(_localUri))
-                _localUri = "file:///" + _app.ExecutablePath + "appfeeds/";
+                _localUri = "file:///" + _app.ExecutablePath.TrimStart('/') + "appfeeds/";
             if (!string.IsNullOrEmpty(_alternativeFeed))
                 _webUri = _alternativeFeed;
             if (string.IsNullOrEmpty(Language))
