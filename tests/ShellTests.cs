@@ -211,4 +211,32 @@ public class ShellTests
         Assert.Equal(0.5f, TestScene.Get<Audio>().Volume);
         Assert.Equal(40f, TestScene.Get<CameraManager>().FOV);
     }
+
+    [Fact]
+    public void TheWelcomeWindowsFeedIsReadFromAFileAndAFeedThatCantBeFetchedIsReported()
+    {
+        TestScene.Load();
+        string folder = Path.Combine(TestScene.Home, "feeds");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "fio_en.xml"), "<ApplicationFeed Version='2.5.6'><ResourceLink><Type>Youtube</Type><ResourceUri>https://video.example/channel</ResourceUri></ResourceLink>"
+            + "<ManualLink><Type>Manual</Type><Uri>https://docs.example/manual</Uri></ManualLink></ApplicationFeed>");
+        var feed = TestScene.Get<FeedReader>();
+        ManualLink[] manuals = null;
+        ResourceLink[] links = null;
+        bool failed = false;
+        feed.ManualLinksLoaded += m => manuals = m;
+        feed.ResourceLinksLoaded += r => links = r;
+        feed.FailedToRetrieveFeed += () => failed = true;
+
+        feed._webUri = new Uri(folder).AbsoluteUri + "/";
+        EngineLoop.RunUntil(() => manuals != null, 900);
+        Assert.Equal("https://docs.example/manual", manuals.Single().Uri.AbsoluteUri);
+        Assert.Equal(ResourceType.Youtube, links.Single().Type);
+
+        feed._webUri = new Uri(Path.Combine(TestScene.Home, "nowhere")).AbsoluteUri + "/";
+        feed._localUri = feed._webUri;
+        feed.GetFeed();
+        EngineLoop.RunUntil(() => failed, 300);
+        Assert.True(failed);
+    }
 }
