@@ -11,7 +11,7 @@ using Input = FactoryIO.Scripting.Input;
 /// <summary>
 /// The main scene ("SandBox") as the engine's scene loader would have built it: the objects that the program's code
 /// looks up, bare, with only the components and the named children that its Awake and Start calls find. No art, no
-/// layout, no prefabs.
+/// layout, no parts' prefabs; the items the windows clone are bare objects (SandBoxUI).
 /// </summary>
 public static partial class SandBox
 {
