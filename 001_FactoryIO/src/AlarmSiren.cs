@@ -123,9 +123,7 @@ public class AlarmSiren : ComponentIO
 				if (_fadingElasedTime < timeToFade)
 				{
 					_fadingElasedTime += 1f * Time.deltaTime;
-					// The interpolation factor is elapsed seconds, reaching 1 after one second, so
-					// volume hits zero well before timeToFade of 3.
-					_audioSource.volume = Mathf.Lerp(_audioSource.volume, 0, Mathf.Abs(_fadingElasedTime));
+					_audioSource.volume = Mathf.Lerp(_volume, 0, _fadingElasedTime / timeToFade);
 				}
 				else
 				{

@@ -25,8 +25,7 @@ public class ApplyColorChoice : MonoBehaviour
     	}
     	if(secondaryRenderer != null)
     	{
-    		// The secondary renderer is also given the primary colour.
-    		Common.SetColor(secondaryRenderer,secondaryMaterialIndex,color.Primary);
+    		Common.SetColor(secondaryRenderer,secondaryMaterialIndex,color.Secondary);
     	}
     }
 }

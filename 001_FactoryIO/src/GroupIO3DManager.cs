@@ -150,7 +150,7 @@ public class GroupIO3DManager : MonoBehaviour
                         break;
                 }
 
-                if (tag.enabled)
+                if (tag.gameObject.activeSelf)
                 {
                     // Tags stack upward. Example: a padding of 0.3 places them at 0, 0.3 and 0.6.
                     tag.transform.localPosition = new Vector3(0, y, 0);

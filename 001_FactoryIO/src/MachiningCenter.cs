@@ -168,6 +168,7 @@ public class MachiningCenter : ComponentIO {
     {
         _robot = GetComponent<MachiningCenterRobot>();
         _cnc = GetComponent<MachingCenterCNC>();
+        _switchBoard = GetComponent<MachiningCenterSwitchBoard>();
 
         _animation = _robot.animationController;
         _armLoadingAnim = new ManualAnimationControl(_animation, _robot.loadingClip);
@@ -374,6 +375,7 @@ public class MachiningCenter : ComponentIO {
         ResetTimeouts();
         _abortMilling = false;
         _cnc.Reset();
+        _switchBoard.Reset();
         DoorOpened = true;
         Progress = 0;
     }
@@ -727,9 +729,8 @@ public class MachiningCenter : ComponentIO {
         _doorSlider.targetLinMotorVelocity = -doorSpeed * animationSpeed;
         DoorOpened = true;
 
-        // The door is counted as open once the slider is below the upper limit plus 0.05, so the
-        // unloading clip starts almost as soon as the door moves.
-        if ((_doorSlider.Constraint.LinearPos) < (_doorSlider.upperLinLimit + 0.05f))
+        // The door is counted as open once the slider is within 0.05 of the lower limit.
+        if ((_doorSlider.Constraint.LinearPos) < (_doorSlider.lowerLinLimit + 0.05f))
         {
             _armLoadingAnim.IsActive = false;
             _armUnloadingAnim.IsActive = true;

@@ -88,10 +88,10 @@ public class StackerCraneDA : OperatingMode
 
                 // cart
                 System.Xml.XmlNodeList childNodelist = xmlNodeList[0].SelectNodes("BinaryInput");
-                groupIOList[5].BinaryInputs[0].Deserialize(childNodelist[0]);
+                groupIOList[3].BinaryInputs[0].Deserialize(childNodelist[0]);
                 childNodelist = xmlNodeList[0].SelectNodes("BinaryOutput");
-                groupIOList[7].BinaryOutputs[0].Deserialize(childNodelist[0]);
-                groupIOList[8].BinaryOutputs[0].Deserialize(childNodelist[1]);
+                groupIOList[5].BinaryOutputs[0].Deserialize(childNodelist[0]);
+                groupIOList[6].BinaryOutputs[0].Deserialize(childNodelist[1]);
 
                 // platform
                 childNodelist = xmlNodeList[1].SelectNodes("AnalogueOutput");
@@ -104,19 +104,19 @@ public class StackerCraneDA : OperatingMode
                 groupIOList[1].AnalogueOutputs[0].Deserialize(childNodelist[0]);
                 // left limit
                 childNodelist = xmlNodeList[3].SelectNodes("BinaryInput");
-                groupIOList[4].BinaryInputs[0].Deserialize(childNodelist[0]);
+                groupIOList[2].BinaryInputs[0].Deserialize(childNodelist[0]);
                 // middle limit
                 childNodelist = xmlNodeList[4].SelectNodes("BinaryInput");
-                groupIOList[6].BinaryInputs[0].Deserialize(childNodelist[0]);
+                groupIOList[4].BinaryInputs[0].Deserialize(childNodelist[0]);
 
                 // platform
                 childNodelist = xmlNodeList[5].SelectNodes("AnalogueInput");
-                // Nodes 5 and 6 supply the horizontal and vertical distance inputs, at group
-                // indices 2 and 3.
-                groupIOList[2].AnalogueInputs[0].Deserialize(childNodelist[0]);
+                // Nodes 5 and 6 supply the horizontal and vertical distance inputs, which sit in
+                // the cart and platform voltage groups.
+                groupIOList[0].AnalogueInputs[0].Deserialize(childNodelist[0]);
                 // platform
                 childNodelist = xmlNodeList[6].SelectNodes("AnalogueInput");
-                groupIOList[3].AnalogueInputs[0].Deserialize(childNodelist[0]);
+                groupIOList[1].AnalogueInputs[0].Deserialize(childNodelist[0]);
 
                 return true;
             }

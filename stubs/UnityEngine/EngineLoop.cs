@@ -94,8 +94,21 @@ namespace UnityEngine
             var loading = _loading = new List<Behaviour>();
             try { build(); }
             finally { _loading = null; }
-            foreach (Behaviour b in loading)
+            foreach (Behaviour b in loading.OrderBy(ExecutionOrder))
                 if (!b._destroyed && b.gameObject.activeInHierarchy) Activate(b);
+        }
+
+        /// <summary>
+        /// The project's script execution order (the engine's project settings, which the host gives): scripts of a
+        /// type with a lower number wake before the others that wake with them; 0 for the types not in it.
+        /// </summary>
+        public static readonly Dictionary<Type, int> ScriptExecutionOrder = new Dictionary<Type, int>();
+
+        static int ExecutionOrder(Behaviour b)
+        {
+            for (Type t = b.GetType(); t != null; t = t.BaseType)
+                if (ScriptExecutionOrder.TryGetValue(t, out int order)) return order;
+            return 0;
         }
 
         static void Activate(Behaviour b)
@@ -137,17 +150,20 @@ namespace UnityEngine
 
         internal static void ApplyActivation(List<GameObject> tree, List<bool> before)
         {
+            var changed = new List<(Behaviour b, bool now)>();
             for (int i = 0; i < tree.Count; i++)
             {
                 GameObject go = tree[i];
                 bool now = go.activeInHierarchy;
                 if (now == before[i]) continue;
-                foreach (Behaviour b in go.ComponentList.OfType<Behaviour>().ToList())
-                {
-                    if (b._destroyed) continue;
-                    if (now) Activate(b);
-                    else Deactivate(b, true);
-                }
+                foreach (Behaviour b in go.ComponentList.OfType<Behaviour>())
+                    changed.Add((b, now));
+            }
+            foreach ((Behaviour b, bool now) in changed.OrderBy(c => ExecutionOrder(c.b)))
+            {
+                if (b._destroyed) continue;
+                if (now) Activate(b);
+                else Deactivate(b, true);
             }
         }
 

@@ -9,6 +9,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> ComponentList = new List<Component>();
+        readonly HashSet<Type> _adding = new HashSet<Type>();
         bool _activeSelf = true;
         string _tag = "Untagged";
 
@@ -58,9 +59,12 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            // Components that require each other: a type being added is not added again for the ones it requires.
+            _adding.Add(componentType);
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed != null && !_adding.Contains(needed) && GetComponent(needed) == null) AddComponent(needed);
+            _adding.Remove(componentType);
             Component c = AddComponentUninitialized(componentType);
             GameObjectCloner.FillSerializedDefaults(c, 0);
             EngineLoop.ComponentAdded(c);
