@@ -38,6 +38,10 @@ public static partial class SandBox
     /// </summary>
     public static void Build()
     {
+        // The project's script execution order: the physics world, then the bodies, then the other scripts (a part's
+        // voxel object switches its bodies as it wakes).
+        EngineLoop.ScriptExecutionOrder[typeof(BtDiscreteDynamicsWorld)] = -200;
+        EngineLoop.ScriptExecutionOrder[typeof(BtRigidBody)] = -100;
         Add<BtDiscreteDynamicsWorld>(new GameObject("Physics"));
 
         GameObject scripting = new GameObject("Scripting") { tag = "Scripting" };

@@ -22,14 +22,6 @@ public static class PartBench
         [typeof(LensFlare)] = typeof(LensFlare),
     };
 
-    // The script execution order that the code needs, as the project's settings gave it: the world, then the bodies,
-    // then the other scripts (a part's voxel object switches its bodies as it wakes).
-    static PartBench()
-    {
-        EngineLoop.ScriptExecutionOrder[typeof(BtDiscreteDynamicsWorld)] = -200;
-        EngineLoop.ScriptExecutionOrder[typeof(BtRigidBody)] = -100;
-    }
-
     /// <summary>The start's scene, with the welcome window that it shows on the first frame closed.</summary>
     public static void Scene()
     {
