@@ -98,8 +98,8 @@ public class ShellTests
     public void LegacyDriverSettingNamesStillSetTheSettings()
     {
         TestScene.Load();
-        Assert.Equal(new[] { ">>> drivers.siemens_logo_0ba7_tcp.ip_address = '10.0.0.9'", ">>> drivers.siemens_logo.ip_address", "'10.0.0.9'" },
-            TestScene.Type("drivers.siemens_logo_0ba7_tcp.ip_address = '10.0.0.9'", "drivers.siemens_logo.ip_address"));
+        Assert.Equal(new[] { ">>> drivers.siemens_logo_0ba7_tcp.ip_address = '127.0.0.1'", ">>> drivers.siemens_logo.ip_address", "'127.0.0.1'" },
+            TestScene.Type("drivers.siemens_logo_0ba7_tcp.ip_address = '127.0.0.1'", "drivers.siemens_logo.ip_address"));
     }
 
     [Fact]
