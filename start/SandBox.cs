@@ -64,6 +64,7 @@ public static partial class SandBox
         Add<SelectionOutlinesDrawer>(main);
         Add<Fsr2ImageEffect>(main);
         Add<Fsr2ImageEffectHelper>(main);
+        Add<ThicknessRenderer>(main);
         Add<Light>(new GameObject("Light"));
         CameraManager cameraManager = Add<CameraManager>(scripting);
         cameraManager.cameraTransform = camera.transform;
@@ -156,12 +157,30 @@ public static partial class SandBox
         GameObject tools = new GameObject("Tools");
         Add<TransformToolSync>(Child(tools, "TransformTool"));
         Add<SelectionAction>(Child(tools, "SelectionTool"));
-        Add<FineRotationTool>(Child(tools, "FineRotationTool"));
-        Add<FinePositionTool>(Child(tools, "FinePositionTool"));
-        Add<SensorRangeTool>(Child(tools, "SensorRangeTool"));
+        // Each handle's shape and body, which the selection ray hits and which go with the tool: a flat ring under the
+        // part, a knob on the plate, a knob at the end of the sensor's range.
+        GameObject rotation = Child(tools, "FineRotationTool");
+        Add<FineRotationTool>(rotation);
+        Add<BtBoxShape>(rotation).extents = new Vector3(0.25f, 0.005f, 0.25f);
+        Handle(rotation);
+        GameObject position = Child(tools, "FinePositionTool");
+        Add<FinePositionTool>(position);
+        Add<BtSphereShape>(position).radius = 0.15f;
+        Handle(position);
+        GameObject range = Child(tools, "SensorRangeTool");
+        Add<SensorRangeTool>(range);
+        Add<BtSphereShape>(range).radius = 0.03f;
+        Handle(range);
         GridTool grid = Add<GridTool>(Child(tools, "GridTool"));
         grid.rendererS = Add<MeshRenderer>(Child(grid.gameObject, "Small"));
         grid.rendererL = Add<MeshRenderer>(Child(grid.gameObject, "Large"));
+    }
+
+    /// <summary>A kinematic body on the tool itself, as the selection's right click compares the body's object.</summary>
+    static void Handle(GameObject tool)
+    {
+        BtRigidBody body = Add<BtRigidBody>(tool);
+        typeof(BtRigidBody).GetField("isKinematic", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(body, true);
     }
 
     static void BuildDrivers()

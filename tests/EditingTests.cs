@@ -53,9 +53,6 @@ public class EditingTests
         TestScene.Get<FactoryIO.Scripting.UI>().CloseAllWindows();
         EngineLoop.RunUntil(() => false, 200);
         _edit = TestScene.Get<EditContext>();
-        // The UI's windows are not in the scene yet: its handlers, which close its menus on undo and redo, are taken off.
-        typeof(CommandHolder).GetField("UndoFired", Private).SetValue(_edit.CommandHolder, null);
-        typeof(CommandHolder).GetField("RedoFired", Private).SetValue(_edit.CommandHolder, null);
         GameObject prefab = Conveyor();
         _edit.prefabsList.Add(prefab);
         _edit.Prefabs.Add(prefab.name, prefab);
@@ -216,11 +213,11 @@ public class EditingTests
         Assert.Equal(1.5f, part.FineRotation, 3);
         Assert.Equal(1.5f, Vector3.SignedAngle(Vector3.forward, part.transform.forward, Vector3.up), 2);
 
-        // The plate is dragged along the part's forward axis with the mouse, in steps of 0.025.
+        // A press on the fine-position handle drags the plate along the part's forward axis, in steps of 0.025.
         PositionAdjuster plate = part.PositionAdjuster;
         MouseAt(plate.Position);
         EngineInput.PressMouseButton(0);
-        _edit.CommandHolder.AddCommand(new FreeFinePositionCommand(_edit));
+        EngineLoop.Frame();
         EngineLoop.Frame();
         MouseAt(plate.OriginalPosition + plate.Direction * 0.06f);
         EngineLoop.Frame();

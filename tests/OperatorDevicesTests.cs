@@ -71,6 +71,10 @@ public class OperatorDevicesTests
                 clip.SetCurve("Knob", typeof(Transform), "localEulerAngles.x", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 90f)));
                 turns.AddClip(clip, name);
             }
+            // The turn's clip tells the selector where it stops: position 0 at its start, position 1 at its end.
+            AnimationClip type1 = turns["SelectorType1"].clip;
+            type1.AddEvent(new AnimationEvent { functionName = "SetAtPosition0", time = 0f, intParameter = (int)Selector.SelectorType.Type1 });
+            type1.AddEvent(new AnimationEvent { functionName = "SetAtPosition1", time = 1f, intParameter = (int)Selector.SelectorType.Type1 });
         }, typeof(SelectorType1));
         Run();
         Assert.True(Point<BitInput>(selector, "State0").Value);
@@ -78,8 +82,7 @@ public class OperatorDevicesTests
         Drag(at, at + selector.transform.up * 0.05f + selector.transform.forward * 0.1f);
         AnimationState turning = selector.GetComponent<Animation>()["SelectorType1"];
         Assert.True(turning.enabled && turning.speed > 0f);
-        selector.SetAtPosition1(Selector.SelectorType.Type1); // the event at the end of the turn's clip
-        Seconds(0.1f);
+        Seconds(0.6f);
 
         Assert.True(Point<BitInput>(selector, "State1").Value);
         Assert.False(Point<BitInput>(selector, "State0").Value);

@@ -9,7 +9,6 @@ public class ProcessPartsTests
     public void ATankFillsThroughItsTopValveUnderRisingPressureAndDischargesThroughItsBottomValve()
     {
         Scene();
-        Add<ThicknessRenderer>(Camera.main);
         TankComponentIO tank = Part<TankComponentIO>(t =>
         {
             Transform liquid = Node(t, "Liquid");

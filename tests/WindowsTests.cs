@@ -212,6 +212,12 @@ public class WindowsTests
         Assert.False(File.Exists(oldest.SceneInfo.Path));
         Assert.True(Eventually(() => Listed().Length == 2));
         Assert.Equal(new[] { "third", "second" }, Listed());
+
+        // Browse: the folder picked in the dialog becomes My Scenes.
+        string picked = Directory.CreateDirectory(Path.Combine(TestScene.Home, "Picked")).FullName;
+        SFB.StandaloneFileBrowser.PickNext(picked);
+        mine.CurrentFolderClicked();
+        Assert.Equal(picked, TestScene.Get<Scene>().MyScenes.Path);
     }
 
     [Fact]

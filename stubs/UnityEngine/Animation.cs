@@ -1,7 +1,9 @@
 // Stand-in for the game engine's legacy animation (Animation, AnimationState, AnimationClip) and AnimationCurve.
 // No pose is applied to the objects: a clip keeps its curves and length, and a playing state's time advances
 // each frame by its speed, then the state stops and rewinds at either end of the clip (the engine's default wrap
-// mode), so isPlaying and time behave as documented. AnimationCurve evaluates its keys with Hermite interpolation.
+// mode), so isPlaying and time behave as documented; as the time passes a clip's event, forwards or backwards, the
+// event's function is called on the animated object's scripts. AnimationCurve evaluates its keys with Hermite
+// interpolation.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,9 +56,22 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A call that a clip makes at its time: the function, on the animated object's scripts, with the int parameter.</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+        public int intParameter { get; set; }
+    }
+
     public sealed class AnimationClip : Object
     {
         Dictionary<(string, Type, string), AnimationCurve> _curves = new Dictionary<(string, Type, string), AnimationCurve>();
+        List<AnimationEvent> _events = new List<AnimationEvent>();
+
+        internal IEnumerable<AnimationEvent> Events => _events;
+
+        public void AddEvent(AnimationEvent evt) => _events.Add(evt);
 
         /// <summary>The time of the last key of the clip's curves.</summary>
         public float length => _curves.Values.Select(c => c.Keys).Where(k => k.Length > 0).Select(k => k[k.Length - 1].time).DefaultIfEmpty(0f).Max();
@@ -68,7 +83,11 @@ namespace UnityEngine
             else _curves[(relativePath, type, propertyName)] = curve;
         }
 
-        internal override void AfterClone() => _curves = new Dictionary<(string, Type, string), AnimationCurve>(_curves);
+        internal override void AfterClone()
+        {
+            _curves = new Dictionary<(string, Type, string), AnimationCurve>(_curves);
+            _events = new List<AnimationEvent>(_events);
+        }
     }
 
     public sealed class AnimationState
@@ -99,10 +118,17 @@ namespace UnityEngine
         public float weight { get; set; }
         public float length => clip.length;
 
-        /// <summary>Moves the time by the frame; past either end of the clip the state stops and rewinds.</summary>
+        /// <summary>
+        /// Moves the time by the frame, calling the events that it passes as SendMessage does; past either end of the
+        /// clip the state stops and rewinds.
+        /// </summary>
         internal void Advance(float deltaTime)
         {
+            float from = time;
             time += deltaTime * speed;
+            foreach (AnimationEvent e in clip.Events.ToList())
+                if (time > from ? e.time > from && e.time <= time : e.time < from && e.time >= time)
+                    Owner.gameObject.SendMessage(e.functionName, e.intParameter);
             if (time <= length && time >= 0f) return;
             Playing = false;
             time = 0f;
