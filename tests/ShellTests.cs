@@ -170,7 +170,9 @@ public class ShellTests
         TestScene.Type("scene.stop_tag_export()");
         string[] rows = File.ReadAllLines(Path.Combine(files, "periodic.csv"));
         Assert.Contains("Sensor,Bool,Box at exit,0,True,", string.Join("\n", rows));
-        Assert.True(rows.Count(r => r.Contains("Box at exit")) > 1);
+        // The Time Elapsed column grows from block to block.
+        float[] elapsed = rows.Where(r => r.Contains("Box at exit")).Select(r => float.Parse(r.Substring(r.LastIndexOf(',') + 1))).ToArray();
+        Assert.True(elapsed.Length > 1 && elapsed.Zip(elapsed.Skip(1), (a, b) => b > a).All(grows => grows));
     }
 
     [Fact]
