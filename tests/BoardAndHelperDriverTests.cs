@@ -10,6 +10,7 @@ using System.Xml;
 using Automation.BDaq;
 using Cysharp.Threading.Tasks;
 using FactoryIO.Scripting;
+using UaClientStack;
 using UnityEngine;
 using Xunit;
 
@@ -160,6 +161,40 @@ public class BoardAndHelperDriverTests
         using (XmlWriter writer = XmlWriter.Create(saved, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
             driver.Serialize(writer);
         Assert.Contains("ItemName=\"Device1.Boolean2\" ItemDisplayName=\"Boolean2\" ItemDataType=\"Boolean\"", saved.ToString());
+    }
+
+    [Fact]
+    public void TheOpcClientFindsAUaServerAtALoopbackUrlBrowsesItAndExchangesAMappedInputAndOutput()
+    {
+        TestScene.Load();
+        SimulatedUaServer line = SimulatedUaServer.Add("opc.tcp://127.0.0.1:4840/Line", "Line");
+        line.AddVariable("Level", BuiltInType.Double);
+        line.AddVariable("Lamp", BuiltInType.Boolean);
+        line.AddVariable("Speed", BuiltInType.Int32);
+        var level = new FloatInput(0f, 10f, "$Level");
+        var speed = new IntOutput("$Speed");
+        level.GetFreeMemory();
+        speed.GetFreeMemory();
+        OPCClientDriver driver = DriverManager.Instance.OPCClientDADriver;
+        string shown = null;
+        DriverManager.Instance.DriverMessageSent += (title, message, popup) => shown = message;
+
+        driver.enabled = true;
+        Await(driver.DiscoverServersAsync("opc.tcp://127.0.0.1:4841"));
+        Assert.Contains("opc.tcp://127.0.0.1:4841", shown);
+        Await(driver.DiscoverServersAsync("opc.tcp://127.0.0.1:4840"));
+        OPCServerID server = Assert.Single(driver.Servers);
+        Await(driver.ConnectAsync(server));
+        Await(driver.DiscoverItems("", "e"));
+        Assert.Equal(new[] { "Level", "Speed" }, driver.Items.Select(i => i.DisplayName));
+        driver.SetPointIOInput(0, level);
+        driver.SetPointIOOutput(1, speed);
+        level.Value = 2.5f;
+        line["Speed"] = 1200;
+
+        Assert.False(server.IsDA);
+        Assert.True(RunFor(() => speed.Value == 1200 && (double)line["Level"] == 2.5));
+        Assert.Equal("Good", driver.Items[0].Status);
     }
 
     [Fact]

@@ -1,9 +1,9 @@
-// Stand-in for the OPC UA client: no OPC UA stack is available to this build, so discovery finds no servers and a
-// connection attempt fails with a message; the session and certificate settings are kept for the console and the
-// saved configuration.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using UaClientStack;
 using UnityEngine;
 
 /// <summary>
@@ -11,6 +11,18 @@ using UnityEngine;
 /// </summary>
 public class UAClient : OPCClient
 {
+    static readonly Dictionary<OPCDataType, Type> ValueTypes = new Dictionary<OPCDataType, Type>
+    {
+        { OPCDataType.Boolean, typeof(bool) },
+        { OPCDataType.Integer, typeof(int) },
+        { OPCDataType.Float, typeof(float) },
+        { OPCDataType.Double, typeof(double) },
+        { OPCDataType.String, typeof(string) },
+    };
+
+    private Session _session;
+    private OPCItem[] _items;
+
     public UAClient(string filesPath)
     {
         string pkiPath = Path.Combine(filesPath, "OPC UA", "pki");
@@ -60,26 +72,129 @@ public class UAClient : OPCClient
 
     public OPCServerID[] DiscoverUAServers(string url)
     {
-        return Array.Empty<OPCServerID>();
+        // An empty address names no discovery endpoint, so no UA server is asked.
+        if (string.IsNullOrEmpty(url))
+            return Array.Empty<OPCServerID>();
+
+        return DiscoveryClient.FindServers(url)
+            .Select(s => new OPCServerID { Name = s.ApplicationName, Url = s.EndpointUrl, IsDA = false })
+            .ToArray();
     }
 
     public override void Connect(string url, OPCItem[] items)
     {
-        throw new NotSupportedException($"OPC UA is not available: cannot connect to '{url}'.");
+        if (Connected)
+            Disconnect();
+
+        // The certificate folders are handed to the stack as they are.
+        _session = Session.Open(url, new SessionSettings
+        {
+            ApplicationName = ApplicationName,
+            SessionName = SessionName,
+            SessionTimeout = SessionTimeout,
+            OperationTimeout = OperationTimeout,
+            UserName = Username,
+            Password = Password,
+            OwnCertificateStore = AppCertificatesPath,
+            RejectedCertificateStore = RejectedCertificatesPath,
+            TrustedIssuerStore = TrustedIssuerCertificatesPath,
+            TrustedPeerStore = TrustedPeerCertificatesPath
+        });
+        _items = items;
+
+        Connected = true;
     }
 
     public override void Disconnect()
     {
+        if (!Connected)
+            return;
+
+        _session.Close();
+        _session = null;
+
         Connected = false;
     }
 
     public override List<OPCItem> Browse(string startWithFilter, string containsFilter, int maxItemCount)
     {
-        return null;
+        if (!Connected)
+            return null;
+
+        // The browsed variables become the session's items, as the driver takes the list as its items.
+        _items = _session.Browse()
+            .Where(v => v.BrowseName.StartsWith(startWithFilter ?? string.Empty, StringComparison.OrdinalIgnoreCase)
+                && v.BrowseName.IndexOf(containsFilter ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0)
+            .Take(Math.Max(maxItemCount, 0))
+            .Select(v => new OPCItem { ID = v.NodeId, DisplayName = v.BrowseName, DataType = ToOPCDataType(v.DataType) })
+            .ToArray();
+
+        return _items.ToList();
     }
 
     public override OPCUpdateResponse UpdateIO(OPCUpdateRequest request)
     {
-        return new OPCUpdateResponse(0);
+        if (!Connected)
+            return new OPCUpdateResponse(0);
+
+        var response = new OPCUpdateResponse(_items.Length);
+
+        // Each given value is written as the item's data type; an item of undefined type gets the value as it is.
+        var written = new List<int>();
+        var values = new List<object>();
+        for (int i = 0; i < _items.Length && i < request.Size; i++)
+        {
+            if (request.Values[i] == null)
+                continue;
+
+            try
+            {
+                values.Add(ValueTypes.TryGetValue(_items[i].DataType, out Type type)
+                    ? Convert.ChangeType(request.Values[i], type, CultureInfo.InvariantCulture)
+                    : request.Values[i]);
+                written.Add(i);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                response.InputErrors[i] = e.Message;
+            }
+        }
+
+        StatusCode[] writeResults = _session.Write(written.Select(i => _items[i].ID).ToArray(), values.ToArray());
+        for (int j = 0; j < written.Count; j++)
+        {
+            if (writeResults[j] != StatusCode.Good)
+                response.InputErrors[written[j]] = writeResults[j].ToString();
+        }
+
+        DataValue[] read = _session.Read(_items.Select(i => i.ID).ToArray());
+        for (int i = 0; i < read.Length; i++)
+        {
+            response.Values[i] = read[i].Value;
+            response.Status[i] = read[i].StatusCode.ToString();
+            if (read[i].StatusCode != StatusCode.Good)
+                response.OutputErrors[i] = read[i].StatusCode.ToString();
+        }
+
+        return response;
+    }
+
+    private static OPCDataType ToOPCDataType(BuiltInType type)
+    {
+        switch (type)
+        {
+            case BuiltInType.Boolean:
+                return OPCDataType.Boolean;
+            case BuiltInType.Int32:
+                return OPCDataType.Integer;
+            case BuiltInType.Float:
+                return OPCDataType.Float;
+            case BuiltInType.Double:
+                return OPCDataType.Double;
+            case BuiltInType.String:
+                return OPCDataType.String;
+            default:
+                return OPCDataType.Undefined;
+        }
     }
 }
