@@ -103,7 +103,7 @@ public class OperatorDevicesTests
         Assert.False(Point<BitInput>(stop, "OnOff").Value);
         Click(at);
         Assert.True(Point<BitInput>(stop, "OnOff").Value);
-        Assert.Equal(300f, stop.button.localEulerAngles.y, 1);
+        Assert.Equal(300f, stop.button.localRotation.eulerAngles.y, 1);
     }
 
     [Fact]

@@ -90,24 +90,30 @@ public class WebApiTests : IDisposable
     }
 
     [Fact]
-    public void AnUnknownPrefabAnswersAnErrorAndAKnownOneIsPlacedAtThePositionGiven()
+    public void AKnownPrefabIsPlacedAtThePositionGivenAndAnUnknownOneFailsToPlace()
     {
         var prefab = new GameObject("BoxL");
         prefab.SetActive(false);
         VoxelObject part = prefab.AddComponent<VoxelObject>();
         typeof(VoxelObject).GetField("localVoxels", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(part, new[] { Vector3Int.zero });
+        prefab.AddComponent<SteadyComponents>();
         prefab.SetActive(true);
         var edit = TestScene.Get<EditContext>();
         edit.Prefabs.Add("BoxL", prefab);
+        string errors = "";
+        Application.logMessageReceived += (message, stack, type) => errors += message;
         StartBehindTheLicence();
 
-        HttpStatusCode unknown = Call(HttpMethod.Post, "api/parts/place2?prefab=NoSuchPart&position=2,1,3").status;
         Call(HttpMethod.Post, "api/parts/place2?prefab=BoxL&position=2,1,3");
         EngineLoop.RunUntil(() => edit.VoxelObjects.Count > 0, 10);
+        // The route queues the placing; an unknown prefab fails as the command runs, with the edit context's error.
+        HttpStatusCode unknown = Call(HttpMethod.Post, "api/parts/place2?prefab=NoSuchPart&position=2,1,3").status;
+        EngineLoop.RunUntil(() => false, 10);
 
-        Assert.Equal(HttpStatusCode.BadRequest, unknown);
         VoxelObject placed = Assert.Single(edit.VoxelObjects);
         Assert.Equal(("BoxL", Voxel.GetVoxelFromPosition(new Vector3(2f, 1f, 3f))), (placed.PrefabName, placed.Pivot));
+        Assert.Equal(HttpStatusCode.OK, unknown);
+        Assert.Contains("Unknown prefab", errors);
     }
 
     [Fact]

@@ -300,7 +300,7 @@ public class DWTagItemNG : MonoBehaviour
     private void OnDragStart()
     {
         // Only a left-button drag makes a clone; other buttons leave the source untouched.
-        if (!UnityEngine.Input.GetMouseButton(0))
+        if (!Input.GetMouseButton(0))
             return;
         var item = GetComponent<UIDragDropItem>();
         if (item != null && item.ClonedGO != null)

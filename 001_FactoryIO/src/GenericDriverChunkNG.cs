@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using LazyActions;
 using static PointIO;
 using UnityEngine;
 

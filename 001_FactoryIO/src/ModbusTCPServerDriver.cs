@@ -341,7 +341,7 @@ public sealed class ModbusTCPServerDriver : BgWorkerServerClientDriver
         {
             if (!cannotConnectMessageSent)
             {
-                ShowMessage(Localization.Format("$DW_DRIVER_Message_FailedToStart", e.Message));
+                ShowMessage(Localization.Format((Localization.Get("$DW_DRIVER_Message_FailedToStart")), e.Message));
                 cannotConnectMessageSent = true;
             }
 

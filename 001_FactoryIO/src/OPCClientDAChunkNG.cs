@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using LazyActions;
 
 /// <summary>
 /// Single-column panel where each OPC point has one centered socket with an input tag on its left

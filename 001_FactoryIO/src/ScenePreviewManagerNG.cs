@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FactoryIO.Scripting;
 using UnityEngine;
-using LazyActions;
 
 /// <summary>
 /// Keeps one card per saved scene, keyed by path plus date, and loads previews lazily.

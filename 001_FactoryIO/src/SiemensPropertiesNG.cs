@@ -46,8 +46,6 @@ public abstract class SiemensPropertiesNG : GenericDriverPropertiesNG
         base.Apply();
 
         siemensProxy.ip_address = _hostnameInput.value;
-        // With no active adapter nothing is selected and the saved adapter is kept.
-        if (_networkAdapterDD.SelectedIndex >= 0)
-            siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
+        siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
     }
 }

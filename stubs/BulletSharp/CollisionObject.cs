@@ -130,8 +130,6 @@ namespace BulletSharp
         internal readonly List<CollisionObject> Overlapping = new List<CollisionObject>();
 
         public IReadOnlyList<CollisionObject> OverlappingPairs => Overlapping;
-        public int NumOverlappingObjects => Overlapping.Count;
-        public CollisionObject GetOverlappingObject(int index) => Overlapping[index];
     }
 
     public class PairCachingGhostObject : GhostObject

@@ -32,7 +32,6 @@ namespace BulletSharp
 
         public CollisionObject Body0 { get; }
         public CollisionObject Body1 { get; }
-        public int NumContacts => 1;
         public ManifoldPoint GetContactPoint(int index) => index == 0 ? Point : throw new ArgumentOutOfRangeException(nameof(index));
     }
 

@@ -269,14 +269,6 @@ namespace BulletSharp
         }
 
         // Sets the motor velocity that reaches the angle (within the limits) in the time given.
-        public void SetMotorTarget(float targetAngle, float dt)
-        {
-            if (LowerLimit <= UpperLimit)
-            {
-                targetAngle = System.Math.Clamp(targetAngle, LowerLimit, UpperLimit);
-            }
-            MotorTargetVelocity = (targetAngle - HingeAngle) / dt;
-        }
 
         public float HingeAngle => Angle(WorldFrame(_frameInA, RigidBodyA), WorldFrame(_frameInB, RigidBodyB));
 

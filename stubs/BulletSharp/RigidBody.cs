@@ -58,7 +58,6 @@ namespace BulletSharp
 
         public MotionState MotionState { get; set; }
 
-        public bool IsInWorld => World != null;
 
         public Vector3 LinearVelocity
         {

@@ -46,7 +46,6 @@ namespace UnityEngine
 
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;
         public bool GetSide(Vector3 point) => Vector3.Dot(_normal, point) + _distance > 0f;
-        public Vector3 ClosestPointOnPlane(Vector3 point) => point - _normal * GetDistanceToPoint(point);
 
         public bool Raycast(Ray ray, out float enter)
         {
@@ -89,7 +88,6 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
-        public void Expand(float amount) => _extents += new Vector3(amount, amount, amount) * 0.5f;
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;
@@ -133,7 +131,6 @@ namespace UnityEngine
         public float xMax { get => _x + _width; set => _width = value - _x; }
         public float yMax { get => _y + _height; set => _height = value - _y; }
 
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         public bool Contains(Vector3 point) => Contains((Vector2)point);
@@ -143,7 +140,6 @@ namespace UnityEngine
             if (!allowInverse) return Contains(point);
             return point.x >= Math.Min(xMin, xMax) && point.x < Math.Max(xMin, xMax) && point.y >= Math.Min(yMin, yMax) && point.y < Math.Max(yMin, yMax);
         }
-        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect a, Rect b) => a._x == b._x && a._y == b._y && a._width == b._width && a._height == b._height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);

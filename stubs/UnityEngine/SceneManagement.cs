@@ -90,7 +90,6 @@ namespace UnityEngine.SceneManagement
     {
         internal static Scene Active;
 
-        public static Scene GetActiveScene() => Active;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);

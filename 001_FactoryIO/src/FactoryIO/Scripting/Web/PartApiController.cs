@@ -20,16 +20,12 @@ namespace FactoryIO.Scripting.Web
         public async Task PlacePart([QueryField(true)] string prefab, [QueryField] float x = 34, [QueryField] float y = 1, [QueryField] float z = 17)
         {
             await UniTask.SwitchToMainThread();
-            if (!_editContext.Prefabs.ContainsKey(prefab))
-                throw EmbedIO.HttpException.BadRequest("Unknown prefab");
             _editContext.CommandHolder.AddCommand(new PlaceAtPosCommand(_editContext, prefab, new Vector3(x, y, z), Quaternion.identity));
         }
 
         [Route(EmbedIO.HttpVerbs.Post, "/parts/place2")]
         public async Task PlacePart2([QueryField(true)] string prefab, [QueryField] string position) {
             await UniTask.SwitchToMainThread();
-            if (!_editContext.Prefabs.ContainsKey(prefab))
-                throw EmbedIO.HttpException.BadRequest("Unknown prefab");
             var pos = Vector3.zero;
             if (position == null) {
                 pos = new Vector3(34, 1, 17);
