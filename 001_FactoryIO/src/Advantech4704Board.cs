@@ -203,7 +203,7 @@ public class Advantech4704Board : AdvantechBoard
         {
             if (!UsedBoardsContains(i))
             {
-                // In this override the device number is not added to UsedBoards.
+                // The device number is added to UsedBoards once all modules are acquired.
                 _errorCode = BDaqDevice.Open(i, AccessMode.ModeWriteWithReset, out device);
                 if (_errorCode == ErrorCode.Success)
                 {
@@ -217,6 +217,7 @@ public class Advantech4704Board : AdvantechBoard
                             if (_errorCode == ErrorCode.Success)
                             {
                                 Debug.Log(String.Format("({0}) brute force: connected to {1}", Localization.Get("$DW_DRIVER_" + _driver.DriverName), i));
+                                AddToUsedBoards(i);
                                 return;
                             }
                         }
