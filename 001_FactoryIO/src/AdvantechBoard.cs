@@ -641,7 +641,7 @@ public abstract class AdvantechBoard
                 if (_errorCode == ErrorCode.Success)
                 {
                     _errorCode = device.GetModule(0, out _dio);
-                    if (_errorCode == ErrorCode.Success)
+                    if (_errorCode == ErrorCode.Success && AddToUsedBoards(i))
                     {
                         Debug.Log(String.Format("({0}) brute force: connected to {1}", Localization.Get("$DW_DRIVER_" + _driver.DriverName), i));
                         return;
