@@ -2,7 +2,7 @@ using FastRPC;
 using System;
 
 /// <summary>
-/// Client side of the request/response link to a separate driver process; each request is a reused
+/// Client side of the request/response link to a separate driver process; each request is a
 /// named Message and each reply is routed by name to the matching event.
 /// </summary>
 public class AllenBradleyRPCClient
@@ -269,8 +269,10 @@ public class AllenBradleyRPCClient
     /// </summary>
     public void DoReadWrite(DataChunk<bool> writeBoolData, string writeBoolPrefix, int writeBoolOffset, DataChunk<float> writeFloatData, string writeFloatPrefix, int writeFloatOffset, DataChunk<int> writeIntData, string writeIntPrefix, int writeIntOffset, DataChunk<bool> readBoolData, string readBoolPrefix, int readBoolOffset, DataChunk<float> readFloatData, string readFloatPrefix, int readFloatOffset, DataChunk<int> readIntData, string readIntPrefix, int readIntOffset) 
     {
-        // The request message is reused and no key is cleared here, so an area set in an earlier
-        // call stays in the request even when its chunk is now empty.
+        // A fresh request message is built for each call, so an area set in an earlier call does
+        // not stay in the request when its chunk is now empty.
+        _readWriteRequest = new Message("ReadWrite");
+    
         if (readBoolData.Values.Length != 0)
         {
             _readWriteRequest.SetInt("r/b/count", readBoolData.Values.Length);
