@@ -42,8 +42,8 @@ public static class AnchorExtensions {
   public static void AnchorAbove(this UIWidget w, Transform t, int pad) {
     SetAnchor(w.leftAnchor, t, 0f, 0);
     SetAnchor(w.rightAnchor, t, 1f, 0);
-    SetAnchor(w.topAnchor, t, 0f, pad + w.height);
-    SetAnchor(w.bottomAnchor, t, 0f, pad);
+    SetAnchor(w.topAnchor, t, 1f, pad + w.height);
+    SetAnchor(w.bottomAnchor, t, 1f, pad);
   }
 
 }
