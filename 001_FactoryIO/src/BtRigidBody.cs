@@ -368,7 +368,7 @@ public class BtRigidBody : MonoBehaviour
 
     void OnDisable()
 	{
-		if(BtDiscreteDynamicsWorld.Instance != null){
+		if(BtDiscreteDynamicsWorld.Instance != null && RigidBody != null){
 			// Gravity is cached before removal so OnEnable can restore it.
 			cachedGravity = RigidBody.Gravity;
 			BtDiscreteDynamicsWorld.Instance.RemoveRigidBody(this);
