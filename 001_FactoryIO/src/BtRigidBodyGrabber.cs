@@ -48,6 +48,8 @@ class BtRigidBodyGrabber
         if (body == null || body.IsStaticObject || body.IsKinematicObject)
             return false;
         
+        Release();
+
         // Deactivation is disabled for the whole grab so the body cannot fall asleep while it
         // hangs on the constraint.
         _cachedPickedBodyDisableDeactivation = body.ActivationState == ActivationState.DisableDeactivation;
