@@ -134,8 +134,9 @@ public class CollisionAudioPlayer : MonoBehaviour, ISerializationCallbackReceive
 		}
 
 		// When all normal probes are busy, a flash probe is taken in turn and cut off; with zero
-		// flash probes the modulo throws.
-		selectedProbe = selectedProbe ?? _flashProbes[_flashProbeIndex = (_flashProbeIndex + 1) % flashProbeCount];
+		// flash probes the sound is skipped.
+		if (selectedProbe == null && _flashProbes.Length > 0)
+			selectedProbe = _flashProbes[_flashProbeIndex = (_flashProbeIndex + 1) % _flashProbes.Length];
 		if (selectedProbe == null)
 			return;
 
