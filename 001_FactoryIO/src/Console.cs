@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -445,10 +446,10 @@ public class Console : MonoBehaviour
     public string ToCommandLines()
     {
         var data = new StringBuilder();
-        data.AppendLine(string.Format("console.opacity = {0}", Opacity));
+        data.AppendLine(string.Format(CultureInfo.InvariantCulture, "console.opacity = {0}", Opacity));
         // The window command is emitted only for a positive size. Opacity is always emitted.
         if (_windowRect.width > 0 && _windowRect.height > 0)
-            data.AppendLine(string.Format("console.set_window({0}, {1}, {2}, {3})",
+            data.AppendLine(string.Format(CultureInfo.InvariantCulture, "console.set_window({0}, {1}, {2}, {3})",
                 _windowRect.xMin, _windowRect.yMin, _windowRect.width, _windowRect.height));
         return data.ToString();
     }

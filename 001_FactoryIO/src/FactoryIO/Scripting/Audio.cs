@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -47,7 +48,7 @@ namespace FactoryIO.Scripting
 		{
 			StringBuilder commandLines = new StringBuilder();
 			commandLines.AppendLine($"audio.enabled = {EnableSound.ToString()}");
-			commandLines.AppendLine($"audio.volume = {Volume.ToString()}");
+			commandLines.AppendLine($"audio.volume = {Volume.ToString(CultureInfo.InvariantCulture)}");
 			return commandLines.ToString();
 		}
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Text;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace FactoryIO.Scripting
@@ -351,15 +352,15 @@ namespace FactoryIO.Scripting
 		public string ToCommandLines()
 		{
 			StringBuilder commandLines = new StringBuilder();
-			commandLines.AppendLine($"camera.fov = {FOV.ToString()}");
-			commandLines.AppendLine($"camera.move_sensitivity = {MoveSensitivity.ToString()}");
-			commandLines.AppendLine($"camera.look_sensitivity = {LookSensitivity.ToString()}");
+			commandLines.AppendLine($"camera.fov = {FOV.ToString(CultureInfo.InvariantCulture)}");
+			commandLines.AppendLine($"camera.move_sensitivity = {MoveSensitivity.ToString(CultureInfo.InvariantCulture)}");
+			commandLines.AppendLine($"camera.look_sensitivity = {LookSensitivity.ToString(CultureInfo.InvariantCulture)}");
 			commandLines.AppendLine($"camera.look_invert_x = {InvertedX.ToString()}");
 			commandLines.AppendLine($"camera.look_invert_y = {InvertedY.ToString()}");
 			commandLines.AppendLine($"camera.auto_focus = {AutoFocus.ToString()}");
 			commandLines.AppendLine($"camera.lock_mouse_on_rotation = {LockMouseOnRotation.ToString()}");
 			commandLines.AppendLine($"camera.restrict_to_environment = {RestrictToEnvironment.ToString()}");
-			commandLines.AppendLine($"camera.vertical_obliqueness = {CameraVerticalObliqueness.ToString()}");
+			commandLines.AppendLine($"camera.vertical_obliqueness = {CameraVerticalObliqueness.ToString(CultureInfo.InvariantCulture)}");
 			commandLines.AppendLine($"camera.use_planar_drag = {UsePlanarDrag.ToString()}");
 			return commandLines.ToString();
 		}
