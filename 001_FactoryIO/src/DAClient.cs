@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
@@ -50,7 +51,7 @@ public class DAClient : OPCClient
         // The handler is attached before EnableRaisingEvents is set. If the process exits on its
         // own, _hostKeepAlive is still true and the host is started again on a new port with a new
         // channel.
-        _host.Exited += (_, __) => { _host = null; if (_hostKeepAlive) Startup(); };
+        _host.Exited += (sender, __) => { Interlocked.CompareExchange(ref _host, null, (Process)sender); if (_hostKeepAlive) Startup(); };
         _host.EnableRaisingEvents = true;
 
         // The host is registered with ChildProcessTracker.
@@ -71,10 +72,13 @@ public class DAClient : OPCClient
 
     private async void DoShutdownAsync()
     {
+        var host = _host;
+        var channel = _channel;
+
         try
         {
-            if (_channel != null)
-                await _channel.ShutdownAsync();
+            if (channel != null)
+                await channel.ShutdownAsync();
         }
         catch (Exception e)
         {
@@ -82,11 +86,11 @@ public class DAClient : OPCClient
         }
         finally
         {
-            if (_host != null && !_host.HasExited)
-                _host.Kill();
+            if (host != null && !host.HasExited)
+                host.Kill();
 
-            _host = null;
-            _channel = null;
+            Interlocked.CompareExchange(ref _host, null, host);
+            Interlocked.CompareExchange(ref _channel, null, channel);
         }
     }
 
@@ -241,6 +245,7 @@ public class DAClient : OPCClient
     private void HandleRPCException(RpcException ex)
     {
         // After any RPC failure, the channel is closed and the host is killed.
+        Connected = false;
         DoShutdownAsync();
 
         // Unavailable or Unknown usually means the helper process is not reachable, so a clearer
