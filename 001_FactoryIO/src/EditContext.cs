@@ -570,7 +570,7 @@ public class EditContext : MonoBehaviour
 		        return false;
 
 	        // Every object must have at least two operating modes, and their types must match the
-	        // first object's mode by mode. It assumes no object has fewer modes than the first.
+	        // first object's mode by mode. An object with fewer modes than the first fails the test.
 	        var fstOpModes = SelectionList[0].ComponentIO.OperatingModes;
 	        if (fstOpModes.Length < 2)
 		        return false;
@@ -578,7 +578,7 @@ public class EditContext : MonoBehaviour
 	        for (int i=1; i<SelectionList.Count; ++i)
 	        {
 		        var otherOpModes = SelectionList[i].ComponentIO.OperatingModes;
-		        if (otherOpModes.Length < 2)
+		        if (otherOpModes.Length < fstOpModes.Length)
 			        return false;
 
 		        for (int j=0; j<fstOpModes.Length; ++j)
