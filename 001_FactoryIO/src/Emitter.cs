@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 // ReSharper disable NotAccessedField.Local
@@ -269,8 +270,8 @@ public class Emitter : ComponentIO
         base.Serialize(writer);
 
         writer.WriteStartElement("Emitter");
-        writer.WriteAttributeString("MinTimeToEmit", MinTimeToEmit.ToString());
-        writer.WriteAttributeString("MaxTimeToEmit", MaxTimeToEmit.ToString());
+        writer.WriteAttributeString("MinTimeToEmit", MinTimeToEmit.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("MaxTimeToEmit", MaxTimeToEmit.ToString(CultureInfo.InvariantCulture));
         writer.WriteAttributeString("UpTo", UpTo.ToString());
         writer.WriteAttributeString("RandomPartPosition", RandomPartPosition.ToString());
         writer.WriteAttributeString("RandomPartOrientation", RandomPartOrientation.ToString());
@@ -330,8 +331,8 @@ public class Emitter : ComponentIO
         var XMLEmitter = node.SelectSingleNode("Emitter");
 
         // Fields are set directly, skipping the setters' clamps, and a missing attribute throws.
-        _minTimeToEmit = float.Parse(XMLEmitter.Attributes["MinTimeToEmit"].Value);
-        _maxTimeToEmit = float.Parse(XMLEmitter.Attributes["MaxTimeToEmit"].Value);
+        _minTimeToEmit = float.Parse(XMLEmitter.Attributes["MinTimeToEmit"].Value, CultureInfo.InvariantCulture);
+        _maxTimeToEmit = float.Parse(XMLEmitter.Attributes["MaxTimeToEmit"].Value, CultureInfo.InvariantCulture);
         _upTo = Int32.Parse(XMLEmitter.Attributes["UpTo"].Value);
         RandomPartPosition = Boolean.Parse(XMLEmitter.Attributes["RandomPartPosition"].Value);
         RandomPartOrientation = Boolean.Parse(XMLEmitter.Attributes["RandomPartOrientation"].Value);
