@@ -123,8 +123,8 @@ namespace FactoryIO.Scripting
 			TagsDistance = tagsHit ? hit.distance : 0f;
 
 			IsHoveringUI = UICamera.hoveredObject != null || Console.IsMouseHover;
-			// Tags win only when they are nearer than the selectable hit point.
-			IsHoveringTags = !IsHoveringUI && tagsHit && TagsDistance < selectableDistance;
+			// Tags win when nothing selectable is hit or when they are nearer than the selectable hit point.
+			IsHoveringTags = !IsHoveringUI && tagsHit && (!selectableHit || TagsDistance < selectableDistance);
 			IsHoveringSelectable = !IsHoveringUI && !IsHoveringTags && selectableHit;
 			IsHoveringPickable = !IsHoveringUI && !IsHoveringTags && pickableHit;
 
