@@ -127,7 +127,20 @@ namespace FactoryIO.Scripting
                 }
             }
             bool gotOnlineFeed = webFeed != null;
-            bool useOnlineVersion = gotOnlineFeed && CurrentVersion != GetFeedVersion(webFeed);
+            bool useOnlineVersion = false;
+            if (gotOnlineFeed)
+            {
+                try
+                {
+                    useOnlineVersion = CurrentVersion != GetFeedVersion(webFeed);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning("Could not read online feed version: " + e.Message);
+                    webFeed = null;
+                    gotOnlineFeed = false;
+                }
+            }
             bool useOnlineResources = gotOnlineFeed && !useOnlineVersion;
             if (_app.Preview)
                 useOnlineVersion = true;
