@@ -178,14 +178,15 @@ namespace FactoryIO.Scripting
         {
             foreach(T t in tags)
             {
-                // The columns follow the header order written in Start. Only the name and address
-                // can hold a comma, because the type labels are fixed strings.
+                // The columns follow the header order written in Start. The type labels are fixed
+                // strings; the other fields can hold a comma, the numbers where the culture's
+                // decimal separator is one.
                 sb.Append(EscapeCsv(type)).Append(",")
                     .Append(EscapeCsv(datatype)).Append(",")
                     .Append(EscapeCsv(t.Name)).Append(",") 
                     .Append(EscapeCsv(t.Address.ToString())).Append(",") 
-                    .Append(valueFn(t)).Append(",") 
-                    .Append(_runContext.ElapsedTime)
+                    .Append(EscapeCsv(valueFn(t))).Append(",") 
+                    .Append(EscapeCsv(_runContext.ElapsedTime.ToString()))
                     .AppendLine();
             }
         }
