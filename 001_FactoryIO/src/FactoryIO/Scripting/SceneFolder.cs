@@ -24,7 +24,7 @@ namespace FactoryIO.Scripting
 
         public IEnumerable<SavedScene.Info> Infos => _scenes.Values;
 
-        public SavedScene.Info this[string name] => _scenes[name];
+        public SavedScene.Info this[string name] => _scenes[name.ToLower()];
 
         private readonly Dictionary<string, SavedScene.Info> _scenes = new Dictionary<string, SavedScene.Info>();
         private readonly App _app;
@@ -79,7 +79,7 @@ namespace FactoryIO.Scripting
 
         public bool Contains(string name)
         {
-            return _scenes.ContainsKey(name);
+            return _scenes.ContainsKey(name.ToLower());
         }
 
         public void Delete(string name)

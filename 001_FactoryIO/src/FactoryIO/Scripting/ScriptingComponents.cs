@@ -523,8 +523,6 @@ namespace FactoryIO.Scripting
 
         internal bool exists(string name)
         {
-            // Unlike save, load and delete, this does not lower-case the name, so the result
-            // depends on the caller's casing.
             return _scene.MyScenes.Contains(name);
         }
 
