@@ -22,9 +22,9 @@ namespace FactoryIO.Scripting
             return new PythonTuple(new object[] { tuple.Item1, tuple.Item2, tuple.Item3 });
         }
 
-        public static PythonTuple ToPy<T0, T1, T2, T3>(this ValueTuple<T0, T1, T2> tuple)
+        public static PythonTuple ToPy<T0, T1, T2, T3>(this ValueTuple<T0, T1, T2, T3> tuple)
         {
-            return new PythonTuple(new object[] { tuple.Item1, tuple.Item2, tuple.Item3 });
+            return new PythonTuple(new object[] { tuple.Item1, tuple.Item2, tuple.Item3, tuple.Item4 });
         }
 
         /// <summary>
