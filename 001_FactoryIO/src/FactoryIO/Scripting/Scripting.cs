@@ -266,7 +266,7 @@ namespace FactoryIO.Scripting
         public string FormatException(Exception e)
         {
             _exceptionOperations.GetExceptionMessage(e, out string errorMessage, out string warningMessage);
-            return string.Format(errorMessage);
+            return errorMessage;
         }
 
         public delegate void ActionHandler();
