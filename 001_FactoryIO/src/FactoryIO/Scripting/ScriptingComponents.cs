@@ -341,8 +341,8 @@ namespace FactoryIO.Scripting
 
         public void set_default()
         {
-            // The value passed to SetLanguage includes the surrounding single quotes.
-            language = "'en'";
+            // The value passed to SetLanguage is the bare language code.
+            language = LocalizationManager.DefaultLanguage;
         }
 
         internal void register_in_language_changed(LanguageChangeHandler del)
