@@ -125,6 +125,7 @@ public class Updater : MonoBehaviour {
 
     void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
         if (e.Cancelled || e.Error != null) {
+            IsDownloading = false;
             return;
         }
 
