@@ -121,10 +121,13 @@ public class MMFileTabNG : MMTabNG
     }
 
     /// <summary>
-    /// This handler skips the lazy Awake check, so it relies on Awake having already run.
+    /// Like the other handlers, this one wakes the tab itself if Awake has not run yet.
     /// </summary>
     public void DriverConfigClicked()
     {
+        if (!_awoke)
+            Awake();
+
         _driversWindow.Show();
     }
 
