@@ -160,9 +160,10 @@ public class MaterializedItem : MonoBehaviour
     {
         if (!_awoke) Awake();
 
-        // Copies left by an effect that was cut short are destroyed first, and the materials in
-        // use are then saved as the originals to restore later.
+        // Copies left by an effect that was cut short are destroyed and its originals put back first,
+        // and the materials in use are then saved as the originals to restore later.
         DestroyClonedMaterials();
+        if (Materializing || DesMaterializing) ResetOriginalMaterials();
         SaveOriginalMaterials();
 
         for (int i = 0; i < _renderers.Length; i++)
@@ -185,6 +186,7 @@ public class MaterializedItem : MonoBehaviour
         if (!_awoke) Awake();
 
         DestroyClonedMaterials();
+        if (Materializing || DesMaterializing) ResetOriginalMaterials();
         SaveOriginalMaterials();
         
         for (int i = 0; i < _renderers.Length; i++)
