@@ -318,7 +318,7 @@ public class OPCClientDriver : DriverBase
             {
                 url = node.SelectSingleNode("Server").Attributes["Url"].Value;
                 serverName = node.SelectSingleNode("Server").Attributes["Name"].Value;
-                IsDA = (!url.ToLower().StartsWith("opc.tcp") && !url.ToLower().StartsWith("http")) || url.ToLower().StartsWith("opcda");
+                IsDA = (!url.ToLower().StartsWith("opc.tcp") && !url.ToLower().StartsWith("http") && !url.ToLower().StartsWith("ua:")) || url.ToLower().StartsWith("opcda") || url.ToLower().StartsWith("da:");
 
                 StartsWithFilter = node.SelectSingleNode("Server").Attributes["StartsWithFilter"].Value;
                 ContainsFilter = node.SelectSingleNode("Server").Attributes["ContainsFilter"].Value;
