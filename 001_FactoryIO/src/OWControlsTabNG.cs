@@ -72,9 +72,7 @@ public class OWControlsTabNG : ContentWindowNG, IWindowNG
         // If we are waiting while this window is hidden, restore the controls
         if (_waitingForInput)
         {
-            _waitingForInput = false;
-            SetInputKeyCollider(true);
-            _defaultButton.GetComponent<Collider>().enabled = true;
+            Hide();
         }
     }
 
