@@ -103,8 +103,8 @@ public class PivotArmSorter : ComponentIO
         }
 
         // Moves the servo set point at armSpeed degrees per second in the direction's sign; zero
-        // counts as positive in Mathf.Sign. Clamping keeps it inside the hinge limits.
-        armHinge.servoAngleSetPoint += Mathf.Sign(RotateDirection) * timeStep * armSpeed;
+        // holds it still. Clamping keeps it inside the hinge limits.
+        armHinge.servoAngleSetPoint += System.Math.Sign(RotateDirection) * timeStep * armSpeed;
         armHinge.servoAngleSetPoint = Mathf.Clamp(armHinge.servoAngleSetPoint, LowLimit, HighLimit);
 
         // First-order approach to the target speed; with beltSpeedK 10 and a 0.02 step the gap
