@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -251,8 +252,8 @@ public class RFIDReader : ComponentIO, ISensorWithRange
     base.Serialize(writer);
 
     writer.WriteStartElement("Sensor");
-    // Written with the current culture and read back with float.Parse, which uses it too.
-    writer.WriteAttributeString("Range", Range.ToString());
+    // Written with the invariant culture; reading also accepts files written with the current culture.
+    writer.WriteAttributeString("Range", Range.ToString(CultureInfo.InvariantCulture));
     writer.WriteEndElement();
   }
 
@@ -262,7 +263,13 @@ public class RFIDReader : ComponentIO, ISensorWithRange
     XmlNode sensor = node.SelectSingleNode("Sensor");
     // Files without a Sensor element keep the default range.
     if (sensor != null)
-      Range = float.Parse(sensor.Attributes["Range"].Value);
+    {
+      string rangeText = sensor.Attributes["Range"].Value;
+      float parsedRange;
+      if (!float.TryParse(rangeText, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedRange))
+        parsedRange = float.Parse(rangeText);
+      Range = parsedRange;
+    }
   }
 
   public override ComponentIOProxy GetProxy()
