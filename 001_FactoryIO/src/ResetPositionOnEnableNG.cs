@@ -7,16 +7,26 @@ public class ResetPositionOnEnableNG : MonoBehaviour
 {
     // Fields
     Vector3 _cachedPostion;
+    bool _hasCachedPosition;
 
     private void Start()
     {
-        // Captured in Start, so an OnEnable that runs before Start writes the default zero
-        // position.
-        _cachedPostion = transform.localPosition;
+        // Captured in Start unless the first OnEnable has already captured it.
+        if (!_hasCachedPosition)
+        {
+            _cachedPostion = transform.localPosition;
+            _hasCachedPosition = true;
+        }
     }
 
     private void OnEnable()
     {
+        if (!_hasCachedPosition)
+        {
+            _cachedPostion = transform.localPosition;
+            _hasCachedPosition = true;
+            return;
+        }
         transform.localPosition = _cachedPostion;
     }
 }
