@@ -786,9 +786,8 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
 
     protected void DoReadWriteOperationsS7PLCSimAdvancedV3()
     {
-        // When _advClient3 is null this guard lets execution through, and the ReadWrite call then
-        // throws and lands in the catch.
-        if (_advClient3 != null && _advClient3.Connected == false)
+        // The cycle is skipped when there is no client or the client is not connected.
+        if (_advClient3 == null || _advClient3.Connected == false)
         {
             return;
         }
@@ -885,7 +884,7 @@ public class S7PLCSIMDriver : S7PLCSIMDriverBase
             catch
             {/*do nothing, has error already*/ }
 
-            _advClient3.TerminateAll();
+            _advClient3?.TerminateAll();
             _advClient3 = null;
 
             HasError = true;
