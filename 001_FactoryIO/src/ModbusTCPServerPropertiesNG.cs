@@ -96,9 +96,9 @@ public sealed class ModbusTCPServerPropertiesNG : GenericDriverPropertiesNG
         {
             _modbusProxy.slave_id = slaveID;
         }
-        // Indexes with SelectedIndex directly, so this assumes an adapter is selected;
-        // UpdateContents picks index 0 whenever the list is not empty.
-        _modbusProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
+        // UpdateContents picks index 0 whenever the list is not empty; with no active adapter the
+        // index stays -1 and the adapter is left as it is.
+        if(_networkAdapterDD.SelectedIndex >= 0) _modbusProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
         WriteDiscreteValue = _writeDiscreteDD.SelectedIndex;
         ReadDiscreteValue = _readDiscreteDD.SelectedIndex;
         WriteRegisterValue = _writeRegisterDD.SelectedIndex;

@@ -46,6 +46,6 @@ public abstract class SiemensPropertiesNG : GenericDriverPropertiesNG
         base.Apply();
 
         siemensProxy.ip_address = _hostnameInput.value;
-        siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
+        if(_networkAdapterDD.SelectedIndex >= 0) siemensProxy.network_adapter = _networkAdapterDD.items[_networkAdapterDD.SelectedIndex];
     }
 }
