@@ -83,6 +83,12 @@ public class Transponder : MonoBehaviour
   
   void Update()
   {
+    if (activityIndicator == null)
+    {
+      enabled = false;
+      return;
+    }
+
     // Ratio goes from 0 to 1 over ActivitySignalDuration scaled by timeScale, e.g. 0.1 s at 1x
     // speed, 0.2 s at 2x.
     float indicatorTimeRatio = (Time.time - _lastActivityTime) / (ActivitySignalDuration * Time.timeScale);
