@@ -38,8 +38,8 @@ public class VoxelObjectProxy : IEquatable<VoxelObjectProxy>
         Forward = vo.Forward;
         Up = vo.Up;
         Right = vo.Right;
-        // Throws if the object has no ComponentIO component.
-        ComponentProxy = vo.ComponentIO.GetProxy();
+        // Null if the object has no ComponentIO component.
+        ComponentProxy = vo.ComponentIO != null ? vo.ComponentIO.GetProxy() : null;
     }
 
     /// <summary>
