@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Net;
@@ -645,7 +646,7 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 
 		writer.WriteStartElement("Properties");
 
-		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString());
+		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString(CultureInfo.InvariantCulture));
 
 		writer.WriteEndElement();
 	}
@@ -659,10 +660,7 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 		if (properties == null)
 			return;
 		
-		// Parsing uses the current culture, while the value was written with ToString in the
-		// current culture, so files only round-trip between machines with the same decimal
-		// separator.
-		ScaleFactor = float.Parse(properties.Attributes["ScaleFactor"].Value);
+		ScaleFactor = XmlUtils.ParseFloat(properties.Attributes["ScaleFactor"].Value);
 	}
 
 	public override void ResetProperties()

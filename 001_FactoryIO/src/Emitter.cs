@@ -331,8 +331,8 @@ public class Emitter : ComponentIO
         var XMLEmitter = node.SelectSingleNode("Emitter");
 
         // Fields are set directly, skipping the setters' clamps, and a missing attribute throws.
-        _minTimeToEmit = float.Parse(XMLEmitter.Attributes["MinTimeToEmit"].Value, CultureInfo.InvariantCulture);
-        _maxTimeToEmit = float.Parse(XMLEmitter.Attributes["MaxTimeToEmit"].Value, CultureInfo.InvariantCulture);
+        _minTimeToEmit = XmlUtils.ParseFloat(XMLEmitter.Attributes["MinTimeToEmit"].Value);
+        _maxTimeToEmit = XmlUtils.ParseFloat(XMLEmitter.Attributes["MaxTimeToEmit"].Value);
         _upTo = Int32.Parse(XMLEmitter.Attributes["UpTo"].Value);
         RandomPartPosition = Boolean.Parse(XMLEmitter.Attributes["RandomPartPosition"].Value);
         RandomPartOrientation = Boolean.Parse(XMLEmitter.Attributes["RandomPartOrientation"].Value);
@@ -357,8 +357,8 @@ public class Emitter : ComponentIO
     {
         var XMLEmitter = node.SelectSingleNode("Emitter");
 
-        _minTimeToEmit = float.Parse(XMLEmitter.Attributes["MinTimeToEmit"].Value);
-        _maxTimeToEmit = float.Parse(XMLEmitter.Attributes["MaxTimeToEmit"].Value);
+        _minTimeToEmit = XmlUtils.ParseFloat(XMLEmitter.Attributes["MinTimeToEmit"].Value);
+        _maxTimeToEmit = XmlUtils.ParseFloat(XMLEmitter.Attributes["MaxTimeToEmit"].Value);
         _upTo = Int32.Parse(XMLEmitter.Attributes["UpTo"].Value);
         RandomPartPosition = Boolean.Parse(XMLEmitter.Attributes["RandomPartPosition"].Value);
         RandomPartOrientation = Boolean.Parse(XMLEmitter.Attributes["RandomPartOrientation"].Value);

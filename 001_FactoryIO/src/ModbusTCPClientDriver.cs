@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using Modbus;
@@ -505,7 +506,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		writer.WriteStartElement("Properties");
 		writer.WriteAttributeString("ReadCoils", ToReadCoils.ToString());
 		writer.WriteAttributeString("ReadHoldingRegisters", ToReadHoldingRegisters.ToString());
-		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString());
+		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString(CultureInfo.InvariantCulture));
 		writer.WriteEndElement();
 	}
 
@@ -533,7 +534,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		// The default of 100 matches ResetProperties. Coil and register read modes are loaded only
 		// from files of version 2.0.48 or later.
 		float result2 = 100f;
-		if (attributes["ScaleFactor"] != null && float.TryParse(attributes["ScaleFactor"].Value, out result2))
+		if (attributes["ScaleFactor"] != null && (float.TryParse(attributes["ScaleFactor"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result2) || float.TryParse(attributes["ScaleFactor"].Value, out result2)))
 		{
 			ScaleFactor = result2;
 		}

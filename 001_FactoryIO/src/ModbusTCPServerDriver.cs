@@ -1,6 +1,7 @@
 using Modbus;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -502,7 +503,7 @@ public sealed class ModbusTCPServerDriver : BgWorkerServerClientDriver
         writer.WriteAttributeString("WriteCoils", ToWriteCoils.ToString());
         writer.WriteAttributeString("ReadInputRegisters", ToReadInputRegisters.ToString());
         writer.WriteAttributeString("WriteHoldingRegisters", ToWriteHoldingRegisters.ToString());
-        writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString());
+        writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString(CultureInfo.InvariantCulture));
         writer.WriteEndElement();
     }
 
@@ -535,11 +536,11 @@ public sealed class ModbusTCPServerDriver : BgWorkerServerClientDriver
                 ToWriteHoldingRegisters = val;
         }
 
-        // Parsing uses the current culture, as ToString did when the file was written, so a file
-        // moved between cultures with different decimal marks may not parse.
+        // Parsing tries the invariant culture that the writer uses, then the current culture of
+        // files written before.
         var valFloat = 100F;
 
-        if (attributes["ScaleFactor"] != null && float.TryParse(attributes["ScaleFactor"].Value, out valFloat))
+        if (attributes["ScaleFactor"] != null && (float.TryParse(attributes["ScaleFactor"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out valFloat) || float.TryParse(attributes["ScaleFactor"].Value, out valFloat)))
             ScaleFactor = valFloat;
     }
     #endregion

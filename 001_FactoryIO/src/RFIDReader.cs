@@ -263,13 +263,7 @@ public class RFIDReader : ComponentIO, ISensorWithRange
     XmlNode sensor = node.SelectSingleNode("Sensor");
     // Files without a Sensor element keep the default range.
     if (sensor != null)
-    {
-      string rangeText = sensor.Attributes["Range"].Value;
-      float parsedRange;
-      if (!float.TryParse(rangeText, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedRange))
-        parsedRange = float.Parse(rangeText);
-      Range = parsedRange;
-    }
+      Range = XmlUtils.ParseFloat(sensor.Attributes["Range"].Value);
   }
 
   public override ComponentIOProxy GetProxy()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -173,7 +174,7 @@ public abstract class Sensor : ComponentIO, ISensorWithRange
     base.Serialize(writer);
 
     writer.WriteStartElement("Sensor");
-    writer.WriteAttributeString("Range", Range.ToString());
+    writer.WriteAttributeString("Range", Range.ToString(CultureInfo.InvariantCulture));
     writer.WriteEndElement();
   }
 
@@ -182,7 +183,7 @@ public abstract class Sensor : ComponentIO, ISensorWithRange
     base.Deserialize(node, version);
     XmlNode sensor = node.SelectSingleNode("Sensor");
     if (sensor != null)
-      Range = float.Parse(sensor.Attributes["Range"].Value);
+      Range = XmlUtils.ParseFloat(sensor.Attributes["Range"].Value);
   }
 
   public override ComponentIOProxy GetProxy()

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 using UnityEngine;
@@ -316,9 +317,7 @@ public class SiemensLOGODriver : SiemensDriver
 
 		writer.WriteAttributeString("WriteDiscreteToVM", WriteDiscreteToVariableMemory.ToString());
 		writer.WriteAttributeString("WriteNumericToVM", WriteNumericToVariableMemory.ToString());
-		// Written with the current culture's format and read back with float.Parse, so the value
-		// round-trips only when both run under the same culture.
-		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString());
+		writer.WriteAttributeString("ScaleFactor", ScaleFactor.ToString(CultureInfo.InvariantCulture));
 
 		writer.WriteEndElement();
 	}
@@ -344,7 +343,7 @@ public class SiemensLOGODriver : SiemensDriver
 			_writeDiscreteToVariableMemory = true;
 			_writeNumericToVariableMemory = true;
 			// float.Parse throws if the ScaleFactor attribute is missing or malformed.
-			this.ScaleFactor = float.Parse(siemensLogonode.Attributes["ScaleFactor"].Value);
+			this.ScaleFactor = XmlUtils.ParseFloat(siemensLogonode.Attributes["ScaleFactor"].Value);
 		}
 		else
 		{
@@ -358,7 +357,7 @@ public class SiemensLOGODriver : SiemensDriver
 				if (bool.TryParse(attributes["WriteNumericToVM"].Value, out parsedValue))
 					_writeNumericToVariableMemory = parsedValue;
 
-			this.ScaleFactor = float.Parse(siemensLogonode.Attributes["ScaleFactor"].Value);
+			this.ScaleFactor = XmlUtils.ParseFloat(siemensLogonode.Attributes["ScaleFactor"].Value);
 		}
 
 		// Offsets and counts are reset to match the loaded flags before the base reads its own

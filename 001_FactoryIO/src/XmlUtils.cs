@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -9,15 +10,15 @@ using UnityEngine;
 public static class XmlUtils
 {
     /// <summary>
-    /// Throws if X, Y or Z is missing or unparsable. Numbers are parsed with the current culture,
-    /// matching how the writers format them.
+    /// Throws if X, Y or Z is missing or unparsable. Numbers are parsed with the invariant culture,
+    /// matching how the writers format them, falling back to the current culture.
     /// </summary>
     public static Vector3 ReadVector3(XmlNode node)
     {
         return new Vector3(
-            float.Parse(node.Attributes["X"].Value),
-            float.Parse(node.Attributes["Y"].Value),
-            float.Parse(node.Attributes["Z"].Value)
+            ParseFloat(node.Attributes["X"].Value),
+            ParseFloat(node.Attributes["Y"].Value),
+            ParseFloat(node.Attributes["Z"].Value)
         );
     }
 
@@ -27,11 +28,23 @@ public static class XmlUtils
     public static Quaternion ReadQuaternion(XmlNode node)
     {
         return new Quaternion(
-            float.Parse(node.Attributes["X"].Value),
-            float.Parse(node.Attributes["Y"].Value),
-            float.Parse(node.Attributes["Z"].Value),
-            float.Parse(node.Attributes["W"].Value)
+            ParseFloat(node.Attributes["X"].Value),
+            ParseFloat(node.Attributes["Y"].Value),
+            ParseFloat(node.Attributes["Z"].Value),
+            ParseFloat(node.Attributes["W"].Value)
         );
+    }
+
+    /// <summary>
+    /// Parses with the invariant culture that the writers use, falling back to the current culture
+    /// for files written before.
+    /// </summary>
+    public static float ParseFloat(string s)
+    {
+        float result;
+        if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            return result;
+        return float.Parse(s);
     }
 
 
@@ -52,10 +65,10 @@ public static class XmlUtils
         // FineRotation and FinePosition are optional and default to 0. Position, Rotation,
         // Forward, Up and Right are required, and a missing one throws.
         XmlNode fineRotationNode = node.SelectSingleNode("FineRotation");
-        float fineRotation = fineRotationNode == null ? 0 : float.Parse(fineRotationNode.InnerText);
+        float fineRotation = fineRotationNode == null ? 0 : ParseFloat(fineRotationNode.InnerText);
 
         XmlNode finePositionNode = node.SelectSingleNode("FinePosition");
-        float finePosition = finePositionNode == null ? 0 : float.Parse(finePositionNode.InnerText);
+        float finePosition = finePositionNode == null ? 0 : ParseFloat(finePositionNode.InnerText);
 
 
         // Key must be a GUID string as written by Guid.ToString(). The ComponentIO proxy is not
@@ -92,19 +105,19 @@ public static class XmlUtils
     public static void WriteVector3Element(XmlWriter writer, string name, Vector3 val)
     {
         writer.WriteStartElement(name);
-        writer.WriteAttributeString("X", val.x.ToString());
-        writer.WriteAttributeString("Y", val.y.ToString());
-        writer.WriteAttributeString("Z", val.z.ToString());
+        writer.WriteAttributeString("X", val.x.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("Y", val.y.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("Z", val.z.ToString(CultureInfo.InvariantCulture));
         writer.WriteEndElement();
     }
 
     public static void WriteQuaternionElement(XmlWriter writer, string name, Quaternion val)
     {
         writer.WriteStartElement(name);
-        writer.WriteAttributeString("X", val.x.ToString());
-        writer.WriteAttributeString("Y", val.y.ToString());
-        writer.WriteAttributeString("Z", val.z.ToString());
-        writer.WriteAttributeString("W", val.w.ToString());
+        writer.WriteAttributeString("X", val.x.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("Y", val.y.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("Z", val.z.ToString(CultureInfo.InvariantCulture));
+        writer.WriteAttributeString("W", val.w.ToString(CultureInfo.InvariantCulture));
         writer.WriteEndElement();
     }
 
@@ -123,7 +136,7 @@ public static class XmlUtils
     public static void WriteFloat(XmlWriter writer, string name, float val)
     {
         writer.WriteStartElement(name);
-        writer.WriteString(val.ToString());
+        writer.WriteString(val.ToString(CultureInfo.InvariantCulture));
         writer.WriteEndElement();
     }
 
