@@ -918,6 +918,10 @@ namespace Dorrerix.PLCSIMPlusConnector
                                         {
                                             foundAdrStart = GetDWordFomBytes(_tmpInPattern[3], _tmpInPattern[2], _tmpInPattern[1], _tmpInPattern[0]);
                                         }
+                                        else
+                                        {
+                                            OutputsStartAddr = 0;
+                                        }
                                     }
                                     else
                                     {
@@ -1026,6 +1030,10 @@ namespace Dorrerix.PLCSIMPlusConnector
                                     if (InputsStartAddr != foundAdrStart)
                                     {
                                         byte[] _tmpWriteValue = new byte[4];
+                                        byte[] _tmpOrgValue = new byte[4];
+                                        int readOrg;
+                                        PlcSimConnector.ReadProcessMemory(processHandle,
+                                            (IntPtr)(InputsStartAddr + PeripheryInputTestPatternStartAddressS71500_TiaV20), _tmpOrgValue, 1, out readOrg);
                                         _tmpWriteValue[0] = WritePibTestValue;
                                         IntPtr numberOfBytesWritten;
                                         int error = PlcSimConnector.WriteProcessMemory(processHandle,
@@ -1041,6 +1049,11 @@ namespace Dorrerix.PLCSIMPlusConnector
                                         PlcSimConnector.ReadProcessMemory(processHandle,
                                             (IntPtr)(foundAdrStart + PeripheryInputTestPatternStartAddressS71500_TiaV20),
                                             _tmpInPattern, 1, out read1);
+                                        if (readOrg == 1)
+                                        {
+                                            PlcSimConnector.WriteProcessMemory(processHandle,
+                                                (IntPtr)(InputsStartAddr + PeripheryInputTestPatternStartAddressS71500_TiaV20), _tmpOrgValue, 1U, out numberOfBytesWritten);
+                                        }
                                         if (read1 != 1 || _tmpInPattern[0] != WritePibTestValue)
                                         {
                                             // If the byte does not reappear, the candidate is
@@ -1131,6 +1144,8 @@ namespace Dorrerix.PLCSIMPlusConnector
             {
                 return ConnectorResult.PlcSimNotStarted;
             }
+            _plcSimProcess.Exited += _plcSimProcess_Exited;
+            _plcSimProcess.EnableRaisingEvents = true;
             this._sw.Start();
             ConnectorResult connectorResult = ConnectorResult.Ok;
             if (_isTiaVersion20OrHigher)
