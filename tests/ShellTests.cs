@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using FactoryIO.Scripting;
@@ -69,6 +70,20 @@ public class ShellTests
 
         TestScene.Load(home, h => File.Delete(Path.Combine(WriteFolder(h), "auto.cfg")));
         Assert.Equal(new[] { ">>> stats.visible", "True", ">>> video.grain", "False" }, TestScene.Type("stats.visible", "video.grain"));
+
+        // On a system whose decimal separator is a comma, config.cfg still holds lines that the console reads back.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            EngineLoop.Reset();
+            TestScene.Load(home);
+            Assert.Equal(0.25f, TestScene.Get<Audio>().Volume);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     static string WriteFolder(string home)
@@ -92,6 +107,7 @@ public class ShellTests
         Assert.Equal(new[] { ">>> print(x)", "42" }, TestScene.Type(""));
         TestScene.Type("clear()");
         Assert.Empty(TestScene.Type(""));
+        Assert.Contains("ValueError: invalid literal for int() with base 10: '{'", TestScene.Type("int('{')"));
     }
 
     [Fact]
@@ -121,6 +137,20 @@ public class ShellTests
         TestScene.Type($"scene.load_from_path(r'{bad}')");
         Assert.NotNull(failure);
         Assert.False(scene.CheckSceneChanged());
+
+        // A scene's decimal numbers read the same on a system whose decimal separator is a comma.
+        string decimals = WriteScene(TestScene.Home, "decimals.tsim", SceneFile.Replace("X='10' Y='8'", "X='10.5' Y='8'"));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            TestScene.Type($"scene.load_from_path(r'{decimals}')");
+            Assert.Equal(10.5f, ((OrbitCameraPosition)TestScene.Get<CameraManager>().CameraPositions[0]).CameraPosition.x);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -235,10 +265,27 @@ public class ShellTests
         Assert.Equal("https://docs.example/manual", manuals.Single().Uri.AbsoluteUri);
         Assert.Equal(ResourceType.Youtube, links.Single().Type);
 
+        // An online file that is no feed counts as no feed, and the local feed is read instead.
+        string local = Path.Combine(TestScene.Home, "local");
+        Directory.CreateDirectory(local);
+        File.Move(Path.Combine(folder, "fio_en.xml"), Path.Combine(local, "fio_en.xml"));
+        File.WriteAllText(Path.Combine(folder, "fio_en.xml"), "<ApplicationFeed />");
+        feed._localUri = new Uri(local).AbsoluteUri + "/";
+        manuals = null;
+        feed.GetFeed();
+        EngineLoop.RunUntil(() => manuals != null, 300);
+        Assert.NotNull(manuals);
+
         feed._webUri = new Uri(Path.Combine(TestScene.Home, "nowhere")).AbsoluteUri + "/";
         feed._localUri = feed._webUri;
         feed.GetFeed();
         EngineLoop.RunUntil(() => failed, 300);
         Assert.True(failed);
+
+        // A download that fails ends the download.
+        var updater = TestScene.Get<UI>().Updater;
+        updater.DownloadUpdate(new Uri(Path.Combine(TestScene.Home, "nowhere", "setup.exe")));
+        EngineLoop.RunUntil(() => !updater.IsDownloading, 300);
+        Assert.False(updater.IsDownloading);
     }
 }

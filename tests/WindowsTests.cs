@@ -269,6 +269,18 @@ public class WindowsTests
         Assert.True(EngineLoop.RunUntil(() => !modal.activeSelf, 5));
         Assert.Equal("J", cInput.GetKeyText("jump"));
         Assert.True(options.IsVisible);
+
+        // Closing the window while a key is awaited ends the wait; the tab takes a key again when it opens.
+        Click(jump, controls.KeyButtonClicked);
+        options.Hide();
+        EngineLoop.RunUntil(() => !controls.gameObject.activeInHierarchy, 60);
+        options.Show();
+        options.OpenContent(3);
+        EngineLoop.Frame();
+        Click(jump, controls.KeyButtonClicked);
+        EngineInput.TapKey(KeyCode.K);
+        Assert.True(EngineLoop.RunUntil(() => !modal.activeSelf, 5));
+        Assert.Equal("K", cInput.GetKeyText("jump"));
     }
 
     [Fact]
