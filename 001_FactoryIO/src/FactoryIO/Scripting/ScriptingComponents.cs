@@ -341,8 +341,8 @@ namespace FactoryIO.Scripting
 
         public void set_default()
         {
-            // The value passed to SetLanguage includes the surrounding single quotes.
-            language = "'en'";
+            // The value passed to SetLanguage is the bare language code.
+            language = LocalizationManager.DefaultLanguage;
         }
 
         internal void register_in_language_changed(LanguageChangeHandler del)
@@ -523,8 +523,6 @@ namespace FactoryIO.Scripting
 
         internal bool exists(string name)
         {
-            // Unlike save, load and delete, this does not lower-case the name, so the result
-            // depends on the caller's casing.
             return _scene.MyScenes.Contains(name);
         }
 
