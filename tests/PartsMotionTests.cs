@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Conveyors, sensors and actuators (jobs 30-32), each built as its prefab would be, with only what its code looks
+/// Conveyors, sensors and actuators, each built as its prefab would be, with only what its code looks
 /// up, and driven through its points the way a controller does, on the physics stand-in.
 /// </summary>
 public class PartsMotionTests
