@@ -204,8 +204,8 @@ public class DORRERIXDriver : GenericDriver
 		if (Connected)
 		{
 			// Rounds up to whole bytes. For example, 9 bits need 2 bytes.
-			int num = (BitInputCount + 7) / 8;
-			byte[] array = new byte[num];
+			int byteCount = (BitInputCount + 7) / 8;
+			byte[] array = new byte[byteCount];
 			WriteDiscrete(array, offset);
 		}
 	}
@@ -216,8 +216,8 @@ public class DORRERIXDriver : GenericDriver
 		{
 			return;
 		}
-		int num = NumericInputCount * 2;
-		for (int i = 0; i < num; i += 2)
+		int byteCount = NumericInputCount * 2;
+		for (int i = 0; i < byteCount; i += 2)
 		{
 			WriteInt(0, offset + i);
 		}

@@ -149,15 +149,15 @@ public abstract class GenericDriverContentsNG : DriverContentsNG
 		{
 			ioTags[n].Initialize(driverProxy.int_output_array[n], EngineIO.MemoryType.Output, PointIO.DataType.Int);
 		}
-		for (int num = 0; num < niTags.Count; num++)
+		for (int i = 0; i < niTags.Count; i++)
 		{
 			// Numeric points are flagged as both Float and Int, so GetDataTypeFor returns "Other"
 			// for them unless a subclass overrides it.
-			niTags[num].Initialize(driverProxy.numeric_input_array[num], EngineIO.MemoryType.Input, PointIO.DataType.Float | PointIO.DataType.Int);
+			niTags[i].Initialize(driverProxy.numeric_input_array[i], EngineIO.MemoryType.Input, PointIO.DataType.Float | PointIO.DataType.Int);
 		}
-		for (int num2 = 0; num2 < noTags.Count; num2++)
+		for (int i = 0; i < noTags.Count; i++)
 		{
-			noTags[num2].Initialize(driverProxy.numeric_output_array[num2], EngineIO.MemoryType.Output, PointIO.DataType.Float | PointIO.DataType.Int);
+			noTags[i].Initialize(driverProxy.numeric_output_array[i], EngineIO.MemoryType.Output, PointIO.DataType.Float | PointIO.DataType.Int);
 		}
 	}
 
@@ -192,13 +192,13 @@ public abstract class GenericDriverContentsNG : DriverContentsNG
 		{
 			ioSockets[n].IsOn = driverProxy.get_to_read_int_value(n) != 0;
 		}
-		for (int num = 0; num < niSockets.Count; num++)
+		for (int i = 0; i < niSockets.Count; i++)
 		{
-			niSockets[num].IsOn = driverProxy.get_to_write_numeric_value(num) != 0f;
+			niSockets[i].IsOn = driverProxy.get_to_write_numeric_value(i) != 0f;
 		}
-		for (int num2 = 0; num2 < noSockets.Count; num2++)
+		for (int i = 0; i < noSockets.Count; i++)
 		{
-			noSockets[num2].IsOn = driverProxy.get_to_read_numeric_value(num2) != 0f;
+			noSockets[i].IsOn = driverProxy.get_to_read_numeric_value(i) != 0f;
 		}
 	}
 

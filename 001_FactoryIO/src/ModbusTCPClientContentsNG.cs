@@ -23,38 +23,38 @@ public class ModbusTCPClientContentsNG : GenericDriverContentsNG
 	{
 		base.ConfigChunks();
 		chunk.ClearItems();
-		int num = driverProxy.bit_input_array.Length;
-		int num2 = driverProxy.bit_output_array.Length;
-		int num3 = driverProxy.numeric_input_array.Length;
-		int num4 = driverProxy.numeric_output_array.Length;
-		int num5 = 0;
-		for (int i = 0; i < num; i++)
+		int bitInputCount = driverProxy.bit_input_array.Length;
+		int bitOutputCount = driverProxy.bit_output_array.Length;
+		int numericInputCount = driverProxy.numeric_input_array.Length;
+		int numericOutputCount = driverProxy.numeric_output_array.Length;
+		int address = 0;
+		for (int i = 0; i < bitInputCount; i++)
 		{
 			AddBitInputToChunk(chunk);
-			string arg = "Coil";
-			num5 = i + modbusTCPClientProxy.bit_input_offset;
-			biSockets[i].Name = string.Format("{0} {1}", arg, num5);
+			string discreteTable = "Coil";
+			address = i + modbusTCPClientProxy.bit_input_offset;
+			biSockets[i].Name = string.Format("{0} {1}", discreteTable, address);
 		}
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < bitOutputCount; j++)
 		{
 			AddBitOutputToChunk(chunk);
-			string arg2 = ((!modbusTCPClientProxy.read_coils) ? "Input" : "Coil");
-			num5 = j + modbusTCPClientProxy.bit_output_offset;
-			boSockets[j].Name = string.Format("{0} {1}", arg2, num5);
+			string discreteTable = ((!modbusTCPClientProxy.read_coils) ? "Input" : "Coil");
+			address = j + modbusTCPClientProxy.bit_output_offset;
+			boSockets[j].Name = string.Format("{0} {1}", discreteTable, address);
 		}
-		for (int k = 0; k < num3; k++)
+		for (int k = 0; k < numericInputCount; k++)
 		{
 			AddNumericInputToChunk(chunk);
-			string arg3 = "Holding Reg";
-			num5 = k + modbusTCPClientProxy.numeric_input_offset;
-			niSockets[k].Name = string.Format("{0} {1}", arg3, num5);
+			string registerTable = "Holding Reg";
+			address = k + modbusTCPClientProxy.numeric_input_offset;
+			niSockets[k].Name = string.Format("{0} {1}", registerTable, address);
 		}
-		for (int l = 0; l < num4; l++)
+		for (int l = 0; l < numericOutputCount; l++)
 		{
 			AddNumericOutputToChunk(chunk);
-			string arg4 = ((!modbusTCPClientProxy.read_holding_registers) ? "Input Reg" : "Holding Reg");
-			num5 = l + modbusTCPClientProxy.numeric_output_offset;
-			noSockets[l].Name = string.Format("{0} {1}", arg4, num5);
+			string registerTable = ((!modbusTCPClientProxy.read_holding_registers) ? "Input Reg" : "Holding Reg");
+			address = l + modbusTCPClientProxy.numeric_output_offset;
+			noSockets[l].Name = string.Format("{0} {1}", registerTable, address);
 		}
 		// The description is refreshed here because the connection settings may have changed since
 		// the last open.

@@ -23,40 +23,40 @@ public class ModbusTCPServerContentsNG : GenericDriverContentsNG
 	{
 		base.ConfigChunks();
 		chunk.ClearItems();
-		int num = driverProxy.bit_input_array.Length;
-		int num2 = driverProxy.bit_output_array.Length;
-		int num3 = driverProxy.numeric_input_array.Length;
-		int num4 = driverProxy.numeric_output_array.Length;
-		int num5 = 0;
-		for (int i = 0; i < num; i++)
+		int bitInputCount = driverProxy.bit_input_array.Length;
+		int bitOutputCount = driverProxy.bit_output_array.Length;
+		int numericInputCount = driverProxy.numeric_input_array.Length;
+		int numericOutputCount = driverProxy.numeric_output_array.Length;
+		int address = 0;
+		for (int i = 0; i < bitInputCount; i++)
 		{
 			AddBitInputToChunk(chunk);
-			string arg = ((!modbusTCPServerProxy.write_coils) ? "Input" : "Coil");
-			num5 = i + modbusTCPServerProxy.bit_input_offset;
-			biSockets[i].Name = string.Format("{0} {1}", arg, num5);
+			string discreteTable = ((!modbusTCPServerProxy.write_coils) ? "Input" : "Coil");
+			address = i + modbusTCPServerProxy.bit_input_offset;
+			biSockets[i].Name = string.Format("{0} {1}", discreteTable, address);
 		}
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < bitOutputCount; j++)
 		{
 			AddBitOutputToChunk(chunk);
 			// Here the flag works the other way round: a set read_input_discretes gives "Input",
 			// and a cleared one gives "Coil".
-			string arg2 = ((!modbusTCPServerProxy.read_input_discretes) ? "Coil" : "Input");
-			num5 = j + modbusTCPServerProxy.bit_output_offset;
-			boSockets[j].Name = string.Format("{0} {1}", arg2, num5);
+			string discreteTable = ((!modbusTCPServerProxy.read_input_discretes) ? "Coil" : "Input");
+			address = j + modbusTCPServerProxy.bit_output_offset;
+			boSockets[j].Name = string.Format("{0} {1}", discreteTable, address);
 		}
-		for (int k = 0; k < num3; k++)
+		for (int k = 0; k < numericInputCount; k++)
 		{
 			AddNumericInputToChunk(chunk);
-			string arg3 = ((!modbusTCPServerProxy.write_holding_registers) ? "Input Reg" : "Holding Reg");
-			num5 = k + modbusTCPServerProxy.numeric_input_offset;
-			niSockets[k].Name = string.Format("{0} {1}", arg3, num5);
+			string registerTable = ((!modbusTCPServerProxy.write_holding_registers) ? "Input Reg" : "Holding Reg");
+			address = k + modbusTCPServerProxy.numeric_input_offset;
+			niSockets[k].Name = string.Format("{0} {1}", registerTable, address);
 		}
-		for (int l = 0; l < num4; l++)
+		for (int l = 0; l < numericOutputCount; l++)
 		{
 			AddNumericOutputToChunk(chunk);
-			string arg4 = ((!modbusTCPServerProxy.read_input_registers) ? "Holding Reg" : "Input Reg");
-			num5 = l + modbusTCPServerProxy.numeric_output_offset;
-			noSockets[l].Name = string.Format("{0} {1}", arg4, num5);
+			string registerTable = ((!modbusTCPServerProxy.read_input_registers) ? "Holding Reg" : "Input Reg");
+			address = l + modbusTCPServerProxy.numeric_output_offset;
+			noSockets[l].Name = string.Format("{0} {1}", registerTable, address);
 		}
 		UpdateProperties();
 		chunk.Configurate();
