@@ -80,13 +80,13 @@ public class CurvedRollerConveyorAnalog : OperatingMode
 		}
 		if (mediator.Current == Contexts.Run)
 		{
-			float num = _conveyor.MaxSpeed - _conveyor.MinSpeed;
-			float num2 = _conveyor.MaxSpeed + _conveyor.MinSpeed;
+			float speedRange = _conveyor.MaxSpeed - _conveyor.MinSpeed;
+			float speedSum = _conveyor.MaxSpeed + _conveyor.MinSpeed;
 			if (!float.IsNaN(_voltage.Value))
 			{
 				// Linear map from -10..10 V onto MinSpeed..MaxSpeed; e.g. with -0.8 and 0.8, 0 V
 				// gives 0 and 5 V gives 0.4. NaN leaves the previous speed in place.
-				_conveyor.TargetSpeed = (Mathf.Clamp(_voltage.Value, -10f, 10f) * num + 10f * num2) / 20f;
+				_conveyor.TargetSpeed = (Mathf.Clamp(_voltage.Value, -10f, 10f) * speedRange + 10f * speedSum) / 20f;
 			}
 			if (encoder.IsEnabled)
 			{

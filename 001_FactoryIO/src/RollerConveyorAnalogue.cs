@@ -72,13 +72,13 @@ public class RollerConveyorAnalogue : OperatingMode
 		}
 		if (mediator.Current == Contexts.Run)
 		{
-			float num = _conveyor.MaxSpeed - _conveyor.MinSpeed;
-			float num2 = _conveyor.MaxSpeed + _conveyor.MinSpeed;
+			float speedRange = _conveyor.MaxSpeed - _conveyor.MinSpeed;
+			float speedSum = _conveyor.MaxSpeed + _conveyor.MinSpeed;
 			if (!float.IsNaN(_voltage.Value))
 			{
 				// -10 V maps to MinSpeed, +10 V to MaxSpeed, and 0 V to their midpoint; with ±0.8,
 				// 0 V gives 0. A NaN voltage keeps the last speed.
-				_conveyor.TargetSpeed = (Mathf.Clamp(_voltage.Value, -10f, 10f) * num + 10f * num2) / 20f;
+				_conveyor.TargetSpeed = (Mathf.Clamp(_voltage.Value, -10f, 10f) * speedRange + 10f * speedSum) / 20f;
 			}
 			if (encoder.IsEnabled)
 			{

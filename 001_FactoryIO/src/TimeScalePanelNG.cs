@@ -93,14 +93,14 @@ public class TimeScalePanelNG : MonoBehaviour {
 		Bounds bounds = new Bounds();
 		bounds.SetMinMax(new Vector3(Single.MaxValue, Single.MaxValue, Single.MaxValue),new Vector3(Single.MinValue, Single.MinValue, Single.MinValue));
 		if(this._panelBG != null) {
-			Vector3[] temp = this._panelBG.worldCorners;
-			for(int i = 0; i < temp.Length; i++)
-				bounds.Encapsulate(temp[i]);
+			Vector3[] panelCorners = this._panelBG.worldCorners;
+			for(int i = 0; i < panelCorners.Length; i++)
+				bounds.Encapsulate(panelCorners[i]);
 		}
 		if(this._buttonBG != null) {
-			Vector3[] temp2 = this._buttonBG.worldCorners;
-			for(int i = 0; i < temp2.Length; i++)
-				bounds.Encapsulate(temp2[i]);
+			Vector3[] buttonCorners = this._buttonBG.worldCorners;
+			for(int i = 0; i < buttonCorners.Length; i++)
+				bounds.Encapsulate(buttonCorners[i]);
 		}
 		Vector3 v = UICamera.currentCamera.ScreenToWorldPoint(Input.mousePosition);
 		return bounds.Contains(v);

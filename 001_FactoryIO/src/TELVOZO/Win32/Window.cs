@@ -45,10 +45,10 @@ namespace TELVOZO.Win32
 		{
 			// The extra room covers the terminating null, because GetWindowText copies at most
 			// nMaxCount - 1 characters; a 5-character title gets a buffer of 7.
-			int num = GetWindowTextLength(hWnd) + 2;
-			StringBuilder sb = new StringBuilder(num);
-			int num2 = GetWindowText(hWnd, sb, num);
-			return sb.ToString(0, num2);
+			int capacity = GetWindowTextLength(hWnd) + 2;
+			StringBuilder sb = new StringBuilder(capacity);
+			int length = GetWindowText(hWnd, sb, capacity);
+			return sb.ToString(0, length);
 		}
 	}
 }
