@@ -74,20 +74,14 @@ public class ScenePreviewManagerNG : MonoBehaviour
         this._sceneKeys.Clear();
         foreach (SavedScene.Info info in myScenes)
         {
-            List<string> sceneKeys = this._sceneKeys;
-            DateTime date = info.Date;
             // Key joins path and date text, so a scene saved again at the same path gets a new key
             // and a fresh card with a new preview.
-            string str = info.Path + date.ToString();
-            sceneKeys.Add(str);
+            this._sceneKeys.Add(info.Path + info.Date.ToString());
         }
         this._prebuiltKeys.Clear();
         foreach (SavedScene.Info info in prebuiltScenes)
         {
-            List<string> prebuiltKeys = this._prebuiltKeys;
-            DateTime date = info.Date;
-            string str = info.Path + date.ToString();
-            prebuiltKeys.Add(str);
+            this._prebuiltKeys.Add(info.Path + info.Date.ToString());
         }
         this._toRemove.Clear();
         foreach (KeyValuePair<string, SceneItemNG> sceneItem in this._sceneItems)
@@ -97,11 +91,11 @@ public class ScenePreviewManagerNG : MonoBehaviour
             if (!this._sceneKeys.Contains(sceneItem.Key))
                 this._toRemove.Add(sceneItem.Key);
         }
-        int index1 = 0;
-        for (int count = this._toRemove.Count; index1 < count; ++index1)
+        int sceneToRemove = 0;
+        for (int count = this._toRemove.Count; sceneToRemove < count; ++sceneToRemove)
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this._sceneItems[this._toRemove[index1]].gameObject);
-            this._sceneItems.Remove(this._toRemove[index1]);
+            UnityEngine.Object.Destroy(this._sceneItems[this._toRemove[sceneToRemove]].gameObject);
+            this._sceneItems.Remove(this._toRemove[sceneToRemove]);
         }
         this._toRemove.Clear();
         foreach (KeyValuePair<string, SceneItemNG> prebuiltItem in this._prebuiltItems)
@@ -109,32 +103,32 @@ public class ScenePreviewManagerNG : MonoBehaviour
             if (!this._prebuiltKeys.Contains(prebuiltItem.Key))
                 this._toRemove.Add(prebuiltItem.Key);
         }
-        int index2 = 0;
-        for (int count = this._toRemove.Count; index2 < count; ++index2)
+        int prebuiltToRemove = 0;
+        for (int count = this._toRemove.Count; prebuiltToRemove < count; ++prebuiltToRemove)
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) this._prebuiltItems[this._toRemove[index2]].gameObject);
-            this._prebuiltItems.Remove(this._toRemove[index2]);
+            UnityEngine.Object.Destroy(this._prebuiltItems[this._toRemove[prebuiltToRemove]].gameObject);
+            this._prebuiltItems.Remove(this._toRemove[prebuiltToRemove]);
         }
-        int index3 = 0;
-        for (int length = myScenes.Length; index3 < length; ++index3)
+        int sceneIndex = 0;
+        for (int length = myScenes.Length; sceneIndex < length; ++sceneIndex)
         {
-            // _sceneKeys was filled in the same order as myScenes, so index3 pairs each key with
-            // its scene.
-            string sceneKey = this._sceneKeys[index3];
+            // _sceneKeys was filled in the same order as myScenes, so sceneIndex pairs each key
+            // with its scene.
+            string sceneKey = this._sceneKeys[sceneIndex];
             if (!this._sceneItems.ContainsKey(sceneKey))
             {
-                SceneItemNG sceneItem = this.CreateSceneItem(myScenes[index3], this._sceneItemPrefab);
+                SceneItemNG sceneItem = this.CreateSceneItem(myScenes[sceneIndex], this._sceneItemPrefab);
                 this._sceneItems.Add(sceneKey, sceneItem);
                 this._loader.Add(sceneItem);
             }
         }
-        int index4 = 0;
-        for (int length = prebuiltScenes.Length; index4 < length; ++index4)
+        int prebuiltIndex = 0;
+        for (int length = prebuiltScenes.Length; prebuiltIndex < length; ++prebuiltIndex)
         {
-            string prebuiltKey = this._prebuiltKeys[index4];
+            string prebuiltKey = this._prebuiltKeys[prebuiltIndex];
             if (!this._prebuiltItems.ContainsKey(prebuiltKey))
             {
-                SceneItemNG sceneItem = this.CreateSceneItem(prebuiltScenes[index4], this._sceneItemPrefab);
+                SceneItemNG sceneItem = this.CreateSceneItem(prebuiltScenes[prebuiltIndex], this._sceneItemPrefab);
                 this._prebuiltItems.Add(prebuiltKey, sceneItem);
                 this._loader.Add(sceneItem);
             }
