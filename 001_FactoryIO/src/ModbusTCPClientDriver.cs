@@ -265,8 +265,8 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		IsConnecting = true;
 		try
 		{
-			string text = (string.IsNullOrEmpty(_ipAddress) ? LocalIP : _ipAddress);
-			_master = new ModbusMasterTCP(text, _port);
+			string ipAddress = (string.IsNullOrEmpty(_ipAddress) ? LocalIP : _ipAddress);
+			_master = new ModbusMasterTCP(ipAddress, _port);
 			_master.Connect();
 			// A connect that fails with no error code set is not treated as an exception here.
 			// MasterConnected then stays false and ShouldReconnect tries again.
@@ -400,15 +400,15 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		{
 			return s_emptyDiscrete;
 		}
-		bool[] array = _master.ReadCoils(SlaveID, (ushort)address, (ushort)BitOutputCount);
-		if (array == null && _master.Error != 0)
+		bool[] coils = _master.ReadCoils(SlaveID, (ushort)address, (ushort)BitOutputCount);
+		if (coils == null && _master.Error != 0)
 		{
 			LogMessage("Error reading coils. " + _master.GetErrorMessage(_master.Error));
 			// On error a zeroed array of the expected length is returned, so the consumers can
 			// still index it safely.
 			return new bool[BitOutputCount];
 		}
-		return array;
+		return coils;
 	}
 
 	private bool[] ReadInputsDiscrete(int address)
@@ -417,13 +417,13 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		{
 			return s_emptyDiscrete;
 		}
-		bool[] array = _master.ReadDiscreteInputs(SlaveID, (ushort)address, (ushort)BitOutputCount);
-		if (array == null && _master.Error != 0)
+		bool[] inputs = _master.ReadDiscreteInputs(SlaveID, (ushort)address, (ushort)BitOutputCount);
+		if (inputs == null && _master.Error != 0)
 		{
 			LogMessage("Error reading discrete inputs. " + _master.GetErrorMessage(_master.Error));
 			return new bool[BitOutputCount];
 		}
-		return array;
+		return inputs;
 	}
 
 	private void WriteHoldingRegisters(int address, short[] values)
@@ -432,19 +432,19 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		{
 			return;
 		}
-		ushort[] array = new ushort[values.Length];
+		ushort[] registers = new ushort[values.Length];
 		for (int i = 0; i < values.Length; i++)
 		{
 			// Keeps the bit pattern, so -1 is sent as 0xFFFF.
-			array[i] = (ushort)values[i];
+			registers[i] = (ushort)values[i];
 		}
 		if (values.Length == 1)
 		{
-			_master.WriteSingleRegister(SlaveID, (ushort)address, array[0]);
+			_master.WriteSingleRegister(SlaveID, (ushort)address, registers[0]);
 		}
 		else
 		{
-			_master.WriteMultipleRegisters(SlaveID, (ushort)address, array);
+			_master.WriteMultipleRegisters(SlaveID, (ushort)address, registers);
 		}
 		if (_master.Error != 0)
 		{
@@ -458,21 +458,21 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		{
 			return s_emptyRegisters;
 		}
-		ushort[] array = _master.ReadHoldingRegisters(SlaveID, (ushort)address, (ushort)NumericOutputCount);
-		if (array == null && _master.Error != 0)
+		ushort[] registers = _master.ReadHoldingRegisters(SlaveID, (ushort)address, (ushort)NumericOutputCount);
+		if (registers == null && _master.Error != 0)
 		{
 			LogMessage("Error reading reading registers. " + _master.GetErrorMessage(_master.Error));
 			return new short[NumericOutputCount];
 		}
 		// The array is reused when the length matches, to avoid allocating on every cycle.
-		if (_castedReadRegisters.Length != array.Length)
+		if (_castedReadRegisters.Length != registers.Length)
 		{
-			_castedReadRegisters = new short[array.Length];
+			_castedReadRegisters = new short[registers.Length];
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < registers.Length; i++)
 		{
 			// Register words are read as signed, so 0xFFFF becomes -1.
-			_castedReadRegisters[i] = (short)array[i];
+			_castedReadRegisters[i] = (short)registers[i];
 		}
 		return _castedReadRegisters;
 	}
@@ -483,19 +483,19 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		{
 			return s_emptyRegisters;
 		}
-		ushort[] array = _master.ReadInputRegisters(SlaveID, (ushort)address, (ushort)NumericOutputCount);
-		if (array == null && _master.Error != 0)
+		ushort[] registers = _master.ReadInputRegisters(SlaveID, (ushort)address, (ushort)NumericOutputCount);
+		if (registers == null && _master.Error != 0)
 		{
 			LogMessage("Error reading reading registers. " + _master.GetErrorMessage(_master.Error));
 			return new short[NumericOutputCount];
 		}
-		if (_castedReadRegisters.Length != array.Length)
+		if (_castedReadRegisters.Length != registers.Length)
 		{
-			_castedReadRegisters = new short[array.Length];
+			_castedReadRegisters = new short[registers.Length];
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < registers.Length; i++)
 		{
-			_castedReadRegisters[i] = (short)array[i];
+			_castedReadRegisters[i] = (short)registers[i];
 		}
 		return _castedReadRegisters;
 	}
@@ -521,22 +521,22 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 		XmlAttributeCollection attributes = xmlNode.Attributes;
 		if (version >= new Version(2, 0, 48))
 		{
-			bool result3 = false;
-			if (attributes["ReadCoils"] != null && bool.TryParse(attributes["ReadCoils"].Value, out result3))
+			bool readFlag = false;
+			if (attributes["ReadCoils"] != null && bool.TryParse(attributes["ReadCoils"].Value, out readFlag))
 			{
-				ToReadCoils = result3;
+				ToReadCoils = readFlag;
 			}
-			if (attributes["ReadHoldingRegisters"] != null && bool.TryParse(attributes["ReadHoldingRegisters"].Value, out result3))
+			if (attributes["ReadHoldingRegisters"] != null && bool.TryParse(attributes["ReadHoldingRegisters"].Value, out readFlag))
 			{
-				ToReadHoldingRegisters = result3;
+				ToReadHoldingRegisters = readFlag;
 			}
 		}
 		// The default of 100 matches ResetProperties. Coil and register read modes are loaded only
 		// from files of version 2.0.48 or later.
-		float result2 = 100f;
-		if (attributes["ScaleFactor"] != null && (float.TryParse(attributes["ScaleFactor"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result2) || float.TryParse(attributes["ScaleFactor"].Value, out result2)))
+		float scaleFactor = 100f;
+		if (attributes["ScaleFactor"] != null && (float.TryParse(attributes["ScaleFactor"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleFactor) || float.TryParse(attributes["ScaleFactor"].Value, out scaleFactor)))
 		{
-			ScaleFactor = result2;
+			ScaleFactor = scaleFactor;
 		}
 	}
 

@@ -28,10 +28,10 @@ public class ResizePanelSizeToWidgetNG : MonoBehaviour
         // size.
         _panel.clipOffset = Vector2.zero;
 
-        Vector4 v4 = _panel.baseClipRegion;
+        Vector4 clipRegion = _panel.baseClipRegion;
         // Only width and height are copied; the clip centre in x and y is left unchanged.
-        v4.z = widget.width;
-        v4.w = widget.height;
-        _panel.baseClipRegion = v4;
+        clipRegion.z = widget.width;
+        clipRegion.w = widget.height;
+        _panel.baseClipRegion = clipRegion;
     }
 }

@@ -303,8 +303,7 @@ public class VoxelObject : MonoBehaviour
         UpdateRegistrationAllowed();
         UpdateBoundsAndOutOfWorld();
 
-        var position2 = Voxel.GetVoxelCenter(_worldPivotVoxel);
-        _editPosition = gameObject.transform.position = position2;
+        _editPosition = gameObject.transform.position = Voxel.GetVoxelCenter(_worldPivotVoxel);
 
         _editRotation = gameObject.transform.rotation = orientation;
 
