@@ -1,7 +1,7 @@
 using BulletSharp;
 using BulletSharp.Math;
 using UnityEngine;
-using reference = BulletSharp.Math.Vector3;
+using Vector3 = BulletSharp.Math.Vector3;
 
 public class BtRigidBody : MonoBehaviour
 {
@@ -75,7 +75,7 @@ public class BtRigidBody : MonoBehaviour
 	{
 		get
 		{
-			reference aabbMin, aabbMax;
+			Vector3 aabbMin, aabbMax;
 			RigidBody.GetAabb(out aabbMin, out aabbMax);
 			// Bounds are built from a centre and size. For example, min (0,0,0) and max (2,4,6)
 			// give centre (1,2,3) and size (2,4,6).
@@ -210,7 +210,7 @@ public class BtRigidBody : MonoBehaviour
 
 	private VoxelObject _parentVoxelObject;
 
-	private reference cachedGravity;
+	private Vector3 cachedGravity;
 
     void Awake()
 	{
@@ -289,7 +289,7 @@ public class BtRigidBody : MonoBehaviour
 
 		if(shape != null){
 			// set inertia
-			reference localInertia = new reference(0.0f, 0.0f, 0.0f);
+			Vector3 localInertia = new Vector3(0.0f, 0.0f, 0.0f);
 			// With zero mass the inertia stays at zero rather than being calculated from the
 			// shape.
 			if (!Mathf.Approximately(mass,0))
@@ -375,7 +375,7 @@ public class BtRigidBody : MonoBehaviour
 		}
 	}
 
-	public void SetGravity(reference gravity)
+	public void SetGravity(Vector3 gravity)
 	{
 		cachedGravity = gravity;
 		RigidBody.Gravity = gravity;
@@ -420,7 +420,7 @@ public class BtRigidBody : MonoBehaviour
 
 	void UpdateMass()
 	{
-		reference localInertia;
+		Vector3 localInertia;
 		if (CompoundShape == null)
 		{
 			// A body without a CompoundShape uses the first BtShape found in its children, in
