@@ -32,7 +32,7 @@ public class SWMyscenesTabNG : ScenesTabNG
         // names.
         this._saveButton.isEnabled = !string.IsNullOrEmpty(this._nameInput.value);
         // Enter saves only while the name input has focus, so Enter elsewhere does nothing.
-        if (!cInput.GetKeyDown("enter") || (Object) UICamera.selectedObject != (Object) this._nameInput.gameObject)
+        if (!cInput.GetKeyDown("enter") || UICamera.selectedObject != this._nameInput.gameObject)
             return;
         this.SaveClicked();
     }

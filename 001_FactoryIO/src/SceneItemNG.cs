@@ -27,7 +27,7 @@ public class SceneItemNG : MonoBehaviour
         {
             // Reassigning the same container is a no-op, so handlers are not rebuilt on every grid
             // repopulation.
-            if ((UnityEngine.Object)this._container == (UnityEngine.Object)value)
+            if (this._container == value)
                 return;
             this._container = value;
             this.transform.parent = this._container.Grid.transform;
@@ -96,5 +96,5 @@ public class SceneItemNG : MonoBehaviour
     /// <summary>
     /// Loaded means the texture is anything other than the placeholder.
     /// </summary>
-    public bool PreviewLoaded => (UnityEngine.Object)this._uiTexture.mainTexture != (UnityEngine.Object)this._placeholderTexture;
+    public bool PreviewLoaded => this._uiTexture.mainTexture != this._placeholderTexture;
 }

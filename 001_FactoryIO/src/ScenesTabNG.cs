@@ -26,7 +26,7 @@ public abstract class ScenesTabNG : ContentWindowNG
         get => this._ui == null ? 0 : (int) this._ui.OrderSceneListBy;
         set
         {
-            if ((UnityEngine.Object) this._ui == (UnityEngine.Object) null)
+            if (this._ui == null)
                 return;
             this._ui.OrderSceneListBy = (UI.OrderCriteria) value;
             this.PopulateScenesItemsGrid();
@@ -38,7 +38,7 @@ public abstract class ScenesTabNG : ContentWindowNG
         get => this._ui != null && this._ui.ReverseSceneListOrder;
         set
         {
-            if ((UnityEngine.Object) this._ui == (UnityEngine.Object) null)
+            if (this._ui == null)
                 return;
             this._ui.ReverseSceneListOrder = value;
             this.PopulateScenesItemsGrid();
