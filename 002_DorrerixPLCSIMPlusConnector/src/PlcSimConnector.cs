@@ -346,9 +346,8 @@ namespace Dorrerix.PLCSIMPlusConnector
                 addr = (IntPtr)lastAdr;
             }
             Process plcSimProcess = this._plcSimProcess;
-            // The value 1072 is ProcessQueryInformation | ProcessWmRead | ProcessWmWrite (1024 +
-            // 16 + 32). VirtualQueryEx needs the query access.
-            processHandle = PlcSimConnector.OpenProcess(1072, false, plcSimProcess.Id);
+            // VirtualQueryEx needs the query access.
+            processHandle = PlcSimConnector.OpenProcess(ProcessQueryInformation | ProcessWmRead | ProcessWmWrite, false, plcSimProcess.Id);
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
@@ -363,10 +362,9 @@ namespace Dorrerix.PLCSIMPlusConnector
                 MEMORY_BASIC_INFORMATION memInfo;
                 PlcSimConnector.VirtualQueryEx(processHandle, addr, out memInfo, 28U);
 
-                // Only committed (MemCommit), PageReadwrite regions of image, mapped or private
-                // type are scanned. The literals equal the constants declared above.
-                if ((int)memInfo.Protect == 4 && (int)memInfo.State == 4096 &&
-                ((int)memInfo.lType == 16777216 || (int)memInfo.lType == 262144 || (int)memInfo.lType == 131072))
+                // Only committed, read-write regions of image, mapped or private type are scanned.
+                if ((int)memInfo.Protect == PageReadwrite && (int)memInfo.State == MemCommit &&
+                ((int)memInfo.lType == TypeMemImage || (int)memInfo.lType == TypeMemMapped || (int)memInfo.lType == TypeMemPrivate))
                 {
                     byte[] _buf = null;
                     try
@@ -513,9 +511,9 @@ namespace Dorrerix.PLCSIMPlusConnector
             }
 
             Process plcSimProcess = this._plcSimProcess;
-            // The value 1080 is the 1072 flags plus 8, the PROCESS_VM_OPERATION bit. The second
-            // pass also writes through this handle, and WriteProcessMemory needs write and
-            // operation access.
+            // The value 1080 is ProcessQueryInformation | ProcessWmRead | ProcessWmWrite plus 8,
+            // the PROCESS_VM_OPERATION bit. The second pass also writes through this handle, and
+            // WriteProcessMemory needs write and operation access.
             processHandle = PlcSimConnector.OpenProcess(1080, false, plcSimProcess.Id);
 
             Stopwatch sw = new Stopwatch();
@@ -531,8 +529,8 @@ namespace Dorrerix.PLCSIMPlusConnector
                 MEMORY_BASIC_INFORMATION memInfo;
                 PlcSimConnector.VirtualQueryEx(processHandle, addr, out memInfo, 28U);
 
-                if ((int)memInfo.Protect == 4 && (int)memInfo.State == 4096 &&
-                ((int)memInfo.lType == 16777216 || (int)memInfo.lType == 262144 || (int)memInfo.lType == 131072))
+                if ((int)memInfo.Protect == PageReadwrite && (int)memInfo.State == MemCommit &&
+                ((int)memInfo.lType == TypeMemImage || (int)memInfo.lType == TypeMemMapped || (int)memInfo.lType == TypeMemPrivate))
                 {
                     byte[] _buf = null;
                     try
@@ -649,8 +647,8 @@ namespace Dorrerix.PLCSIMPlusConnector
                     }
                     MEMORY_BASIC_INFORMATION memInfo;
                     PlcSimConnector.VirtualQueryEx(processHandle, addr, out memInfo, 28U);
-                    if ((int)memInfo.Protect == 4 && (int)memInfo.State == 4096 &&
-          ((int)memInfo.lType == 16777216 || (int)memInfo.lType == 262144 || (int)memInfo.lType == 131072))
+                    if ((int)memInfo.Protect == PageReadwrite && (int)memInfo.State == MemCommit &&
+          ((int)memInfo.lType == TypeMemImage || (int)memInfo.lType == TypeMemMapped || (int)memInfo.lType == TypeMemPrivate))
                     {
                         byte[] _buf = null;
                         try
@@ -831,8 +829,8 @@ namespace Dorrerix.PLCSIMPlusConnector
                 MEMORY_BASIC_INFORMATION memInfo;
                 PlcSimConnector.VirtualQueryEx(processHandle, addr, out memInfo, 28U);
 
-                if ((int)memInfo.Protect == 4 && (int)memInfo.State == 4096 &&
-                ((int)memInfo.lType == 16777216 || (int)memInfo.lType == 262144 || (int)memInfo.lType == 131072))
+                if ((int)memInfo.Protect == PageReadwrite && (int)memInfo.State == MemCommit &&
+                ((int)memInfo.lType == TypeMemImage || (int)memInfo.lType == TypeMemMapped || (int)memInfo.lType == TypeMemPrivate))
                 {
                     byte[] _buf = null;
                     try
@@ -976,8 +974,8 @@ namespace Dorrerix.PLCSIMPlusConnector
                 }
                 MEMORY_BASIC_INFORMATION memInfo;
                 PlcSimConnector.VirtualQueryEx(processHandle, addr, out memInfo, 28U);
-                if ((int)memInfo.Protect == 4 && (int)memInfo.State == 4096 &&
-      ((int)memInfo.lType == 16777216 || (int)memInfo.lType == 262144 || (int)memInfo.lType == 131072))
+                if ((int)memInfo.Protect == PageReadwrite && (int)memInfo.State == MemCommit &&
+      ((int)memInfo.lType == TypeMemImage || (int)memInfo.lType == TypeMemMapped || (int)memInfo.lType == TypeMemPrivate))
                 {
                     byte[] _buf = null;
                     try
