@@ -191,7 +191,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 						// Scales first and then maps the point's Min..Max range onto the full
 						// signed 16-bit range. For example, with Min 0, Max 100 and scale 1, a
 						// value of 50 maps to about 0.
-						ToWriteNumericValues[j] = DriverUtils.Linear(_castedFloatIO.Value * ScaleFactor, _castedFloatIO.MinValue, _castedFloatIO.MaxValue, -32768f, 32767f);
+						ToWriteNumericValues[j] = DriverUtils.Linear(_castedFloatIO.Value * ScaleFactor, _castedFloatIO.MinValue, _castedFloatIO.MaxValue, short.MinValue, short.MaxValue);
 					}
 					else
 					{
@@ -231,7 +231,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 					// The inverse of the write path: it maps back to Min..Max and then divides by
 					// the scale. ClampScale keeps the scale at 0.001 or above, so the division is
 					// never by zero.
-					_castedFloatIO.Value = DriverUtils.Linear(ToReadNumericValues[l], -32768f, 32767f, _castedFloatIO.MinValue, _castedFloatIO.MaxValue) / ScaleFactor;
+					_castedFloatIO.Value = DriverUtils.Linear(ToReadNumericValues[l], short.MinValue, short.MaxValue, _castedFloatIO.MinValue, _castedFloatIO.MaxValue) / ScaleFactor;
 				}
 				else
 				{
