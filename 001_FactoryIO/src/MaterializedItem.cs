@@ -160,8 +160,8 @@ public class MaterializedItem : MonoBehaviour
     {
         if (!_awoke) Awake();
 
-        // Copies left by an effect that was cut short are destroyed and its originals put back first,
-        // and the materials in use are then saved as the originals to restore later.
+        // Copies left by an effect that was cut short are destroyed and its originals put back
+        // first, and the materials in use are then saved as the originals to restore later.
         DestroyClonedMaterials();
         if (Materializing || DesMaterializing) ResetOriginalMaterials();
         SaveOriginalMaterials();
