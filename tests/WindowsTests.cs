@@ -110,6 +110,10 @@ public class WindowsTests
         EngineInput.TapKey(KeyCode.Return);
         EngineLoop.Frame();
         Assert.Equal("ok", answer);
+        answer = null;
+        EngineInput.TapKey(KeyCode.Return);                 // while the hide tween plays
+        EngineLoop.Frame();
+        Assert.Null(answer);
 
         Ui.CameraNavigationVisible = true;
         var options = Find<OptionsWindowNG>("OptionsWindow");

@@ -22,9 +22,9 @@ public class AcknowledgeWindowNG : WindowBaseNG
 
 	private void Update()
 	{
-		// Show sets background inactive and Hide sets it active, so this check keys on the
-		// inverted flag the overrides leave behind.
-		if (background.activeSelf)
+		// Hide leaves the background active while the hide tween plays, so the check keys on
+		// IsVisible, which is false from Hide on.
+		if (IsVisible)
 		{
 			if (cInput.GetKeyDown("enter") || cInput.GetKeyDown("keypad_enter"))
 			{
