@@ -23,7 +23,7 @@ using Xunit;
 public class BoardAndHelperDriverTests
 {
     [Fact]
-    public void AnAdvantechBoardExchangesBitsWithTheChosenDeviceAndInvertsItsOutputBitsUnlessToldNot()
+    public void AnAdvantechBoardExchangesBitsWithTheChosenDeviceAndInvertsItsOutputBitsWhenTold()
     {
         TestScene.Load();
         BDaqSimulation.Clear();
@@ -52,10 +52,10 @@ public class BoardAndHelperDriverTests
 
         Assert.True(driver.AutoConnect);
         Assert.Equal(0b10, chosen.DigitalOutputs[0]);
-        Assert.False(lamp.Value);
+        Assert.True(lamp.Value);
         board.InvertBitOutputs = true;
         AdvantechCycle(board);
-        Assert.True(lamp.Value);
+        Assert.False(lamp.Value);
 
         // A USB-4704 board's brute-force search goes past numbers that fail to open and boards without analog modules.
         DriverManager.Instance.Advantech4704Driver.SetBoardCount(1);

@@ -370,9 +370,9 @@ public abstract class AdvantechBoard
             index = i + BitOutputOffset;
             _driver.ToReadBitValues[index] = DriverUtils.GetBit(i, _toReadByteData);
 
-            // Raw read bits are inverted unless InvertBitOutputs is set. Setting it therefore
-            // passes device levels through unchanged.
-            if (!InvertBitOutputs)
+            // Raw read bits are inverted when InvertBitOutputs is set, as the inputs are with
+            // InvertBitInputs.
+            if (InvertBitOutputs)
             {
                 _driver.ToReadBitValues[index] = !_driver.ToReadBitValues[index];
             }
