@@ -109,7 +109,7 @@ public class DriversModbusAutomgenSdkTests
         var inputFrame = new byte[36];
         Task client = Task.Run(() =>
         {
-            using var tcp = new TcpClient("127.0.0.1", driver.Port);
+            var tcp = new TcpClient("127.0.0.1", driver.Port);
             NetworkStream stream = tcp.GetStream();
             stream.ReadTimeout = 10000;
             var reply = new byte[36];
@@ -121,9 +121,18 @@ public class DriversModbusAutomgenSdkTests
             do
             {
                 stream.ReadExactly(inputFrame);
-                stream.Write(reply);
+                stream.Write(reply, 0, 10);                     // the reply in two segments
+                Thread.Sleep(20);
+                stream.Write(reply, 10, 26);
             }
             while (inputFrame[18] != 0x04 || BitConverter.ToInt16(inputFrame, 22) != 250);   // bit 2, numeric 1 = 2.5 x 100
+
+            // The tool drops the connection while the driver waits for its reply; the next tool is sent the frame first.
+            stream.ReadExactly(inputFrame);
+            tcp.Client.Close(0);                                // reset, no orderly close
+            using var next = new TcpClient("127.0.0.1", driver.Port);
+            next.GetStream().ReadTimeout = 10000;
+            next.GetStream().ReadExactly(inputFrame);
         });
         Assert.True(Pump(() => client.IsCompleted && actuator.Value));
 

@@ -196,7 +196,11 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 				}
 				else
 				{
-					stream.Read(clientData, 0, clientData.Length);
+					// A frame can arrive in several segments. A read that ends short means the tool
+					// closed the connection; the buffer is then taken as an empty frame, so that
+					// ProcessMessage closes the client.
+					if (stream.ReadAtLeast(clientData, clientData.Length, false) < clientData.Length)
+						Array.Clear(clientData, 0, clientData.Length);
 
 					ProcessMessage(clientData);
 
@@ -216,6 +220,8 @@ public class AutomgenDriver : BgWorkerServerClientDriver
 				client = server.AcceptTcpClient();
 				
 				stream = client.GetStream();
+
+				timeToRead = false;
 
 				Debug.Log($"({Localization.Get("$DW_DRIVER_" + DriverName)}) client connected.");
 			}
