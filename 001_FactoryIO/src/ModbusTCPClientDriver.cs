@@ -29,8 +29,8 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 	private IntIO _castedIntIO;
 
 	/// <summary>
-	/// A reused buffer for signed register values. Read returns this same array, so
-	/// _toReadShortData and this buffer are one object until the next read.
+	/// The signed register values of the last read. Each read fills a new array, so the worker
+	/// never writes into the one that ProgressChanged is applying.
 	/// </summary>
 	private short[] _castedReadRegisters = new short[0];
 
@@ -464,11 +464,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 			LogMessage("Error reading reading registers. " + _master.GetErrorMessage(_master.Error));
 			return new short[NumericOutputCount];
 		}
-		// The array is reused when the length matches, to avoid allocating on every cycle.
-		if (_castedReadRegisters.Length != registers.Length)
-		{
-			_castedReadRegisters = new short[registers.Length];
-		}
+		_castedReadRegisters = new short[registers.Length];
 		for (int i = 0; i < registers.Length; i++)
 		{
 			// Register words are read as signed, so 0xFFFF becomes -1.
@@ -489,10 +485,7 @@ public sealed class ModbusTCPClientDriver : BgWorkerServerClientDriver
 			LogMessage("Error reading reading registers. " + _master.GetErrorMessage(_master.Error));
 			return new short[NumericOutputCount];
 		}
-		if (_castedReadRegisters.Length != registers.Length)
-		{
-			_castedReadRegisters = new short[registers.Length];
-		}
+		_castedReadRegisters = new short[registers.Length];
 		for (int i = 0; i < registers.Length; i++)
 		{
 			_castedReadRegisters[i] = (short)registers[i];
